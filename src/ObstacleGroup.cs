@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ObstacleGroup : MonoBehaviour 
+{
+
+	public Vector3 PlayerSpot;
+
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class VirtualGoodPrice : ItemUpgradeDefinition
+{
+    public int CashPrice;
+    public int GoldPrice;
+}
