@@ -513,3 +513,13 @@ namespace UnityEngine.Audio
         public AudioMixer audioMixer;
     }
 }
+
+namespace UnityEngine.UI
+{
+    /// <summary>A UI image keeps its colour (read and tweened through its `color` property).</summary>
+    public class Image : MonoBehaviour
+    {
+        [SerializeField] Color _color = Color.white;
+        public Color color { get { return _color; } set { _color = value; } }
+    }
+}
