@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CyvaTro;
 using UnityEngine;
 using Action = System.Action;
-using Messaging.Implementation;
 
 public class ChunkManager : SingletonMono<ChunkManager>
 {

@@ -9,7 +9,7 @@ using System;
 /// Shop for spending gems on energy refills or capacity upgrades, plus a once-available video ad
 /// that grants one energy.
 /// </summary>
-public class EnergyShopMenu : SingletonMono<MonoBehaviour>
+public class EnergyShopMenu : SingletonMono<EnergyShopMenu>
 {
     public GameObject NextTimeFillGroup;
     public tk2dTextMesh NextFillTimeText;

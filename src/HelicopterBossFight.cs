@@ -545,7 +545,7 @@ public class HelicopterBossFight : MovableMono
     private void OnBossFightEnd()
     {
         // Ignored unless the helicopter is the active boss type.
-        if (SingletonMono<Game>.Instance.BossFightType != BossFightType.Helicopter) return;
+        if (SingletonMono<Game>.Instance.BossFightType != BossfightType.Helicopter) return;
         SmokeParticle.SetActive(false);
         FinishBossFight();
         Messaging.Game.Fire(EventGame.BossFightFinished);

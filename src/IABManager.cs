@@ -273,7 +273,7 @@ public class IABManager : SingletonMono<IABManager> {
     _billingManager.BillingOperationClosed += OnBillingOperationClosed;
     _billingManager.TransactionComplete += OnTransactionComplete;
     _billingManager.TransactionEvent += OnTransactionEvent;
-    _billingManager.Manager = this;
+    InAppBillingManagerBase.Manager = this;
   }
 
   void OnTransactionEvent(PurchaseEvent data) {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public abstract class InAppBillingManagerBase : MonoBehaviour {
 
-  public IABManager Manager;
+  public static IABManager Manager;
   public abstract event Action BillingOperationClosed;
   public abstract event Action<int> TransactionComplete;
   public abstract event Action<PurchaseEvent> TransactionEvent;

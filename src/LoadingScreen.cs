@@ -34,7 +34,7 @@ public class LoadingScreen : SingletonMono<LoadingScreen>
         Utility.FadeGUIElements(UIRoot, true, 0f, 0f);
     }
 
-    public static void ShowScreen(string sceneToLoad, float fadeDuration, float delay)
+    public static void ShowScreen(string sceneToLoad, float fadeDuration = 1f, float delay = 0f)
     {
         if (!HasInstance)
         {

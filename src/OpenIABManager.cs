@@ -108,6 +108,8 @@ public class OpenIABManager : InAppBillingManagerBase
         OpenIAB.purchaseProduct(key, string.Empty);
     }
 
+    public override void RestorePurchases() { OpenIAB.queryInventory(); }
+
     private void ConsumeProduct(Purchase product)
     {
         if (_waitingForConsumeResponse)

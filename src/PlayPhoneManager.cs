@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PlayPhone;
-using PlayPhone.Billing;
 using UnityEngine;
 
 public class PlayPhoneManager : InAppBillingManagerBase
@@ -114,6 +113,9 @@ public class PlayPhoneManager : InAppBillingManagerBase
             Plugin.Init();
         }
     }
+
+    public override void PurchaseProduct(string productSku) { PurchaseProduct(Manager.SkuProductTable[productSku]); }
+    public override void RestorePurchases() { Billing.RestorePurchases(); }
 
     private void OnBillingCancel()
     {

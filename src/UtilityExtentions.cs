@@ -129,6 +129,16 @@ public static class Utility
         return vector;
     }
 
+    public static Vector3 SetAxisValue(this Vector3 vector, Axis axis, float value)
+    {
+        return vector.SetAxisValue((int)axis, value);
+    }
+
+    public static T GetRandomElement<T>(this T[] array)
+    {
+        return array[UnityEngine.Random.Range(0, array.Length)];
+    }
+
     public static void SetColorProperty(object element, Color color)
     {
         var prop = element.GetType().GetProperty("color");
@@ -175,7 +185,7 @@ public static class Utility
             }
         }
     }
-    public static void FadeGUIElements(this GameObject elementsRoot, bool fadeOut, float duration, float delay)
+    public static void FadeGUIElements(this GameObject elementsRoot, bool fadeOut, float duration = 0.3f, float delay = 0f)
     {
         List<MonoBehaviour> elements = new List<MonoBehaviour>();
         elements.AddRange(elementsRoot.GetComponentsInChildren<tk2dTextMesh>(true));
@@ -287,7 +297,7 @@ public static class Utility
         return nameValueTableList;
     }
 
-    public static T[] GetArrayFromString<T>(string str, Func<string, T> parser)
+    public static T[] GetArrayFromString<T>(this string str, Func<string, T> parser)
     {
         str = str.Replace(" ", string.Empty);
         string[] strArray = str.Split(new char[1] { ',' });
