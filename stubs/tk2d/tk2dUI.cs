@@ -49,7 +49,7 @@ public class tk2dUIToggleButton : MonoBehaviour
     /// <summary>The item whose click flips the toggle (this object's item when none is given).</summary>
     public tk2dUIItem uiItem;
     [SerializeField] bool isOn;
-    /// <summary>The object that is sent SendMessageOnToggleMethodName (with this toggle) on each change.</summary>
+    /// <summary>The object that is sent SendMessageOnToggleMethodName (with this toggle) when a click flips it.</summary>
     public GameObject sendMessageTarget;
     public string SendMessageOnToggleMethodName = "";
     [NonSerialized] internal bool isInToggleGroup;
@@ -65,8 +65,6 @@ public class tk2dUIToggleButton : MonoBehaviour
             if (isOn == value) return;
             isOn = value;
             if (OnToggle != null) OnToggle(this);
-            if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnToggleMethodName))
-                sendMessageTarget.SendMessage(SendMessageOnToggleMethodName, this, SendMessageOptions.RequireReceiver);
         }
     }
 
@@ -89,7 +87,11 @@ public class tk2dUIToggleButton : MonoBehaviour
     void ButtonClick()
     {
         // In a group a click turns a toggle on; only the group turns it off.
-        if (!isInToggleGroup || !isOn) IsOn = !isOn;
+        if (isInToggleGroup && isOn) return;
+        IsOn = !isOn;
+        // The message goes with a player's click only: the game sets IsOn from code to show saved state.
+        if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnToggleMethodName))
+            sendMessageTarget.SendMessage(SendMessageOnToggleMethodName, this, SendMessageOptions.RequireReceiver);
     }
 }
 
