@@ -1113,12 +1113,9 @@ public class GarageMenu : Menu
 		TuneSelectedParameter();
 	}
 
-	/// <summary>
-	/// This handler leaves _tuneParamterRefrence as it was, so TuneSelectedParameter reads whatever
-	/// level the last tune button stored, or throws if none was pressed yet.
-	/// </summary>
 	private void OnTuneNitroDurationPressed()
 	{
+		_tuneParamterRefrence = _selectedCarState.NitroDurationLevel;
 		_tunePriceList = _selectedCarProduct.NitroDurationPrices;
 		_tuneIconSpriteId = TuneNitroDurationIcon.spriteId;
 		TuneSelectedParameter();

@@ -143,6 +143,8 @@ public class ModeSelectionMenu : Menu
 
     private void OnLevelSelectionMenu()
     {
+        if (!_levelSelectionMenuInitialized) InitLevelSelectionMenu();
+        OnLevelPageChanged();
         OpenMenu(SubMenu.LevelSelection.ToString());
     }
 

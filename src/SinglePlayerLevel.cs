@@ -8,7 +8,7 @@ public class SinglePlayerLevel
     public float ConditionValue = 10;
     public int LevelCompletionXp = 1;
     public DesignChunkSettings ChunkDesign;
-    public List<AchievementDefinition> Missions;
+    public List<AchievementDefinition> Missions = new List<AchievementDefinition>();
 	/// <summary>
 	/// Only the end condition, its value and the XP are read from the row. ChunkDesign and Missions
 	/// keep their defaults, and an unknown condition name makes .Value throw.
