@@ -62,8 +62,7 @@ public static class Program
                 Click(arg);
                 break;
             case "texts":
-                foreach (var mesh in UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>())
-                    Console.WriteLine(mesh.name + ": " + mesh.text);
+                foreach (var text in Texts()) Console.WriteLine(text);
                 break;
             case "quit":
                 EngineLoop.Quit();
@@ -74,8 +73,14 @@ public static class Program
         }
     }
 
+    /// <summary>Every active text on screen, as "object: text".</summary>
+    public static string[] Texts()
+    {
+        return UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Select(mesh => mesh.name + ": " + mesh.text).ToArray();
+    }
+
     /// <summary>A drag across the screen centre in the direction given, stepped until the input is used.</summary>
-    static void Swipe(string direction)
+    public static void Swipe(string direction)
     {
         Vector2 d;
         switch (direction)
@@ -91,16 +96,17 @@ public static class Program
         EngineLoop.StepUntil(() => !Input.Busy, 10);
     }
 
-    /// <summary>Clicks the active button of that name and steps one frame.</summary>
-    static void Click(string name)
+    /// <summary>Clicks the active button of that name and steps one frame; false when there is none.</summary>
+    public static bool Click(string name)
     {
         var item = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().FirstOrDefault(i => i.name == name && i.isActiveAndEnabled);
         if (item == null)
         {
             Console.WriteLine("[Host] no active button named " + name);
-            return;
+            return false;
         }
         item.SimulateClick();
         EngineLoop.Step(1);
+        return true;
     }
 }

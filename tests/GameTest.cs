@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Quaralin.GameServices;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts a fresh engine with its own saves folder, the game's scenes registered and the host map
+/// on the server stand-in, as the example host does; Boot() loads the boot scene and steps to the main menu.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    static StandInServer _server;
+
+    protected static StandInServer Server
+    {
+        get
+        {
+            if (_server == null)
+            {
+                _server = new StandInServer();
+                _server.Start(Path.Combine(EngineLoop.ResourcesPath, "Server"));
+            }
+            return _server;
+        }
+    }
+
+    protected GameTest()
+    {
+        EngineLoop.Reset();
+        EngineLoop.EchoLog = false;
+        EngineLoop.Log.Clear();
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Game.SaveUtility.Reset();
+        ServiceBackend.Reset();
+        EngineLoop.HostMap["*"] = Server.BaseUrl;
+        GameScenes.Register();
+    }
+
+    public virtual void Dispose()
+    {
+        EngineLoop.Reset();
+        try { Directory.Delete(EngineLoop.DataPath, true); } catch (IOException) { }
+    }
+
+    /// <summary>Loads the boot scene and steps until the main menu is up.</summary>
+    protected void Boot()
+    {
+        EngineLoop.LoadScene(GameScenes.Boot);
+        Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainMenu, 600), "the main menu did not load");
+        EngineLoop.Step(30);
+    }
+
+    /// <summary>A second session on the same saves, as the game started again.</summary>
+    protected void Restart()
+    {
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        Game.SaveUtility.LoadFromDisk();
+        GameScenes.Register();
+    }
+
+    protected static void Click(string name, int frames = 10)
+    {
+        Assert.True(Program.Click(name), "no active button " + name);
+        EngineLoop.Step(frames);
+    }
+
+    protected static string Text(string objectName)
+    {
+        var mesh = UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().FirstOrDefault(m => m.name == objectName);
+        Assert.True(mesh != null, "no active text " + objectName);
+        return mesh.text;
+    }
+
+    protected static string[] Errors()
+    {
+        return EngineLoop.Log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")).ToArray();
+    }
+}
