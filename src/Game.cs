@@ -213,9 +213,10 @@ public class Game : SingletonMono<Game>
     private void OnGameStopped()
     {
 
-        if (DesignSettings.GameMode == GameMode.SPLevel)
+        if (DesignSettings.GameMode != GameMode.Competetive)
         {
-            // Run XP is granted only in single-player levels; other modes save stats without it.
+            // The run's XP, which the single-mode end screen counts up, is granted in endless
+            // runs and levels; an online race rewards net score and coins instead.
             GiveXP(TotalXP);
         }
 
@@ -552,6 +553,7 @@ public class Game : SingletonMono<Game>
 
         if (PoliceLevel >= Settings.PoliceLevelScores.Length)
         {
+            StopCoroutine("UpdateLevelProgressBarCo");
             ReferenceManagerInGame.Instance.PoliceLevelProgressBar.ProgressNormalized = 1;
         }
         else

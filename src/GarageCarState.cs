@@ -70,7 +70,7 @@ public class GarageCarState
     }
 
     /// <summary>
-    /// Sums the base car rate and the rate of each chosen part, e.g. 100 + 20 + 10 + 5 + 15 = 150.
+    /// Sums the base car rate and the rate of each chosen part, e.g. 10 + 2 + 2 + 1 + 3 = 18.
     /// Every index must be valid in its price list or the lookup throws.
     /// </summary>
     public int CalculateCarRate(int bodyIndex, int wheelIndex, int spoilerIndex, int materialIndex) {

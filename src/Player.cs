@@ -910,7 +910,8 @@ public class Player : SingletonMono<Player>
 
     private void OnPoliceHit()
     {
-        if (Smashing)
+        // A jump in the ram's reaction time makes the police car fall short of the car.
+        if (Smashing || HitReactedWithSwipeUp)
             return;
 
         Game.StatsData.PlayerHit++;

@@ -31,11 +31,21 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         EngineLoop.Reset();
+        UnityEngine.Random.InitState(7);
         EngineLoop.EchoLog = false;
         EngineLoop.Log.Clear();
         EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Game.SaveUtility.Reset();
+        Game.SaveUtility.WriteToDiskImmediatly = true;
         ServiceBackend.Reset();
+        // Statics of the game and its plug-ins that outlive a session in this process: the buses and
+        // the analytics managers of earlier tests listening on them, the settings counted as loaded,
+        // a paid answer of the billing stand-in, the ad plug-in turned off by a purchase.
+        typeof(Messaging).GetField("MessagingReset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        Messaging.Reset();
+        GlobalSettings.Loaded = false;
+        Bazaar_IABAndroid.AnswerPaid = false;
+        AdadPlugin.DisableAd = false;
         EngineLoop.HostMap["*"] = Server.BaseUrl;
         GameScenes.Register();
     }
@@ -43,7 +53,15 @@ public abstract class GameTest : IDisposable
     public virtual void Dispose()
     {
         EngineLoop.Reset();
-        try { Directory.Delete(EngineLoop.DataPath, true); } catch (IOException) { }
+        Bazaar_IABAndroid.AnswerPaid = false;
+        try
+        {
+            Directory.Delete(EngineLoop.DataPath, true);
+            // The log caches are named with a backslash, so on this system they sit beside the folder.
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(EngineLoop.DataPath)).Where(f => f.StartsWith(EngineLoop.DataPath + "\\")))
+                File.Delete(file);
+        }
+        catch (IOException) { }
     }
 
     /// <summary>Loads the boot scene and steps until the main menu is up.</summary>

@@ -35,7 +35,7 @@ public static partial class DesignData
                 PlayerLevel = new[] { 0, 0, 3 }[index],
                 CashPrice = new[] { 0, 2000, 6000 }[index],
                 GoldPrice = new[] { 0, 40, 120 }[index],
-                CarRateValue = 100 + 40 * index
+                CarRateValue = 10 + 4 * index
             },
             PhaseASpeedRange = new Vector2Range { Min = new Vector2(70f + 5 * index, 100f + 5 * index), Max = new Vector2(80f + 5 * index, 110f + 5 * index) },
             PhaseBSpeedRange = new Vector2Range { Min = new Vector2(100f + 5 * index, 130f + 5 * index), Max = new Vector2(110f + 5 * index, 140f + 5 * index) },
@@ -61,7 +61,7 @@ public static partial class DesignData
             BodyPrices = new[]
             {
                 new VirtualPrice { CarRateValue = 0 },
-                new VirtualPrice { CashPrice = 500, GoldPrice = 10, CarRateValue = 20 }
+                new VirtualPrice { CashPrice = 500, GoldPrice = 10, CarRateValue = 2 }
             },
             BodyModels = new[] { Part(name, "Body0", true), Part(name, "Body1", true) },
 
@@ -111,7 +111,7 @@ public static partial class DesignData
                 CashPrice = cash[i],
                 GoldPrice = gems[i],
                 UseCount = useCounts[i],
-                CarRateValue = 5 * i,
+                CarRateValue = i,
                 PlayerLevel = levels[i],
                 FixFreeDuration = i == 0 ? 0 : 2,
                 FixWithCashDuration = i == 0 ? 0 : 1,

@@ -146,7 +146,7 @@ public static partial class DesignData
 
         // The CSV settings (Resources/Server/DesignSettings) replace these once loaded.
         s.OvertakeScores = new[] { 1f, 2f, 3f, 4f };
-        s.PoliceLevelScores = new[] { 0, 10, 15, 20, 25 };
+        s.PoliceLevelScores = new[] { 0, 200, 300, 400, 500 };
         s.TakeoverScoreMultiplierOnPolice = 2;
         s.NetMaxWaitForMatchMake = 10;
         s.NetSuperItemBasket = new List<SuperItem> { SuperItem.Nitro, SuperItem.DistanceBooster, SuperItem.Invincibility, SuperItem.Health, SuperItem.PoliceTransform, SuperItem.Roller };

@@ -39,6 +39,8 @@ public static partial class RaceScene
         refs.PoliceItemBar = Bar("PoliceItemBar", hud);
         refs.RollerItemBar = Bar("RollerItemBar", hud);
         refs.PauseButton = SceneKit.Button("PauseButton", hud, gameGo, "OnPauseMenu").gameObject;
+        // The device's back key (Escape) presses it too.
+        refs.PauseButton.AddComponent<tk2dButtonKeyboardHandler>().Key = KeyCode.Escape;
         refs.CollisionHud = SceneKit.Sprite("CollisionHud", hud, "CollisionHud").gameObject;
         refs.OvertakeSprite = SceneKit.Node("OvertakeSprite", hud);
         refs.OvertakeSpriteIcon = SceneKit.Sprite("OvertakeIcon", refs.OvertakeSprite.transform);

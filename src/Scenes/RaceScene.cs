@@ -33,8 +33,9 @@ public static partial class RaceScene
         environment.EnvChunksE = DesignData.EnvironmentChunks();
         environment.NetFinishLine = SceneKit.Node("NetFinishLine", environment.transform, false).transform;
 
-        // Time slows from full speed to a tenth through a tutorial stop's zone.
-        SceneKit.Node<TutorialManager>("TutorialManager").SlowMotionCurve = Curve(0f, 1f, 1f, 0.1f);
+        // Time slows from full speed to a stop through a tutorial stop's zone, which ends before the
+        // obstacle: the car waits there for the swipe.
+        SceneKit.Node<TutorialManager>("TutorialManager").SlowMotionCurve = Curve(0f, 1f, 1f, 0f);
 
         var player = BuildPlayer();
         var camera = BuildCamera();
@@ -137,6 +138,9 @@ public static partial class RaceScene
         heli.BlockPrefab = DesignData.Asset(DesignData.HeliBlockPath);
         heli.PlatformDropDistance = 60f;
         heli.BlockZPos = 40f;
+        // The car's crash rays meet the platform some units before its centre, and the jump only
+        // counts once the helicopter has locked onto the platform's track.
+        heli.ChangeToPlatformTrackDistance = 20f;
         police.HelicopterBossFight = heli;
     }
 }
