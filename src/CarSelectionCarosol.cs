@@ -60,7 +60,7 @@ public class CarSelectionCarosol : MonoBehaviour
         // draw in front.
         ButtonRoot.position = new Vector3(Boundary.bounds.center.x, Boundary.bounds.center.y, ButtonRoot.parent.position.z - 2);
         _targetPos = ButtonRoot.position;
-        Init();
+        SelectTheButton(Game.StatsData.CarIndex);
     }
 
     private bool _buttonsGenerated;

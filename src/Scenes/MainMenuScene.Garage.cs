@@ -92,15 +92,17 @@ public static partial class MainMenuScene
         return root;
     }
 
-    /// <summary>The car's page: the carousel, select and customize for an owned car, the buy panel for
-    /// one not owned, and the previous/next car buttons.</summary>
+    /// <summary>The car's page: the carousel, the owned car's group (customize, and select or its selected
+    /// mark: only an owned car can be selected), the buy panel for one not owned, and the previous/next car
+    /// buttons.</summary>
     static PreviewMenu BuildPreview(GarageMenu garage)
     {
         var preview = MenuScreen("Preview", garage.transform).AddComponent<PreviewMenu>();
         preview.CarSpecSprite = SceneKit.Sprite("CarSpecSprite", preview.transform);
-        preview.CusomizeButton = Btn("CustomizeButton", preview.transform, garage, "OnCustomizePressed").gameObject;
-        preview.SelectOn = Btn("SelectCarButton", preview.transform, preview, "OnSelectPress").gameObject;
-        preview.SelectOff = SceneKit.Sprite("CarSelectedMark", preview.transform, "Selected_Mark").gameObject;
+        preview.CusomizeButton = SceneKit.Node("OwnedCarGroup", preview.transform);
+        Btn("CustomizeButton", preview.CusomizeButton.transform, garage, "OnCustomizePressed");
+        preview.SelectOn = Btn("SelectCarButton", preview.CusomizeButton.transform, preview, "OnSelectPress").gameObject;
+        preview.SelectOff = SceneKit.Sprite("CarSelectedMark", preview.CusomizeButton.transform, "Selected_Mark").gameObject;
         preview.BuyMenu = BuyMenu("PreviewBuyMenu", preview.transform, "Preview");
         Btn("PreviousCarButton", preview.transform, garage, "OnLeftCarPressed");
         Btn("NextCarButton", preview.transform, garage, "OnRightCarPressed");
