@@ -102,7 +102,8 @@ public class AnalyticManager : SingletonMono<AnalyticManager>
 		
         Messaging.Analytic.Register(EventAnalytic.GCMRegistered, OnGCMRegistered);
 		
-        // Added on every registration, so each messaging reset adds one more transaction handler.
+        // Removed before it is added, so a messaging reset keeps one transaction handler.
+        SingletonMono<IABManager>.Instance.TransactionEvent -= OnTransactionEvent;
         SingletonMono<IABManager>.Instance.TransactionEvent += OnTransactionEvent;
     }
 	#endregion

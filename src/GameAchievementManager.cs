@@ -88,8 +88,8 @@ public class GameAchievementManager : SingletonMono<GameAchievementManager>
 
             var achievements = CurrentMissions.Cast<AchievementDefinition>();
 
-            // Subscribes on every setup call, so each rebuild adds another handler to the same
-            // event.
+            // Removed before it is added, so a rebuild keeps one handler on the event.
+            Singleton<AchievementManager>.Instance.AchievementCompleted -= OnEndlessMissionCompleted;
             Singleton<AchievementManager>.Instance.AchievementCompleted += OnEndlessMissionCompleted;
 
 

@@ -16,8 +16,8 @@ public class AdInfo
 
 public class GlobalSettings : SingletonMono<GlobalSettings>
 {
-    const string CachePath = "/sdcard/CacheRGN/";
-    const string SpecialCachePath = CachePath + "Special";
+    static string CachePath { get { return Application.persistentDataPath + "/CacheRGN/"; } }
+    static string SpecialCachePath { get { return CachePath + "Special"; } }
 
     static string SettingFileUrl { get { return "http://203.0.113.10:9801/TGMW.Settings2.txt"; } }
     static string SettingFileUrlBackup { get { return "http://www.settings-backup.example/CheckFiles/TGMW.Settings2.txt"; } }
@@ -142,7 +142,7 @@ public class GlobalSettings : SingletonMono<GlobalSettings>
             yield return StartCoroutine(LoadCachedSpecialAd(SpecialAdInfo.Code));
             if (SpecialAdImage == null)
             {
-                StartCoroutine(DownloadAndCashSpecialAd(SpecialAdInfo.Link, SpecialAdInfo.Code));
+                StartCoroutine(DownloadAndCashSpecialAd(SpecialAdInfo.Url, SpecialAdInfo.Code));
             }
         }
         OnSettingsLoaded();
@@ -151,7 +151,6 @@ public class GlobalSettings : SingletonMono<GlobalSettings>
     private void OnSettingsLoaded()
     {
         Loaded = true;
-        Game.StatsData.SpecialAdSeenCode = SpecialAdInfo != null ? SpecialAdInfo.Code : 0;
         PhotonNetwork.PhotonServerSettings.ServerAddress = string.IsNullOrEmpty(ServerAdress) ? DefaultServerAdress : ServerAdress;
     }
 
