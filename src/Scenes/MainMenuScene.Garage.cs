@@ -175,7 +175,7 @@ public static partial class MainMenuScene
         carMusic.Source.playOnAwake = false;
         Btn("CarMusicPlayButton", carMusic.transform, carMusic, "OnPlayPress");
         carMusic.AddRemoveGroup = SceneKit.Node("AddRemoveGroup", carMusic.transform, false);
-        carMusic.BlockToggle = Toggle("CarMusicBlockToggle", carMusic.AddRemoveGroup.transform, carMusic.gameObject, "OnToggleBlockPressed", false);
+        carMusic.BlockToggle = SceneKit.Toggle("CarMusicBlockToggle", carMusic.AddRemoveGroup.transform, carMusic.gameObject, "OnToggleBlockPressed", false);
         carMusic.BuyItem = BuyMenu("CarMusicBuyMenu", carMusic.transform, "CarMusic");
         return carMusic;
     }

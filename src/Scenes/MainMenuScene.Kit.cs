@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The main menu's building parts: screens, buttons, toggles, bars, the energy gauge, scroll lists and the
+/// The main menu's building parts: screens, buttons, the energy gauge, scroll lists and the
 /// prefabs the menu instantiates (car carousel buttons, scroll list rows).
 /// </summary>
 public static partial class MainMenuScene
@@ -21,27 +21,6 @@ public static partial class MainMenuScene
     static tk2dUIItem Btn(string name, Transform parent, Component target, string method, bool active = true)
     {
         return SceneKit.Button(name, parent, target.gameObject, method, active);
-    }
-
-    /// <summary>An on/off toggle with its own item, starting in the given state; each change sends the
-    /// method (with the toggle) to the target.</summary>
-    static tk2dUIToggleButton Toggle(string name, Transform parent, GameObject target, string method, bool isOn)
-    {
-        var item = SceneKit.Node<tk2dUIItem>(name, parent);
-        var toggle = item.gameObject.AddComponent<tk2dUIToggleButton>();
-        toggle.uiItem = item;
-        toggle.IsOn = isOn;
-        toggle.sendMessageTarget = target;
-        toggle.SendMessageOnToggleMethodName = method ?? "";
-        return toggle;
-    }
-
-    /// <summary>A bar scaled along x: the bar sprite is a child.</summary>
-    static ProgressBar Bar(string name, Transform parent)
-    {
-        var bar = SceneKit.Node<ProgressBar>(name, parent);
-        bar.Bar = SceneKit.Sprite("Bar", bar.transform, "Progress_Bar").transform;
-        return bar;
     }
 
     /// <summary>A renderer with a material of its own, as the shader-driven bars need.</summary>
@@ -169,7 +148,7 @@ public static partial class MainMenuScene
             row.PurchaseButton = PurchaseButton("MusicBuyButton", row.PurchaseButtonUI.transform, InAppProduct.None, PurchaseType.Gold, null, null);
             row.PriceText = row.PurchaseButton.transform.Find("PriceText").GetComponent<tk2dTextMesh>();
             row.BoughtUI = SceneKit.Node("BoughtGroup", row.transform);
-            row.BlockToggle = Toggle("MusicBlockToggle", row.BoughtUI.transform, row.gameObject, "OnToggleBlockPress", false);
+            row.BlockToggle = SceneKit.Toggle("MusicBlockToggle", row.BoughtUI.transform, row.gameObject, "OnToggleBlockPress", false);
             return row;
         });
     }

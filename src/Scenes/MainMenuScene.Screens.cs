@@ -173,10 +173,10 @@ public static partial class MainMenuScene
         var setting = SceneKit.Node<SettingMenu>("SettingMenu", root.transform);
         menu.SettingMenu = setting;
         var go = setting.gameObject;
-        setting.FxToggle = Toggle("FxToggle", setting.transform, go, "OnTogglePress", true);
-        setting.MusicToggle = Toggle("MusicToggle", setting.transform, go, "OnTogglePress", true);
-        setting.ShowTutorialToggle = Toggle("TutorialToggle", setting.transform, go, "OnTogglePress", false);
-        setting.SwipeControlToggle = Toggle("SwipeControlToggle", setting.transform, go, "OnTogglePress", true);
+        setting.FxToggle = SceneKit.Toggle("FxToggle", setting.transform, go, "OnTogglePress", true);
+        setting.MusicToggle = SceneKit.Toggle("MusicToggle", setting.transform, go, "OnTogglePress", true);
+        setting.ShowTutorialToggle = SceneKit.Toggle("TutorialToggle", setting.transform, go, "OnTogglePress", false);
+        setting.SwipeControlToggle = SceneKit.Toggle("SwipeControlToggle", setting.transform, go, "OnTogglePress", true);
         Btn("RestorePurchasesButton", setting.transform, setting, "OnRestorePurchases");
         Btn("SettingBackButton", root.transform, menu, "OnBackButtonPressed");
         return root;

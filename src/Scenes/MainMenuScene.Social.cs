@@ -117,9 +117,9 @@ public static partial class MainMenuScene
         var tabs = SceneKit.Node<tk2dUIToggleButtonGroup>("PeriodTabs", board.transform);
         tabs.ToggleBtns = new[]
         {
-            Toggle("WeeklyTab", tabs.transform, null, null, true),
-            Toggle("MonthlyTab", tabs.transform, null, null, false),
-            Toggle("OverallTab", tabs.transform, null, null, false)
+            SceneKit.Toggle("WeeklyTab", tabs.transform, null, null, true),
+            SceneKit.Toggle("MonthlyTab", tabs.transform, null, null, false),
+            SceneKit.Toggle("OverallTab", tabs.transform, null, null, false)
         };
         tabs.sendMessageTarget = board.gameObject;
         tabs.SendMessageOnChangeMethodName = "OnToggle";

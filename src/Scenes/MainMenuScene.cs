@@ -78,7 +78,7 @@ public static partial class MainMenuScene
 
         var levelHud = SceneKit.Node<PlayerLevelHud>("LevelHud", hud.transform);
         levelHud.LevelText = menu.LeveInfoText = SceneKit.Text("LevelText", levelHud.transform, "0");
-        levelHud.LevelProgressBar = menu.LevelProgreeBar = Bar("LevelProgressBar", levelHud.transform);
+        levelHud.LevelProgressBar = menu.LevelProgreeBar = SceneKit.Bar("LevelProgressBar", levelHud.transform);
 
         menu.EnergyGUI = EnergyGui("EnergyGUI", hud.transform);
         menu.EnergyInfoSprite = SceneKit.Sprite("EnergyIcon", hud.transform, "Energy_Icon");
@@ -161,7 +161,7 @@ public static partial class MainMenuScene
         Btn("MusicPreviousButton", controls.transform, visualizer, "Previous");
         Btn("MusicStoreShortcutButton", controls.transform, visualizer, "ShowMusicStore");
         Btn("MusicControlCloseButton", controls.transform, visualizer, "ToggleMenu");
-        visualizer.RepeatAllToggleButton = Toggle("MusicRepeatAllToggle", controls.transform, visualizer.gameObject, "ToggleRepeatOnce", true);
+        visualizer.RepeatAllToggleButton = SceneKit.Toggle("MusicRepeatAllToggle", controls.transform, visualizer.gameObject, "ToggleRepeatOnce", true);
     }
 
     /// <summary>The main screen: the way to every other screen.</summary>
@@ -233,7 +233,7 @@ public static partial class MainMenuScene
         var first = SceneKit.Node<FirstScreen>("FirstScreen", ui, false);
         menu.FirstScreen = first.gameObject;
         SceneKit.Sprite("Background", first.transform);
-        first.SwipeControlToggle = Toggle("FirstScreenSwipeToggle", first.transform, first.gameObject, "OnTogglePress", true);
+        first.SwipeControlToggle = SceneKit.Toggle("FirstScreenSwipeToggle", first.transform, first.gameObject, "OnTogglePress", true);
         first.WantSignInScreen = SceneKit.Node("WantSignInScreen", first.transform);
         Btn("NewUserButton", first.WantSignInScreen.transform, first, "OnNewUserPress");
         Btn("OldUserButton", first.WantSignInScreen.transform, first, "OnOldUser");

@@ -26,18 +26,18 @@ public static partial class RaceScene
         refs.CashMeterText = SceneKit.Text("CashMeterText", hud, "0");
         refs.CarRateText = SceneKit.Text("CarRateText", hud);
         refs.PoliceLevelTextMesh = SceneKit.Text("PoliceLevelText", hud, "1");
-        refs.PoliceLevelProgressBar = Bar("PoliceLevelBar", hud);
+        refs.PoliceLevelProgressBar = SceneKit.Bar("PoliceLevelBar", hud);
         refs.NitroCountText = SceneKit.Text("NitroCountText", hud);
         refs.NitroButton = SceneKit.Button("NitroButton", hud, player.gameObject, "OnNitroPressed").gameObject;
         refs.NitroTapPos = SceneKit.Node("NitroTapPos", hud).transform;
         refs.NitroTapPos.localPosition = new Vector3(4f, -3f, 0f);
         refs.NitroSwipePos = SceneKit.Node("NitroSwipePos", hud).transform;
         refs.NitroSwipePos.localPosition = new Vector3(0f, -3f, 0f);
-        refs.NitroProgressBar = Bar("NitroBar", hud);
-        refs.InvincibilityBar = Bar("InvincibilityBar", hud);
-        refs.DistanceItemBar = Bar("DistanceItemBar", hud);
-        refs.PoliceItemBar = Bar("PoliceItemBar", hud);
-        refs.RollerItemBar = Bar("RollerItemBar", hud);
+        refs.NitroProgressBar = SceneKit.Bar("NitroBar", hud);
+        refs.InvincibilityBar = SceneKit.Bar("InvincibilityBar", hud);
+        refs.DistanceItemBar = SceneKit.Bar("DistanceItemBar", hud);
+        refs.PoliceItemBar = SceneKit.Bar("PoliceItemBar", hud);
+        refs.RollerItemBar = SceneKit.Bar("RollerItemBar", hud);
         refs.PauseButton = SceneKit.Button("PauseButton", hud, gameGo, "OnPauseMenu").gameObject;
         // The device's back key (Escape) presses it too.
         refs.PauseButton.AddComponent<tk2dButtonKeyboardHandler>().Key = KeyCode.Escape;
@@ -62,7 +62,7 @@ public static partial class RaceScene
         var continueButton = SceneKit.Button("ContinueButton", root, gameGo, "OnContinuePressed", false);
         refs.ContinueButton = continueButton.gameObject;
         refs.ContinuePriceText = SceneKit.Text("ContinuePriceText", continueButton.transform);
-        refs.ContinueProgressBar = Bar("ContinueProgressBar", continueButton.transform);
+        refs.ContinueProgressBar = SceneKit.Bar("ContinueProgressBar", continueButton.transform);
         refs.ContinueScoreInfos = new ScoreInfoGroup[3];
         for (var i = 0; i < refs.ContinueScoreInfos.Length; i++)
         {
@@ -84,10 +84,10 @@ public static partial class RaceScene
         SceneKit.Button("PauseUpgradeButton", pause, gameGo, "OnUpgrade");
         var setting = SceneKit.Node<SettingMenu>("PauseSettings", pause);
         var stats = Game.StatsData;
-        setting.FxToggle = Toggle("FxToggle", setting, !stats.FxMute);
-        setting.MusicToggle = Toggle("MusicToggle", setting, !stats.MusicMute);
-        setting.ShowTutorialToggle = Toggle("TutorialToggle", setting, DesignData.Settings.ShowTutorial);
-        setting.SwipeControlToggle = Toggle("SwipeControlToggle", setting, !stats.TapControl);
+        setting.FxToggle = SceneKit.Toggle("FxToggle", setting.transform, setting.gameObject, "OnTogglePress", !stats.FxMute);
+        setting.MusicToggle = SceneKit.Toggle("MusicToggle", setting.transform, setting.gameObject, "OnTogglePress", !stats.MusicMute);
+        setting.ShowTutorialToggle = SceneKit.Toggle("TutorialToggle", setting.transform, setting.gameObject, "OnTogglePress", DesignData.Settings.ShowTutorial);
+        setting.SwipeControlToggle = SceneKit.Toggle("SwipeControlToggle", setting.transform, setting.gameObject, "OnTogglePress", !stats.TapControl);
         refs.PauseSetting = setting;
         refs.PauseMenuMissionScreen = Missions("PauseMissions", pause);
 
@@ -119,31 +119,11 @@ public static partial class RaceScene
         game.NetGameMapUI = map;
     }
 
-    /// <summary>A bar scaled along x by its progress.</summary>
-    static ProgressBar Bar(string name, Transform parent)
-    {
-        var bar = SceneKit.Node<ProgressBar>(name, parent);
-        bar.Bar = SceneKit.Sprite("Fill", bar.transform, "BarFill").transform;
-        return bar;
-    }
-
     static GameObject Prompt(string name, Transform parent)
     {
         var prompt = SceneKit.Sprite(name, parent, "Tutorial" + name).gameObject;
         prompt.SetActive(false);
         return prompt;
-    }
-
-    /// <summary>A settings toggle showing the saved state it stands for; a change reaches the menu.</summary>
-    static tk2dUIToggleButton Toggle(string name, SettingMenu menu, bool on)
-    {
-        var item = SceneKit.Node<tk2dUIItem>(name, menu.transform);
-        var toggle = item.gameObject.AddComponent<tk2dUIToggleButton>();
-        toggle.uiItem = item;
-        toggle.IsOn = on;
-        toggle.sendMessageTarget = menu.gameObject;
-        toggle.SendMessageOnToggleMethodName = "OnTogglePress";
-        return toggle;
     }
 
     /// <summary>A mission list of three slots.</summary>
@@ -233,7 +213,7 @@ public static partial class RaceScene
         end.CashTotalText = SceneKit.Text("CashTotalText", menu);
         var level = SceneKit.Node<PlayerLevelHud>("PlayerLevelHud", menu);
         level.LevelText = SceneKit.Text("LevelText", level.transform);
-        level.LevelProgressBar = Bar("LevelProgressBar", level.transform);
+        level.LevelProgressBar = SceneKit.Bar("LevelProgressBar", level.transform);
         level.Manual = true;
         end.PlayerLevelHud = level;
         end.CoinHud = SceneKit.Node<CoinHud>("CoinHud", menu);

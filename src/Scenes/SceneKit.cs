@@ -35,6 +35,27 @@ public static class SceneKit
         return sprite;
     }
 
+    /// <summary>An on/off toggle with its own item, starting in the given state; a click that flips it sends the
+    /// method (with the toggle) to the target.</summary>
+    public static tk2dUIToggleButton Toggle(string name, Transform parent, GameObject target, string method, bool isOn)
+    {
+        var item = Node<tk2dUIItem>(name, parent);
+        var toggle = item.gameObject.AddComponent<tk2dUIToggleButton>();
+        toggle.uiItem = item;
+        toggle.IsOn = isOn;
+        toggle.sendMessageTarget = target;
+        toggle.SendMessageOnToggleMethodName = method ?? "";
+        return toggle;
+    }
+
+    /// <summary>A bar scaled along x by its progress: the bar sprite is a child.</summary>
+    public static ProgressBar Bar(string name, Transform parent)
+    {
+        var bar = Node<ProgressBar>(name, parent);
+        bar.Bar = Sprite("Bar", bar.transform, "Progress_Bar").transform;
+        return bar;
+    }
+
     /// <summary>A button: a click sends the method name to the target, as the toolkit's inspector wires it.</summary>
     public static tk2dUIItem Button(string name, Transform parent, GameObject target, string method, bool active = true)
     {
