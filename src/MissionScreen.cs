@@ -18,8 +18,7 @@ public class MissionScreen : MonoBehaviour
     public GameObject[] DoneTicks;
 
     /// <summary>
-    /// Shows the missions with their progress and no ticks; each call counts a mission screen view
-    /// and saves.
+    /// Shows the missions with their progress and no ticks.
     /// </summary>
     public void Show()
     {
@@ -40,10 +39,6 @@ public class MissionScreen : MonoBehaviour
             Utility.SetText(DescriptionTexts[i], GameAchievementManager.GetAchievementDescription(missions[i]));
             Utility.SetText(ProgressTexts[i], GetProgressText(missions[i]));
         }
-
-        Messaging.Stats.Fire(EventStatChange.MissionScreen);
-        Game.StatsData.MissionScreen++;
-        Game.SaveUtility.SaveToDisk(false);
     }
 
     public void ShowAndUpdate()
