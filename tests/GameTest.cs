@@ -81,6 +81,13 @@ public abstract class GameTest : IDisposable
         GameScenes.Register();
     }
 
+    /// <summary>Steps until the race scene is loaded and its run has started.</summary>
+    protected static void WaitForRun()
+    {
+        Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainScene, 900), "the race scene did not load");
+        Assert.True(EngineLoop.StepUntil(() => Player.HasInstance && SingletonMono<Game>.Instance.GameStarted, 600), "the run did not start");
+    }
+
     protected static void Click(string name, int frames = 10)
     {
         Assert.True(Program.Click(name), "no active button " + name);

@@ -118,7 +118,7 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Assert.True(Shown(Root + "OptionMenu"));
 
         Click("OptionQuestButton", 15);
-        Assert.NotEmpty(TextAt(Root + "QuestMenu/MissionScreen/MissionList/Mission3/DescriptionText"));
+        Assert.NotEmpty(TextAt(Root + "QuestMenu/MissionScreen/Mission3/DescriptionText"));
         Assert.Empty(Errors());
     }
 

@@ -28,8 +28,7 @@ public abstract class ServiceJobsTest : GameTest
     protected static void StartRace()
     {
         Click("PlayButton");
-        Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainScene, 600), "the race scene did not load");
-        Assert.True(EngineLoop.StepUntil(() => Player.HasInstance && SingletonMono<Game>.Instance.GameStarted, 600), "the run did not start");
+        WaitForRun();
     }
 
     /// <summary>Fires a mission's stats events as a run does, up to count (its goal when -1).</summary>

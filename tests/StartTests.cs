@@ -11,8 +11,7 @@ public class StartTests : GameTest
         Boot();
         var cashBefore = Game.StatsData.Cash;
         Click("PlayButton");
-        Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainScene
-                                               && SingletonMono<Game>.Instance.GameStarted, 900));
+        WaitForRun();
 
         // The first run's tutorial stops at each prompt until that swipe is made; the car follows it.
         var prompts = ReferenceManagerInGame.Instance.TutorialUIElements;

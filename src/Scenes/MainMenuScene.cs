@@ -207,21 +207,7 @@ public static partial class MainMenuScene
     static GameObject BuildQuestRoot(MainMenu menu, Transform parent)
     {
         var root = MenuScreen("QuestMenu", parent);
-        var missions = SceneKit.Node<MissionScreen>("MissionScreen", root.transform);
-        menu.QuestMenuScreen = missions;
-        missions.UIRoot = SceneKit.Node("MissionList", missions.transform);
-        missions.MissionRoots = new GameObject[3];
-        missions.DescriptionTexts = new tk2dTextMesh[3];
-        missions.ProgressTexts = new tk2dTextMesh[3];
-        missions.DoneTicks = new GameObject[3];
-        for (var i = 0; i < 3; i++)
-        {
-            var slot = SceneKit.Node("Mission" + (i + 1), missions.UIRoot.transform);
-            missions.MissionRoots[i] = slot;
-            missions.DescriptionTexts[i] = SceneKit.Text("DescriptionText", slot.transform);
-            missions.ProgressTexts[i] = SceneKit.Text("ProgressText", slot.transform);
-            missions.DoneTicks[i] = SceneKit.Sprite("DoneTick", slot.transform, "Tick").gameObject;
-        }
+        menu.QuestMenuScreen = SceneKit.Missions("MissionScreen", root.transform);
         Btn("QuestBackButton", root.transform, menu, "OnBackButtonPressed");
         return root;
     }

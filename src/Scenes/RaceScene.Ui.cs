@@ -89,7 +89,7 @@ public static partial class RaceScene
         setting.ShowTutorialToggle = SceneKit.Toggle("TutorialToggle", setting.transform, setting.gameObject, "OnTogglePress", DesignData.Settings.ShowTutorial);
         setting.SwipeControlToggle = SceneKit.Toggle("SwipeControlToggle", setting.transform, setting.gameObject, "OnTogglePress", !stats.TapControl);
         refs.PauseSetting = setting;
-        refs.PauseMenuMissionScreen = Missions("PauseMissions", pause);
+        refs.PauseMenuMissionScreen = SceneKit.Missions("PauseMissions", pause);
 
         // ---------------------------------------------------------------- tutorial
         var tutorial = SceneKit.Node<TutorialUIElements>("TutorialUI", root);
@@ -124,27 +124,6 @@ public static partial class RaceScene
         var prompt = SceneKit.Sprite(name, parent, "Tutorial" + name).gameObject;
         prompt.SetActive(false);
         return prompt;
-    }
-
-    /// <summary>A mission list of three slots.</summary>
-    static MissionScreen Missions(string name, Transform parent)
-    {
-        var screen = SceneKit.Node<MissionScreen>(name, parent);
-        screen.UIRoot = screen.gameObject;
-        const int slots = 3;
-        screen.MissionRoots = new GameObject[slots];
-        screen.DescriptionTexts = new tk2dTextMesh[slots];
-        screen.ProgressTexts = new tk2dTextMesh[slots];
-        screen.DoneTicks = new GameObject[slots];
-        for (var i = 0; i < slots; i++)
-        {
-            var slot = SceneKit.Node("Mission" + i, screen.transform).transform;
-            screen.MissionRoots[i] = slot.gameObject;
-            screen.DescriptionTexts[i] = SceneKit.Text("Description", slot);
-            screen.ProgressTexts[i] = SceneKit.Text("Progress", slot);
-            screen.DoneTicks[i] = SceneKit.Sprite("DoneTick", slot, "MissionDone").gameObject;
-        }
-        return screen;
     }
 
     static void BuildBoosterScreen(Transform root, GameObject gameGo)
@@ -245,7 +224,7 @@ public static partial class RaceScene
         SceneKit.Button("EndMissionsButton", single, endGo, "ShowMissionScreen");
         SceneKit.Button("EndStoreButton", single, endGo, "OpenStoreMenu");
 
-        end.MissionScreen = Missions("EndMissions", menu);
+        end.MissionScreen = SceneKit.Missions("EndMissions", menu);
         end.MissionScreen.gameObject.SetActive(false);
         SceneKit.Button("EndMissionsCloseButton", end.MissionScreen.transform, endGo, "CloseMissionScreen");
 

@@ -56,6 +56,27 @@ public static class SceneKit
         return bar;
     }
 
+    /// <summary>A mission list of three slots (description, progress, done tick); the screen is its UI root.</summary>
+    public static MissionScreen Missions(string name, Transform parent)
+    {
+        var screen = Node<MissionScreen>(name, parent);
+        screen.UIRoot = screen.gameObject;
+        const int slots = 3;
+        screen.MissionRoots = new GameObject[slots];
+        screen.DescriptionTexts = new tk2dTextMesh[slots];
+        screen.ProgressTexts = new tk2dTextMesh[slots];
+        screen.DoneTicks = new GameObject[slots];
+        for (var i = 0; i < slots; i++)
+        {
+            var slot = Node("Mission" + (i + 1), screen.transform).transform;
+            screen.MissionRoots[i] = slot.gameObject;
+            screen.DescriptionTexts[i] = Text("DescriptionText", slot);
+            screen.ProgressTexts[i] = Text("ProgressText", slot);
+            screen.DoneTicks[i] = Sprite("DoneTick", slot, "MissionDone").gameObject;
+        }
+        return screen;
+    }
+
     /// <summary>A button: a click sends the method name to the target, as the toolkit's inspector wires it.</summary>
     public static tk2dUIItem Button(string name, Transform parent, GameObject target, string method, bool active = true)
     {
