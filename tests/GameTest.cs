@@ -77,6 +77,7 @@ public abstract class GameTest : IDisposable
     {
         EngineLoop.Quit();
         EngineLoop.Reset();
+        ServiceBackend.Reset();
         Game.SaveUtility.LoadFromDisk();
         GameScenes.Register();
     }

@@ -600,7 +600,6 @@ public class MenuJobsStoreTests : MenuJobsTest
     [Fact]
     public void Eshantion_CoinGiftFromItsButton_GivenOnce()
     {
-        ServiceBackend.AddEshantion(5, "Coin", 300, null);
         BootReturning();
         // The services check for a gift again once the internet check answers.
         Assert.True(EngineLoop.StepUntil(() => InternetConnectionDetector.Instance.HasInternetConnection, 300));
@@ -608,14 +607,14 @@ public class MenuJobsStoreTests : MenuJobsTest
         Assert.True(EngineLoop.StepUntil(() => Shown(Root + "MainMenu/EshantionCoinButton"), 300));
         Assert.False(Shown(Root + "MainMenu/EshantionGemButton"));
         Click("EshantionCoinButton", 10);
-        Assert.Equal(400, Saved().Cash);
-        Assert.True(Game.StatsData.EshantionsReceivedTable.ContainsKey(5));
+        Assert.Equal(600, Saved().Cash);
+        Assert.True(Game.StatsData.EshantionsReceivedTable.ContainsKey(1));
         Assert.False(Shown(Root + "MainMenu/EshantionCoinButton"));
 
         Click("SettingButton", 15);
         Click("SettingBackButton", 15);
         Assert.False(Shown(Root + "MainMenu/EshantionCoinButton"));
-        Assert.Equal(400, Game.StatsData.Cash);
+        Assert.Equal(600, Game.StatsData.Cash);
         Assert.Empty(Errors());
     }
 
@@ -696,9 +695,10 @@ public class MenuJobsOtherTests : MenuJobsTest
 
         Click("SocialBackButton", 5);
         Click("LeaderboardButton", 30);
-        var row = Object.FindObjectsOfType<LeaderboarTileItem>().Single();
-        Assert.Equal(Game.StatsData.ProfileName, row.NameText.text);
-        Assert.Equal("1", Text("SelfRankText"));
+        // The shipped rivals on car 0's board, then the new player's score of 0.
+        var rows = Object.FindObjectsOfType<LeaderboarTileItem>().OrderBy(r => r.UserInfo.Rank).Select(r => r.NameText.text);
+        Assert.Equal(new[] { "Arash", "Sara", "Kaveh", Game.StatsData.ProfileName }, rows);
+        Assert.Equal("4", Text("SelfRankText"));
 
         Click("SocialBackButton", 5);
         Click("ProfileButton", 5);
@@ -777,6 +777,8 @@ public class MenuJobsOtherTests : MenuJobsTest
     public void FanPack_UnpaidBillReturnsToMain_PaidGivesGemsAndHidesIt()
     {
         Game.StatsData.PlayCount = 8;
+        // The fan pack is offered while no gift package is: the shipped one is taken.
+        Game.StatsData.EshantionsReceivedTable[1] = true;
         BootReturning();
         Click("FanItemButton", 15);
         Click("FanItemBuyButton", 15);

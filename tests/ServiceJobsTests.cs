@@ -380,19 +380,32 @@ public class ServiceJobsBackendTests : ServiceJobsTest
     [Fact]
     public void Boot_RegistersAGuest_SendsTheBestScore_AndFetchesTheBoard()
     {
-        // Another player already on the board of car 0.
-        new UserAccountService().CreateAsync(AppCode, "Rival", "", "", "rival-pw", null);
-        new LeaderboardService().SendScoreAsync(AppCode, "Leaderboard.TGMW.CAR0", 1, "rival-pw", 500, "", "0");
+        // The shipped data holds four players, three of them on the board of car 0.
         Game.StatsData.SetCarBestScore(0, 800);
         Boot();
         var services = ServiceManager.Instance;
-        Assert.True(EngineLoop.StepUntil(() => services.LeaderboardDataReady && services.UserScores != null && services.UserScores[0].Rank == 1, 300), "the board did not come back");
+        Assert.True(EngineLoop.StepUntil(() => services.LeaderboardDataReady && services.UserScores != null && services.UserScores[0].Rank == 3, 300), "the board did not come back");
 
-        Assert.Equal(2, Game.StatsData.AccountNumber);
-        Assert.Equal("Guest_2", Game.StatsData.ProfileName);
+        Assert.Equal(5, Game.StatsData.AccountNumber);
+        Assert.Equal("Guest_5", Game.StatsData.ProfileName);
         Assert.True(Game.StatsData.AnyScoreSubmittedToCurrentLeaderboard());
-        Assert.Equal(new[] { "Guest_2:800", "Rival:500" }, services.WeeklyLeaderboard.Select(u => u.Name + ":" + u.Record));
+        Assert.Equal(new[] { "Arash:2400", "Sara:1500", "Guest_5:800", "Kaveh:600" }, services.WeeklyLeaderboard.Select(u => u.Name + ":" + u.Record));
         Assert.Equal(800, services.UserScores[2].Record);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
+    public void Restart_FindsItsAccountAndItsScoreAgain()
+    {
+        Game.StatsData.SetCarBestScore(0, 800);
+        Boot();
+        Assert.True(EngineLoop.StepUntil(() => Game.StatsData.AnyScoreSubmittedToCurrentLeaderboard(), 300), "no score sent");
+
+        Restart();
+        Boot();
+        var services = ServiceManager.Instance;
+        Assert.True(EngineLoop.StepUntil(() => services.LeaderboardDataReady && services.UserScores != null && services.UserScores[2].Rank == 3, 300), "the board did not come back");
+        Assert.Equal("Guest_5", Game.StatsData.ProfileName);
         Assert.Empty(Errors());
     }
 
@@ -416,7 +429,6 @@ public class ServiceJobsBackendTests : ServiceJobsTest
     [Fact]
     public void Eshantion_OfferedByTheBackend_IsGrantedOnce_AndAWrongPasswordRestoresNoAccount()
     {
-        ServiceBackend.AddEshantion(5, "Coin", 500, "");
         Boot();
         Assert.True(EngineLoop.StepUntil(() => SingletonMono<Eshantion>.Instance.Available && ActiveButtons().Contains("EshantionCoinButton"), 120), "no gift package shown");
         Click("EshantionCoinButton");

@@ -1,5 +1,6 @@
 // Stand-in for the backend's gift-package (Eshantion) service client (Quaralin.GameServices.Eshantion):
-// answers the package a test offered through ServiceBackend.AddEshantion; none is offered otherwise.
+// answers the newest package the backend offers to the app and account (the shipped data offers one of coins to
+// every account).
 using System;
 
 namespace Quaralin.GameServices.Eshantion

@@ -1,9 +1,12 @@
-// Stand-in for the game's backend web services (Quaralin.GameServices): one in-process, in-memory backend
-// that keeps accounts, leaderboard scores, cloud saves and gift (Eshantion) packages, and the base of the
-// service clients, whose XAsync calls answer through their XCompleted events in the next engine frame.
+// Stand-in for the game's backend web services (Quaralin.GameServices): one in-process backend that keeps
+// accounts, leaderboard scores, cloud saves, gift (Eshantion) packages and the latest version in a JSON data
+// file, and the base of the service clients, whose XAsync calls answer through their XCompleted events in the
+// next engine frame.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Quaralin.GameServices
@@ -69,10 +72,25 @@ namespace Quaralin.GameServices
         }
     }
 
-    /// <summary>The backend's state, shared by every service object. Tests: Reset(), AddEshantion(...),
-    /// SetLatestVersion(...).</summary>
+    /// <summary>The backend's state, shared by every service object: the data file, read again by the first
+    /// lookup of a call (Find, FindByName, RandomOther, LatestVersionAnswer) when it is not the file last read or
+    /// written here, and written after each change. With no file yet, the state starts from the server
+    /// content's Backend.json. Tests: Reset(), SetLatestVersion(...).</summary>
     public static class ServiceBackend
     {
+        /// <summary>Setting: the data file (env GAME_BACKEND_PATH, else Backend.json in the saves folder).</summary>
+        public static string DataFile = Environment.GetEnvironmentVariable("GAME_BACKEND_PATH");
+
+        internal sealed class State
+        {
+            public string LatestVersion;
+            public bool ForceUpdate;
+            public List<Account> Accounts = new List<Account>();
+            public Dictionary<string, List<Submission>> Boards = new Dictionary<string, List<Submission>>();
+            public Dictionary<string, SavedFile> Saves = new Dictionary<string, SavedFile>();
+            public List<Gift> Gifts = new List<Gift>();
+        }
+
         internal sealed class Account
         {
             public int Number;
@@ -89,7 +107,6 @@ namespace Quaralin.GameServices
             public long Score;
             public string MetaData;
             public DateTime Time;
-            public long Sequence;
         }
 
         internal sealed class Entry
@@ -109,6 +126,9 @@ namespace Quaralin.GameServices
             public DateTime Time;
         }
 
+        /// <summary>A gift package: EshantionType "Coin" gives Count coins, any other type Count of ProductName.
+        /// AccountNumber 0 offers it to every account, AppCode null to every app; the newest that applies is
+        /// the one answered.</summary>
         internal sealed class Gift
         {
             public int Id;
@@ -120,83 +140,89 @@ namespace Quaralin.GameServices
         }
 
         internal static readonly object Gate = new object();
-        static readonly Dictionary<int, Account> Accounts = new Dictionary<int, Account>();
-        static readonly Dictionary<string, List<Submission>> Boards = new Dictionary<string, List<Submission>>();
-        static readonly Dictionary<string, SavedFile> Saves = new Dictionary<string, SavedFile>();
-        static readonly List<Gift> Gifts = new List<Gift>();
         static readonly System.Random Rng = new System.Random();
-        static int _nextAccountNumber = 1;
-        static long _sequence;
-        static string _latestVersion;
-        static bool _forceUpdate;
+        static State _state;
+        static string _path;
+        static DateTime _fileTime;
 
-        /// <summary>Forgets every account, score, save and gift, and the version set by SetLatestVersion.</summary>
+        static List<Account> Accounts { get { return _state.Accounts; } }
+        static Dictionary<string, List<Submission>> Boards { get { return _state.Boards; } }
+        static Dictionary<string, SavedFile> Saves { get { return _state.Saves; } }
+        static List<Gift> Gifts { get { return _state.Gifts; } }
+
+        static void Open()
+        {
+            var path = DataFile ?? Path.Combine(EngineLoop.DataPath, "Backend.json");
+            var time = File.GetLastWriteTimeUtc(path);
+            if (_state != null && path == _path && time == _fileTime) return;
+            if (File.Exists(path))
+            {
+                _state = JsonConvert.DeserializeObject<State>(File.ReadAllText(path));
+            }
+            else
+            {
+                _state = JsonConvert.DeserializeObject<State>(File.ReadAllText(Path.Combine(EngineLoop.ResourcesPath, "Server", "Backend.json")));
+                // The shipped scores count as sent when the backend starts.
+                foreach (var s in Boards.Values.SelectMany(b => b)) s.Time = DateTime.UtcNow;
+            }
+            _path = path;
+            _fileTime = time;
+        }
+
+        internal static void Write()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)));
+            File.WriteAllText(_path, JsonConvert.SerializeObject(_state, Formatting.Indented));
+            _fileTime = File.GetLastWriteTimeUtc(_path);
+        }
+
+        /// <summary>Forgets the state, as a new process: the next call reads the data file again.</summary>
         public static void Reset()
         {
             lock (Gate)
-            {
-                Accounts.Clear();
-                Boards.Clear();
-                Saves.Clear();
-                Gifts.Clear();
-                _nextAccountNumber = 1;
-                _sequence = 0;
-                _latestVersion = null;
-                _forceUpdate = false;
-            }
+                _state = null;
         }
 
-        /// <summary>Offers a gift package (Eshantion) to the game: eshantionType "Coin" gives coins, any other
-        /// type a product (productName). accountNumber 0 offers it to every account, appCode null to every app.
-        /// The newest package that applies is the one answered.</summary>
-        public static void AddEshantion(int id, string eshantionType, int count, string productName, int accountNumber = 0, string appCode = null)
-        {
-            lock (Gate)
-            {
-                Gifts.Add(new Gift
-                {
-                    Id = id, EshantionType = eshantionType, Count = count, ProductName = productName,
-                    AccountNumber = accountNumber, AppCode = appCode
-                });
-            }
-        }
-
-        /// <summary>The version CheckUpdate answers (null: the running Application.version) and whether that
-        /// update is forced.</summary>
+        /// <summary>The version CheckUpdate answers and whether that update is forced.</summary>
         public static void SetLatestVersion(string version, bool force)
         {
             lock (Gate)
             {
-                _latestVersion = version;
-                _forceUpdate = force;
+                Open();
+                _state.LatestVersion = version;
+                _state.ForceUpdate = force;
+                Write();
             }
         }
 
         internal static string LatestVersionAnswer()
         {
             lock (Gate)
-                return (_latestVersion ?? Application.version) + "-" + (_forceUpdate ? "FORCE" : "OPTIONAL");
+            {
+                Open();
+                return _state.LatestVersion + "-" + (_state.ForceUpdate ? "FORCE" : "OPTIONAL");
+            }
         }
 
         // ------------------------------------------------------------------ accounts
 
         internal static Account Find(int accountNumber, string password)
         {
-            Account a;
-            if (Accounts.TryGetValue(accountNumber, out a) && a.Password == (password ?? string.Empty)) return a;
-            return null;
+            Open();
+            return Accounts.FirstOrDefault(a => a.Number == accountNumber && a.Password == (password ?? string.Empty));
         }
 
         internal static Account FindByName(string userName)
         {
+            Open();
             if (string.IsNullOrEmpty(userName)) return null;
-            return Accounts.Values.FirstOrDefault(a => string.Equals(a.UserName, userName, StringComparison.OrdinalIgnoreCase));
+            return Accounts.FirstOrDefault(a => string.Equals(a.UserName, userName, StringComparison.OrdinalIgnoreCase));
         }
 
         internal static Account FindByEmail(string email)
         {
             if (string.IsNullOrEmpty(email)) return null;
-            return Accounts.Values.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+            return Accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Makes an account; an empty user name makes a guest named "Guest_" + its number.</summary>
@@ -204,7 +230,7 @@ namespace Quaralin.GameServices
         {
             var a = new Account
             {
-                Number = _nextAccountNumber++,
+                Number = Accounts.Count == 0 ? 1 : Accounts.Max(x => x.Number) + 1,
                 AppCode = appCode,
                 UserName = userName,
                 Email = email ?? string.Empty,
@@ -217,13 +243,15 @@ namespace Quaralin.GameServices
                 for (var i = 2; FindByName(a.UserName) != null; i++)
                     a.UserName = "Guest_" + a.Number + "_" + i;
             }
-            Accounts[a.Number] = a;
+            Accounts.Add(a);
+            Write();
             return a;
         }
 
         internal static Account RandomOther(string userName)
         {
-            var others = Accounts.Values.Where(a => !string.Equals(a.UserName, userName, StringComparison.OrdinalIgnoreCase)).ToList();
+            Open();
+            var others = Accounts.Where(a => !string.Equals(a.UserName, userName, StringComparison.OrdinalIgnoreCase)).ToList();
             return others.Count == 0 ? null : others[Rng.Next(others.Count)];
         }
 
@@ -238,8 +266,9 @@ namespace Quaralin.GameServices
             if (!Boards.TryGetValue(key, out board)) Boards[key] = board = new List<Submission>();
             board.Add(new Submission
             {
-                AccountNumber = accountNumber, Score = score, MetaData = metaData, Time = DateTime.UtcNow, Sequence = ++_sequence
+                AccountNumber = accountNumber, Score = score, MetaData = metaData, Time = DateTime.UtcNow
             });
+            Write();
         }
 
         /// <summary>The board of one period, best first: each account's best score since `since` (of equal
@@ -248,15 +277,16 @@ namespace Quaralin.GameServices
         {
             List<Submission> board;
             if (!Boards.TryGetValue(BoardKey(appCode, leaderboardName), out board)) return new List<Entry>();
-            var rows = board.Where(s => s.Time >= since && Accounts.ContainsKey(s.AccountNumber))
+            var accounts = Accounts.ToDictionary(a => a.Number);
+            var rows = board.Where(s => s.Time >= since && accounts.ContainsKey(s.AccountNumber))
                 .GroupBy(s => s.AccountNumber)
                 .Select(g =>
                 {
                     var best = g.Max(s => s.Score);
                     var atBest = g.Where(s => s.Score == best).ToList();
-                    var latest = atBest.OrderBy(s => s.Sequence).Last();
-                    var first = atBest.Min(s => s.Sequence);
-                    return new { Account = Accounts[g.Key], Score = best, latest.MetaData, First = first };
+                    var latest = atBest.Last();
+                    var first = board.IndexOf(atBest[0]);
+                    return new { Account = accounts[g.Key], Score = best, latest.MetaData, First = first };
                 })
                 .OrderByDescending(r => r.Score).ThenBy(r => r.First)
                 .ToList();
@@ -284,6 +314,7 @@ namespace Quaralin.GameServices
                 Salt = salt == null ? null : (byte[])salt.Clone(),
                 Time = DateTime.UtcNow
             };
+            Write();
         }
 
         internal static byte[] Load(string appCode, int accountNumber, string fileName)

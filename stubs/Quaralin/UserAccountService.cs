@@ -99,6 +99,7 @@ namespace Quaralin.GameServices.UserAccount
                     if (!string.IsNullOrEmpty(email)) account.Email = email;
                     if (!string.IsNullOrEmpty(userName)) account.UserName = userName;
                     if (!string.IsNullOrEmpty(newPassword)) account.Password = newPassword;
+                    ServiceBackend.Write();
                 }
             }
             var args = Args<UpdateCompletedEventArgs, UpdateResult>(result, null);
@@ -133,8 +134,7 @@ namespace Quaralin.GameServices.UserAccount
             Complete(null, () => { var h = GetRandomCompleted; if (h != null) h(this, args); });
         }
 
-        /// <summary>Answers the latest version: the running one unless a test set another
-        /// (ServiceBackend.SetLatestVersion).</summary>
+        /// <summary>Answers the latest version and its force flag kept by the backend.</summary>
         public void CheckUpdateAsync(string appCode)
         {
             var args = Args<CheckUpdateCompletedEventArgs, string>(ServiceBackend.LatestVersionAnswer(), null);
