@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Quaralin.GameServices;
-using Quaralin.GameServices.Leaderboard;
 using Quaralin.GameServices.SaveData;
-using Quaralin.GameServices.UserAccount;
 using UnityEngine;
 using Xunit;
 
