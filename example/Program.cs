@@ -1,7 +1,8 @@
 // The host's part: a console program standing in for the device. It starts the server stand-in on the game's
 // server content (Resources/Server beside the assemblies), sends every host the game calls there, loads the boot
 // scene, steps the engine stand-in's loop and reads commands from standard input: frames N, key NAME,
-// swipe left|right|up|down, click NAME, texts, quit. The game's log is printed as it is written.
+// swipe left|right|up|down, tap left|right, click NAME, type TEXT, pause, resume, texts, quit. The game's log
+// is printed as it is written.
 using System;
 using System.IO;
 using System.Linq;
@@ -58,8 +59,18 @@ public static class Program
             case "swipe":
                 Swipe(arg);
                 break;
+            case "tap":
+                Tap(arg);
+                break;
             case "click":
                 Click(arg);
+                break;
+            case "type":
+                Type(arg);
+                break;
+            case "pause":
+            case "resume":
+                EngineLoop.ApplicationPause(command == "pause");
                 break;
             case "texts":
                 foreach (var text in Texts()) Console.WriteLine(text);
@@ -68,7 +79,7 @@ public static class Program
                 EngineLoop.Quit();
                 break;
             default:
-                Console.WriteLine("? commands: frames N, key NAME, swipe left|right|up|down, click NAME, texts, quit");
+                Console.WriteLine("? commands: frames N, key NAME, swipe left|right|up|down, tap left|right, click NAME, type TEXT, pause, resume, texts, quit");
                 break;
         }
     }
@@ -96,16 +107,45 @@ public static class Program
         EngineLoop.StepUntil(() => !Input.Busy, 10);
     }
 
-    /// <summary>Clicks the active button of that name and steps one frame; false when there is none.</summary>
+    /// <summary>A touch without a drag on that half of the screen, stepped until the input is used.</summary>
+    public static void Tap(string side)
+    {
+        if (side != "left" && side != "right") { Console.WriteLine("? tap left|right"); return; }
+        Input.Tap(new Vector2(Screen.width * (side == "left" ? 0.25f : 0.75f), Screen.height / 2f));
+        EngineLoop.StepUntil(() => !Input.Busy, 10);
+    }
+
+    /// <summary>Clicks the active button of that name and steps one frame; with no such button, touches the
+    /// active box of that name (a text field) where the main camera shows it. False when there is neither.</summary>
     public static bool Click(string name)
     {
         var item = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().FirstOrDefault(i => i.name == name && i.isActiveAndEnabled);
-        if (item == null)
+        var box = UnityEngine.Object.FindObjectsOfType<Collider>().FirstOrDefault(c => c.name == name);
+        if (item == null && box == null)
         {
-            Console.WriteLine("[Host] no active button named " + name);
+            Console.WriteLine("[Host] no active button or box named " + name);
             return false;
         }
+        if (item == null)
+        {
+            Input.Tap(Camera.main.WorldToScreenPoint(box.bounds.center));
+            EngineLoop.StepUntil(() => !Input.Busy, 10);
+            return true;
+        }
         item.SimulateClick();
+        EngineLoop.Step(1);
+        return true;
+    }
+
+    /// <summary>The player types this text on the keyboard open now and is done, then one frame; false when
+    /// none is open.</summary>
+    public static bool Type(string text)
+    {
+        if (!TouchScreenKeyboard.Type(text))
+        {
+            Console.WriteLine("[Host] no open keyboard");
+            return false;
+        }
         EngineLoop.Step(1);
         return true;
     }

@@ -43,7 +43,7 @@ public static partial class MainMenuScene
     }
 
     /// <summary>The profile: the front page (name, account number, way to the login page) and the login page
-    /// (user name and password fields, sign-in button, failure message).</summary>
+    /// (user name and password fields, one under the other, sign-in button, failure message).</summary>
     static ProfileMenu BuildProfile(Transform page)
     {
         var profile = SceneKit.Node<ProfileMenu>("ProfileMenu", page);
@@ -55,6 +55,7 @@ public static partial class MainMenuScene
         profile.LoginPage = SceneKit.Node("LoginPage", profile.transform, false);
         profile.UserNameField = TextField("UserNameField", profile.LoginPage.transform);
         profile.PasswordField = TextField("PasswordField", profile.LoginPage.transform);
+        profile.PasswordField.transform.localPosition = Vector3.down;
         profile.SignInFailedMessage = SceneKit.Sprite("SignInFailedMessage", profile.LoginPage.transform, "SignIn_Failed").gameObject;
         Btn("SignInButton", profile.LoginPage.transform, profile, "OnSignInPressed");
         return profile;

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's runtime services as the game calls them: Time, Application (scene loading,
-// persistentDataPath, version, log events), Screen, Input (state the host sets), Debug, Resources (data
-// files under the game's Resources folder and registered asset builders), WWW over real HTTP and file://
-// with a host map, SystemInfo, the attributes and the small enums.
+// persistentDataPath, version, log events), Screen, Input (state the host sets), the device keyboard, Debug,
+// Resources (data files under the game's Resources folder and registered asset builders), WWW over real HTTP
+// and file:// with a host map, SystemInfo, the attributes and the small enums.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -190,16 +190,27 @@ namespace UnityEngine
 
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 
-    /// <summary>The device keyboard: there is none, so it opens already done with the given text.</summary>
+    /// <summary>The device keyboard: it opens with the given text and stays open until the host types
+    /// (Type), then it is done with that text.</summary>
     public class TouchScreenKeyboard
     {
+        static TouchScreenKeyboard _open;
         public string text { get; set; }
-        public bool done { get { return true; } }
+        public bool done { get; private set; }
         public bool active { get; set; }
-        public static bool isSupported { get { return false; } }
+        public static bool isSupported { get { return true; } }
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default)
         {
-            return new TouchScreenKeyboard { text = text ?? "" };
+            return _open = new TouchScreenKeyboard { text = text ?? "", active = true };
+        }
+
+        /// <summary>Host: the player types this text on the open keyboard and presses done; false when none is open.</summary>
+        public static bool Type(string text)
+        {
+            if (_open == null || !_open.active || _open.done) return false;
+            _open.text = text;
+            _open.done = true;
+            return true;
         }
     }
 
