@@ -723,16 +723,15 @@ public class MenuJobsOtherTests : MenuJobsTest
         Click("SocialButton", 15);
         Click("ProfileButton", 5);
         Click("LoginPageButton", 5);
-        var profile = Object.FindObjectOfType<ProfileMenu>();
         Click("SignInButton", 5);
         Assert.True(Shown(Root + "SocialMenu/Social/Profile/ProfileMenu/LoginPage/SignInFailedMessage"));
 
-        Type(profile.UserNameField, "racer");
-        Type(profile.PasswordField, "wrong");
+        Type("UserNameField", "racer");
+        Type("PasswordField", "wrong");
         Click("SignInButton", 10);
         Assert.True(Shown(Root + "SocialMenu/Social/Profile/ProfileMenu/LoginPage/SignInFailedMessage"));
 
-        Type(profile.PasswordField, "secret");
+        Type("PasswordField", "secret");
         Click("SignInButton", 10);
         Assert.True(Shown(Root + "SocialMenu/Social/Profile/ProfileMenu/FrontPage"));
         var saved = Saved();
@@ -749,11 +748,11 @@ public class MenuJobsOtherTests : MenuJobsTest
         EngineLoop.Step(15);
     }
 
-    /// <summary>What the player's typing leaves in a text field.</summary>
-    static void Type(TextMeshField field, string text)
+    /// <summary>The player presses the text field and types on the keyboard it opens.</summary>
+    static void Type(string field, string text)
     {
-        field.HasInput = true;
-        field.Text = text;
+        Click(field, 0);
+        Assert.True(Program.Type(text), "no open keyboard");
     }
 
     [Fact]

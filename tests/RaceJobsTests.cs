@@ -261,11 +261,13 @@ public class RaceJobsDriveTests : RaceJobsTest
         Click("NitroButton", 1);                  // none left
         Assert.False(P.Nitro);
 
-        // With tap control a short touch on a half of the screen moves to that side.
-        Game.StatsData.TapControl = true;
+        // A short touch on a half of the screen moves to that side with tap control only.
         lane = P.CurrentTrack;
-        Input.Tap(new Vector2(Screen.width * (lane < Game.TrackCount ? 0.75f : 0.25f), Screen.height * 0.5f));
-        EngineLoop.StepUntil(() => !Input.Busy, 10);
+        var side = lane < Game.TrackCount ? "right" : "left";
+        Program.Tap(side);
+        Assert.Equal(lane, P.CurrentTrack);
+        Game.StatsData.TapControl = true;
+        Program.Tap(side);
         Assert.Equal(lane < Game.TrackCount ? lane + 1 : lane - 1, P.CurrentTrack);
         Assert.False(G.GameOver);
         Assert.Empty(Errors());
