@@ -138,7 +138,18 @@ public class ModeSelectionMenu : Menu
 
     private void OnGameModeSelected()
     {
-        MainMenu.Instance.OnStartSelected();
+        switch (MainMenu.Instance.DesignSettings.NewGameStrarted())
+        {
+            case GameDesignSettings.StartingGameResult.Success:
+                MainMenu.Instance.OnStartSelected();
+                break;
+            case GameDesignSettings.StartingGameResult.NeedRepair:
+                MainMenu.Instance.OnGarageSelected();
+                break;
+            case GameDesignSettings.StartingGameResult.NoEnergy:
+                MainMenu.Instance.OnEnergyShopSelected();
+                break;
+        }
     }
 
     private void OnLevelSelectionMenu()

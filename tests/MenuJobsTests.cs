@@ -134,7 +134,7 @@ public class MenuJobsNavigationTests : MenuJobsTest
     }
 
     [Fact]
-    public void ModeSelection_LockedLevelIsIgnored_TheOpenLevelStarts()
+    public void ModeSelection_LockedLevelIsIgnored_TooLittleEnergyOpensEnergyShop_TheOpenLevelStarts()
     {
         BootReturning();
         Click("PlayButton", 15);
@@ -143,6 +143,12 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Assert.Equal(GameScenes.MainMenu, Application.loadedLevelName);
         Assert.NotEqual(GameMode.SPLevel, GameDesignSettings.Instance.GameMode);
 
+        Game.StatsData.SetEnergy(1);
+        Click("LevelButton2", 15);
+        Assert.True(Shown(Root + "EnergyShop"));
+        Game.StatsData.SetEnergy(2);
+        Click("EnergyBackButton", 15);
+        Click("LevelModeButton", 15);
         Click("LevelButton2", 1);
         Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainScene, 600));
         Assert.Equal(GameMode.SPLevel, GameDesignSettings.Instance.GameMode);
@@ -305,16 +311,32 @@ public class MenuJobsGarageTests : MenuJobsTest
     }
 
     [Fact]
-    public void Garage_WornWheel_CashRepairRunsItsTimer_GemRepairIsAtOnce()
+    public void Garage_FiveRacesWearWheelAndSpoiler_StartOpensTheGarage_CashRepairRunsItsTimer_GemRepairIsAtOnce()
     {
         var wheel = CarData.GetWheelPartName(1);
         Car(0).OwnedWheels.Add(1);
         Car(0).SelectedWheel = 1;
-        Car(0).PartNameUseCountTable[wheel] = 5;
+        Car(0).OwnedSpoiler.Add(1);
+        Car(0).SelectedSpoiler = 1;
+        Game.StatsData.SeenTutorial = true;
         BootReturning();
+        for (var race = 0; race < 5; race++)
+        {
+            Click("PlayButton", 15);
+            Click("EndlessModeButton", 1);
+            WaitForRun();
+            Click("PauseButton", 1);
+            Click("PauseMainMenuButton", 1);
+            Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainMenu && MainMenu.Instance != null, 900));
+            EngineLoop.Step(30);
+        }
         Game.StatsData.Cash = 5;
         Game.StatsData.Gem = 0;
-        OpenGarage();
+        Click("PlayButton", 15);
+        Click("EndlessModeButton", 60);
+        Assert.True(Shown(Root + "GarageMenu"));
+        Assert.Equal(GameScenes.MainMenu, Application.loadedLevelName);
+
         Click("CustomizeButton", 10);
         Assert.True(Shown(Garage + "Main/WheelButton/RepairIcon"));
         Click("WheelButton", 10);
@@ -338,12 +360,13 @@ public class MenuJobsGarageTests : MenuJobsTest
         Assert.True(Car(0).IsWheelUsable(1));
         Assert.Null(Car(0).GetRepairInfo(wheel));
 
-        Car(0).PartNameUseCountTable[wheel] = 5;
         Game.StatsData.Gem = 3;
         Click("GarageBackButton", 10);
+        Click("GarageBackButton", 10);
+        Click("SpoilerButton", 10);
         Click("ItemButton1", 10);
         Click("GemRepairButton", 10);
-        Assert.True(Car(0).IsWheelUsable(1));
+        Assert.True(Car(0).IsSpoilerUsable(1));
         Assert.Equal(2, Game.StatsData.Gem);
         Assert.Empty(Errors());
     }
