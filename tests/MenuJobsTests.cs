@@ -116,7 +116,11 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Input.PressKey(KeyCode.Escape);
         EngineLoop.Step(15);
         Assert.True(Shown(Root + "OptionMenu"));
+        Click("OptionBackButton", 15);
+        Assert.True(Shown(Root + "MainMenu"));
+        Assert.False(Shown(Root + "Setting"));
 
+        Click("OptionButton", 15);
         Click("OptionQuestButton", 15);
         Assert.NotEmpty(TextAt(Root + "QuestMenu/MissionScreen/Mission3/DescriptionText"));
         Assert.Empty(Errors());

@@ -199,7 +199,7 @@ public static partial class MainMenuScene
         Btn("OptionSettingButton", root.transform, menu, "OnSettingSelected");
         Btn("OptionInfoButton", root.transform, menu, "OnInfoMenuSelected");
         Btn("OptionQuestButton", root.transform, menu, "OnQuestMenuSelected");
-        Btn("OptionBackButton", root.transform, menu, "OnBackButtonPressed");
+        Btn("OptionBackButton", root.transform, menu, "OnMainMenuInfo");
         return root;
     }
 
