@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The garage: the GarageMenu with one child per GarageMenu.SubMenu (Preview with the car carousel and the
 /// car's buy panel, Main with the part hub, Tuning, Kit, ItemList, KitColor, BuyItem, Repair, CarMusicMenu
-/// and the plain ones), its back and race buttons, and the car stage and info it reads from the car info
-/// group.
+/// and the plain ones), its back and race buttons, the car's name, rate and lock icon, and the car stage it
+/// reads from the car info group.
 /// </summary>
 public static partial class MainMenuScene
 {
@@ -22,10 +22,12 @@ public static partial class MainMenuScene
         garage.CameraPivotXTfm = stage.Find("CameraPivotY/CameraPivotX");
         garage.ModelRoot = stage.Find("ModelRoot");
         garage.ModelRootNet = SceneKit.Node("ModelRootNet", stage).transform;
-        var info = _carInfoGroup.transform.Find("CarInfoHud");
-        garage.CarNameText = info.Find("CarNameText").GetComponent<tk2dTextMesh>();
-        garage.CarRateText = info.Find("CarRateText").GetComponent<tk2dTextMesh>();
-        garage.CarLockIcon = info.Find("CarLockIcon").gameObject;
+        // The car's name, rate and lock icon: only the garage fills them, so they show in the garage only.
+        var info = SceneKit.Node("CarInfoHud", root.transform);
+        garage.CarNameText = SceneKit.Text("CarNameText", info.transform);
+        garage.CarRateText = SceneKit.Text("CarRateText", info.transform);
+        garage.CarLockIcon = SceneKit.Sprite("CarLockIcon", info.transform, "Lock_Icon").gameObject;
+        garage.CarLockIcon.SetActive(false);
 
         Btn("GarageBackButton", garage.transform, garage, "BackToPrevious");
         Btn("StartRaceButton", garage.transform, garage, "OnStartRacePress");

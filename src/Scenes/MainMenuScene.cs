@@ -103,9 +103,8 @@ public static partial class MainMenuScene
     }
 
     /// <summary>
-    /// The car info group: the car's outline, name, rate and lock icon, and the car stage the garage turns
-    /// (its bounds, the camera pivots and the model roots the parts are loaded into). Shown on the main and
-    /// garage screens only.
+    /// The car info group: the car's outline and the car stage the garage turns (its bounds, the camera
+    /// pivots and the model roots the parts are loaded into). Shown on the main and garage screens only.
     /// </summary>
     static void BuildCarInfo(MainMenu menu, Transform ui)
     {
@@ -116,12 +115,6 @@ public static partial class MainMenuScene
         menu.CarRenderGaragePos = SceneKit.Node("CarRenderGaragePos", ui).transform;
         menu.CarRenderGaragePos.localPosition = new Vector3(0, 1, 0);
         menu.CarOutlineSprite = SceneKit.Sprite("CarOutlineSprite", group.transform, "Car_Outline");
-
-        var info = SceneKit.Node("CarInfoHud", group.transform);
-        SceneKit.Text("CarNameText", info.transform);
-        SceneKit.Text("CarRateText", info.transform);
-        SceneKit.Sprite("CarLockIcon", info.transform, "Lock_Icon").gameObject.SetActive(false);
-        menu.CarInfoHudPositions = new[] { HudPosition(info.transform, group.transform, new Vector3(0, -3, 0), new Vector3(0, -2, 0)) };
         menu.CarInfoObjects = new MonoBehaviour[0];
 
         var stage = SceneKit.Node("CarStage", group.transform);
