@@ -351,8 +351,7 @@ public class StoreMenu : SingletonMono<StoreMenu>
 
     private void InitFuelPage()
     {
-        Utility.SetText(ItemPageInfos.EnergyGoldPriceText,
-            Singleton<IABManager>.Instance.VirtualProductPriceTable[InAppProduct.TGMW2_2xLife.ToString()].GoldPrice, true);
+        Utility.SetText(ItemPageInfos.EnergyGoldPriceText, GameDesignSettings.Instance.EnergyFillPrice, true);
         Utility.SetText(ItemPageInfos.EnergyTimeText, EnergyRefillRemainingTime, true);
         FuelRefillButton.Button.enabled = true;
         FuelSizeButton.Button.enabled = true;
@@ -381,7 +380,7 @@ public class StoreMenu : SingletonMono<StoreMenu>
             return (Game.StatsData.Energy < Game.StatsData.EnergySize
                 ? new System.TimeSpan(0, 0,
                     GameDesignSettings.Instance.EnergyRefillInterval -
-                    (SingletonMono<InternetTime>.Instance.CurrentTime - Game.StatsData.EnergyLastRefillTime).Seconds %
+                    (int)(SingletonMono<InternetTime>.Instance.CurrentTime - Game.StatsData.EnergyLastRefillTime).TotalSeconds %
                     GameDesignSettings.Instance.EnergyRefillInterval)
                 : new System.TimeSpan(0, 0, 0)).ToString();
         }

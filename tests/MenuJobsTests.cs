@@ -647,12 +647,16 @@ public class MenuJobsStoreTests : MenuJobsTest
     }
 
     [Fact]
-    public void EnergyShop_FillAndBiggerTank_FullTankNotRefilled_TooFewGemsOpensGemStore()
+    public void EnergyShop_FromTheFuelPage_FillAndBiggerTank_FullTankNotRefilled_TooFewGemsOpensGemStore()
     {
         BootReturning();
         Game.StatsData.SetEnergy(1);
+        Game.StatsData.EnergyLastRefillTime = InternetTime.Instance.CurrentTime.AddSeconds(-200);
         Game.StatsData.Gem = 30;
-        Click("HudEnergyButton", 15);
+        Click("HudCashButton", 15);               // the store's fuel page shows the energy shop's price and time
+        Assert.Equal("5", TextAt(Root + "StoreMenu/Store/StorePanel/FuelPage/FuelRefillButton/PriceText"));
+        Assert.StartsWith("00:06:", Text("EnergyTimeText"));
+        Click("FuelRefillButton", 15);
         Assert.False(Shown(Root + "EnergyShop/EnergyShopMenu/VideoEnergyGroup/EnergyVideoButton"));
         Click("EnergyFillButton", 1);
         Assert.Equal(5, Game.StatsData.Energy);
