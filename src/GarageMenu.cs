@@ -1093,6 +1093,7 @@ public class GarageMenu : Menu
 	{
 		TuneSpeedLevelSprite.spriteId = TuneSpeedLevelSprite.GetSpriteIdByName(GetTuneLevelSpriteName(_selectedCarState.SpeedRangeLevel));
 		TuneAccelerationLevelSprite.spriteId = TuneAccelerationLevelSprite.GetSpriteIdByName(GetTuneLevelSpriteName(_selectedCarState.AccelerationLevel));
+		TuneNitroDurationLevelSprite.spriteId = TuneNitroDurationLevelSprite.GetSpriteIdByName(GetTuneLevelSpriteName(_selectedCarState.NitroDurationLevel));
 		TuneHealthLevelSprite.spriteId = TuneHealthLevelSprite.GetSpriteIdByName(GetTuneLevelSpriteName(_selectedCarState.HealthLevel));
 		TuneHandlingLevelSprite.spriteId = TuneHandlingLevelSprite.GetSpriteIdByName(GetTuneLevelSpriteName(_selectedCarState.TrackChangeSpeedLevel));
 	}

@@ -402,6 +402,8 @@ public class MenuJobsGarageTests : MenuJobsTest
         Click("TuneNitroButton", 10);
         Click("GemBuyButton", 10);
         Assert.Equal(1, (int)Car(0).NitroDurationLevel);
+        Click("GarageBackButton", 10);
+        Assert.Equal("Upgrade_Level02", GarageMenu.TuneNitroDurationLevelSprite.CurrentSprite.name);
         Assert.Equal(3, (int)Car(0).SpeedRangeLevel);
         Assert.Equal(0, Game.StatsData.Gem);
         Assert.Equal(1, (int)Saved().GetGarageCarState(0).NitroDurationLevel);
