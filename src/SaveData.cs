@@ -583,11 +583,11 @@ public class SaveData
 	}
 
 	public int NumberOwnedWheels(){
-		return _garageState.Values.Where (s => s.Owned).Sum (s => s.NumOwnedWheels());
+		return _garageState.Values.Where (s => s.Owned).Sum (s => s.NumOwnedWheels() - 1);
 	}
 
 	public int NumberOwnedSpoilers(){
-		return _garageState.Values.Where (s => s.Owned).Sum (s => s.NumOwnedSpoilers());
+		return _garageState.Values.Where (s => s.Owned).Sum (s => s.NumOwnedSpoilers() - 1);
 	}
 
 	public bool CarMusicIsBought(int carIndex){

@@ -720,12 +720,16 @@ public class MenuJobsOtherTests : MenuJobsTest
     {
         Game.StatsData.PlayCount = 3;
         Game.StatsData.LastMapPoint = 1;
+        Car(0).OwnedWheels.Add(1);
         BootReturning();
         Click("SocialButton", 15);
         Click("StatsButton", 5);
-        var playCount = Object.FindObjectsOfType<StatScrollItem>()
-            .First(r => r.TitleText.text == LocalizationManager.Instance.GetText("MenuStats.PlayCount"));
-        Assert.Equal(Shows(3), playCount.StateText.text);
+        Func<string, string> stat = name => Object.FindObjectsOfType<StatScrollItem>()
+            .First(r => r.TitleText.text == LocalizationManager.Instance.GetText("MenuStats." + name)).StateText.text;
+        Assert.Equal(Shows(3), stat("PlayCount"));
+        // Bought parts only: the stock wheel and spoiler are not counted.
+        Assert.Equal(Shows("1 / 12"), stat("WheelPurchaseCount"));
+        Assert.Equal(Shows("0 / 12"), stat("SpoilerPurchaseCount"));
 
         Click("SocialBackButton", 5);
         Click("LeaderboardButton", 30);
