@@ -116,7 +116,11 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Input.PressKey(KeyCode.Escape);
         EngineLoop.Step(15);
         Assert.True(Shown(Root + "OptionMenu"));
+        Click("OptionBackButton", 15);
+        Assert.True(Shown(Root + "MainMenu"));
+        Assert.False(Shown(Root + "Setting"));
 
+        Click("OptionButton", 15);
         Click("OptionQuestButton", 15);
         Assert.NotEmpty(TextAt(Root + "QuestMenu/MissionScreen/Mission3/DescriptionText"));
         Assert.Empty(Errors());
@@ -134,7 +138,7 @@ public class MenuJobsNavigationTests : MenuJobsTest
     }
 
     [Fact]
-    public void ModeSelection_LockedLevelIsIgnored_TheOpenLevelStarts()
+    public void ModeSelection_LockedLevelIsIgnored_TooLittleEnergyOpensEnergyShop_TheOpenLevelStarts()
     {
         BootReturning();
         Click("PlayButton", 15);
@@ -143,6 +147,12 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Assert.Equal(GameScenes.MainMenu, Application.loadedLevelName);
         Assert.NotEqual(GameMode.SPLevel, GameDesignSettings.Instance.GameMode);
 
+        Game.StatsData.SetEnergy(1);
+        Click("LevelButton2", 15);
+        Assert.True(Shown(Root + "EnergyShop"));
+        Game.StatsData.SetEnergy(2);
+        Click("EnergyBackButton", 15);
+        Click("LevelModeButton", 15);
         Click("LevelButton2", 1);
         Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainScene, 600));
         Assert.Equal(GameMode.SPLevel, GameDesignSettings.Instance.GameMode);
@@ -305,16 +315,32 @@ public class MenuJobsGarageTests : MenuJobsTest
     }
 
     [Fact]
-    public void Garage_WornWheel_CashRepairRunsItsTimer_GemRepairIsAtOnce()
+    public void Garage_FiveRacesWearWheelAndSpoiler_StartOpensTheGarage_CashRepairRunsItsTimer_GemRepairIsAtOnce()
     {
         var wheel = CarData.GetWheelPartName(1);
         Car(0).OwnedWheels.Add(1);
         Car(0).SelectedWheel = 1;
-        Car(0).PartNameUseCountTable[wheel] = 5;
+        Car(0).OwnedSpoiler.Add(1);
+        Car(0).SelectedSpoiler = 1;
+        Game.StatsData.SeenTutorial = true;
         BootReturning();
+        for (var race = 0; race < 5; race++)
+        {
+            Click("PlayButton", 15);
+            Click("EndlessModeButton", 1);
+            WaitForRun();
+            Click("PauseButton", 1);
+            Click("PauseMainMenuButton", 1);
+            Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainMenu && MainMenu.Instance != null, 900));
+            EngineLoop.Step(30);
+        }
         Game.StatsData.Cash = 5;
         Game.StatsData.Gem = 0;
-        OpenGarage();
+        Click("PlayButton", 15);
+        Click("EndlessModeButton", 60);
+        Assert.True(Shown(Root + "GarageMenu"));
+        Assert.Equal(GameScenes.MainMenu, Application.loadedLevelName);
+
         Click("CustomizeButton", 10);
         Assert.True(Shown(Garage + "Main/WheelButton/RepairIcon"));
         Click("WheelButton", 10);
@@ -338,12 +364,13 @@ public class MenuJobsGarageTests : MenuJobsTest
         Assert.True(Car(0).IsWheelUsable(1));
         Assert.Null(Car(0).GetRepairInfo(wheel));
 
-        Car(0).PartNameUseCountTable[wheel] = 5;
         Game.StatsData.Gem = 3;
         Click("GarageBackButton", 10);
+        Click("GarageBackButton", 10);
+        Click("SpoilerButton", 10);
         Click("ItemButton1", 10);
         Click("GemRepairButton", 10);
-        Assert.True(Car(0).IsWheelUsable(1));
+        Assert.True(Car(0).IsSpoilerUsable(1));
         Assert.Equal(2, Game.StatsData.Gem);
         Assert.Empty(Errors());
     }
@@ -375,6 +402,8 @@ public class MenuJobsGarageTests : MenuJobsTest
         Click("TuneNitroButton", 10);
         Click("GemBuyButton", 10);
         Assert.Equal(1, (int)Car(0).NitroDurationLevel);
+        Click("GarageBackButton", 10);
+        Assert.Equal("Upgrade_Level02", GarageMenu.TuneNitroDurationLevelSprite.CurrentSprite.name);
         Assert.Equal(3, (int)Car(0).SpeedRangeLevel);
         Assert.Equal(0, Game.StatsData.Gem);
         Assert.Equal(1, (int)Saved().GetGarageCarState(0).NitroDurationLevel);
@@ -619,12 +648,16 @@ public class MenuJobsStoreTests : MenuJobsTest
     }
 
     [Fact]
-    public void EnergyShop_FillAndBiggerTank_FullTankNotRefilled_TooFewGemsOpensGemStore()
+    public void EnergyShop_FromTheFuelPage_FillAndBiggerTank_FullTankNotRefilled_TooFewGemsOpensGemStore()
     {
         BootReturning();
         Game.StatsData.SetEnergy(1);
+        Game.StatsData.EnergyLastRefillTime = InternetTime.Instance.CurrentTime.AddSeconds(-200);
         Game.StatsData.Gem = 30;
-        Click("HudEnergyButton", 15);
+        Click("HudCashButton", 15);               // the store's fuel page shows the energy shop's price and time
+        Assert.Equal("5", TextAt(Root + "StoreMenu/Store/StorePanel/FuelPage/FuelRefillButton/PriceText"));
+        Assert.StartsWith("00:06:", Text("EnergyTimeText"));
+        Click("FuelRefillButton", 15);
         Assert.False(Shown(Root + "EnergyShop/EnergyShopMenu/VideoEnergyGroup/EnergyVideoButton"));
         Click("EnergyFillButton", 1);
         Assert.Equal(5, Game.StatsData.Energy);
@@ -686,12 +719,16 @@ public class MenuJobsOtherTests : MenuJobsTest
     {
         Game.StatsData.PlayCount = 3;
         Game.StatsData.LastMapPoint = 1;
+        Car(0).OwnedWheels.Add(1);
         BootReturning();
         Click("SocialButton", 15);
         Click("StatsButton", 5);
-        var playCount = Object.FindObjectsOfType<StatScrollItem>()
-            .First(r => r.TitleText.text == LocalizationManager.Instance.GetText("MenuStats.PlayCount"));
-        Assert.Equal(Shows(3), playCount.StateText.text);
+        Func<string, string> stat = name => Object.FindObjectsOfType<StatScrollItem>()
+            .First(r => r.TitleText.text == LocalizationManager.Instance.GetText("MenuStats." + name)).StateText.text;
+        Assert.Equal(Shows(3), stat("PlayCount"));
+        // Bought parts only: the stock wheel and spoiler are not counted.
+        Assert.Equal(Shows("1 / 12"), stat("WheelPurchaseCount"));
+        Assert.Equal(Shows("0 / 12"), stat("SpoilerPurchaseCount"));
 
         Click("SocialBackButton", 5);
         Click("LeaderboardButton", 30);
