@@ -338,17 +338,13 @@ public class SaveData
         set { _XP.Value = value; }
     }
 
-    /// <summary>
-    /// The event fires before the value changes, so listeners reading XP at that moment still see
-    /// the old value.
-    /// </summary>
     public void SetXP(int xp)
     {
         if (xp != XP)
         {
+            XP = xp;
             Messaging.Game.Fire(EventGame.XPChange);
         }
-        XP = xp;
     }
 
     [SerializeField]

@@ -241,6 +241,9 @@ public class ServiceJobsMissionTests : ServiceJobsTest
         var achievements = SingletonMono<GameAchievementManager>.Instance;
         Assert.Equal(3, achievements.CurrentMissions.Count);
         Assert.Equal(3, achievements.CurrentMissions.Select(m => m.ConditionsToHappen[0].TypeToCount).Distinct().Count());
+        // Half of level 1's XP: the level stays, the menu's level bar follows the XP.
+        Game.GiveXP(GameDesignSettings.Instance.PlayerLevelsXp[1] / 2);
+        Assert.Equal(0.5f, UnityEngine.Object.FindObjectOfType<PlayerLevelHud>().LevelProgressBar.ProgressNormalized);
         StartRace();
 
         var first = achievements.CurrentMissions[0];
