@@ -174,8 +174,8 @@ public class AnalyticManager : SingletonMono<AnalyticManager>
     /// </summary>
     private void OnGameStarted() 
     {
-        // Level is taken at start because only finish data is gathered at game over.
-        Log.Level = Game.StatsData.Level;
+        // Each run starts a fresh log; level is taken at start because only finish data is gathered at game over.
+        Log = new LogData { Level = Game.StatsData.Level };
     }
 	
     /// <summary>
@@ -191,7 +191,6 @@ public class AnalyticManager : SingletonMono<AnalyticManager>
         // The chunk is only relevant when the run ended in a hard crash; otherwise 0 is logged.
         Log.HardCrashChunk = Log.LossByHardCrash ? Player.Instance.HardCrashChunk : 0;
 		
-        // StartItems only grows and is never sent here, so repeated runs add to it.
         if (Player.Instance.BoosterItemCoin) 
         {
             Log.StartItems.Add("Coin");

@@ -77,6 +77,8 @@ public abstract class GameTest : IDisposable
     {
         EngineLoop.Quit();
         EngineLoop.Reset();
+        typeof(Messaging).GetField("MessagingReset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        Messaging.Reset();
         Game.SaveUtility.LoadFromDisk();
         GameScenes.Register();
     }

@@ -474,7 +474,7 @@ public class ServiceJobsBackendTests : ServiceJobsTest
 public class ServiceJobsLogTests : ServiceJobsTest
 {
     [Fact]
-    public void PlayerLog_KeptInTheFileCacheWhileTheServerIsDown_SentWhenItIsBack()
+    public void PlayerLog_KeptInTheFileCacheWhileTheServerIsDown_SentWhenItIsBack_EachPlayLogHoldsItsRunOnly()
     {
         EngineLoop.HostMap["*"] = ServerDown;
         Server.ClearReceivedRequests();
@@ -490,6 +490,22 @@ public class ServiceJobsLogTests : ServiceJobsTest
         Assert.Equal(new[] { 1, 2 }, sessions);
         Assert.Equal("{\"FormDatas\":[]}", File.ReadAllText(Application.persistentDataPath + @"\plogcache.c"));
         Assert.Empty(Errors());
+
+        // Two runs with a booster owned: each run's play log names it once, for that run only.
+        Game.StatsData.SeenTutorial = true;
+        Game.StatsData.BoosterItemHealth = true;
+        Click("PlayButton");
+        Click("EndlessModeButton");
+        Assert.True(EngineLoop.StepUntil(() => Posts("PlayScope").Length == 1, 4000), "no play log");
+        // The end screen, after a popup for each map point the run passed.
+        Assert.True(EngineLoop.StepUntil(() =>
+        {
+            if (ActiveButtons().Contains("MapPointOkButton")) Program.Click("MapPointOkButton");
+            return ActiveButtons().Contains("EndRestartButton");
+        }, 900), "no end screen");
+        Click("EndRestartButton");
+        Assert.True(EngineLoop.StepUntil(() => Posts("PlayScope").Length == 2, 4000), "no second play log");
+        Assert.All(Posts("PlayScope"), p => Assert.Equal("Health", (string)Newtonsoft.Json.Linq.JObject.Parse(p.BodyText)["StartItems"]));
     }
 }
 
