@@ -20,6 +20,7 @@ public static partial class DesignData
         carData.name = "CarData";
         for (var i = 0; i < CarNames.Length; i++) carData.CarProducts.Add(Car(i, CarNames[i]));
         settings.CarData = carData;
+        settings.SpeedIncreaseOnTap = 5f;
     }
 
     static CarProduct Car(int index, string name)
