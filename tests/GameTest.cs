@@ -41,8 +41,7 @@ public abstract class GameTest : IDisposable
         // Statics of the game and its plug-ins that outlive a session in this process: the buses and
         // the analytics managers of earlier tests listening on them, the settings counted as loaded,
         // a paid answer of the billing stand-in, the ad plug-in turned off by a purchase.
-        typeof(Messaging).GetField("MessagingReset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        Messaging.Reset();
+        ResetBuses();
         GlobalSettings.Loaded = false;
         Bazaar_IABAndroid.AnswerPaid = false;
         AdadPlugin.DisableAd = false;
@@ -64,6 +63,13 @@ public abstract class GameTest : IDisposable
         catch (IOException) { }
     }
 
+    /// <summary>The message buses of an earlier session, with whatever of it still listens on them, dropped.</summary>
+    static void ResetBuses()
+    {
+        typeof(Messaging).GetField("MessagingReset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        Messaging.Reset();
+    }
+
     /// <summary>Loads the boot scene and steps until the main menu is up.</summary>
     protected void Boot()
     {
@@ -78,6 +84,7 @@ public abstract class GameTest : IDisposable
         EngineLoop.Quit();
         EngineLoop.Reset();
         ServiceBackend.Reset();
+        ResetBuses();
         Game.SaveUtility.LoadFromDisk();
         GameScenes.Register();
     }

@@ -239,6 +239,9 @@ public class ServiceJobsMissionTests : ServiceJobsTest
         var achievements = SingletonMono<GameAchievementManager>.Instance;
         Assert.Equal(3, achievements.CurrentMissions.Count);
         Assert.Equal(3, achievements.CurrentMissions.Select(m => m.ConditionsToHappen[0].TypeToCount).Distinct().Count());
+        // Half of level 1's XP: the level stays, the menu's level bar follows the XP.
+        Game.GiveXP(GameDesignSettings.Instance.PlayerLevelsXp[1] / 2);
+        Assert.Equal(0.5f, UnityEngine.Object.FindObjectOfType<PlayerLevelHud>().LevelProgressBar.ProgressNormalized);
         StartRace();
 
         var first = achievements.CurrentMissions[0];
@@ -481,7 +484,7 @@ public class ServiceJobsBackendTests : ServiceJobsTest
 public class ServiceJobsLogTests : ServiceJobsTest
 {
     [Fact]
-    public void PlayerLog_KeptInTheFileCacheWhileTheServerIsDown_SentWhenItIsBack()
+    public void PlayerLog_KeptInTheFileCacheWhileTheServerIsDown_SentWhenItIsBack_EachPlayLogHoldsItsRunOnly()
     {
         EngineLoop.HostMap["*"] = ServerDown;
         Server.ClearReceivedRequests();
@@ -497,6 +500,22 @@ public class ServiceJobsLogTests : ServiceJobsTest
         Assert.Equal(new[] { 1, 2 }, sessions);
         Assert.Equal("{\"FormDatas\":[]}", File.ReadAllText(Application.persistentDataPath + @"\plogcache.c"));
         Assert.Empty(Errors());
+
+        // Two runs with a booster owned: each run's play log names it once, for that run only.
+        Game.StatsData.SeenTutorial = true;
+        Game.StatsData.BoosterItemHealth = true;
+        Click("PlayButton");
+        Click("EndlessModeButton");
+        Assert.True(EngineLoop.StepUntil(() => Posts("PlayScope").Length == 1, 4000), "no play log");
+        // The end screen, after a popup for each map point the run passed.
+        Assert.True(EngineLoop.StepUntil(() =>
+        {
+            if (ActiveButtons().Contains("MapPointOkButton")) Program.Click("MapPointOkButton");
+            return ActiveButtons().Contains("EndRestartButton");
+        }, 900), "no end screen");
+        Click("EndRestartButton");
+        Assert.True(EngineLoop.StepUntil(() => Posts("PlayScope").Length == 2, 4000), "no second play log");
+        Assert.All(Posts("PlayScope"), p => Assert.Equal("Health", (string)Newtonsoft.Json.Linq.JObject.Parse(p.BodyText)["StartItems"]));
     }
 }
 
