@@ -289,7 +289,7 @@ public class Player : SingletonMono<Player>
             GetItemBar(item).ProgressNormalized = 0f;
             GetItemBar(item).gameObject.SetActive(false);
         }
-        Utility.SetText(ReferenceManagerInGame.Instance.NitroCountText, Game.StatsData.NitroCount);
+        Utility.SetText(ReferenceManagerInGame.Instance.NitroCountText, Game.Instance.NitroCount);
         Utility.SetText(ReferenceManagerInGame.Instance.DistanceMeterText, 0);
 
         SingletonMono<SwipeController>.Instance.Swipe += OnSwipe;
@@ -568,18 +568,17 @@ public class Player : SingletonMono<Player>
     }
 
     /// <summary>
-    /// Handler of the HUD nitro button: spends one of the nitros the player owns.
+    /// Handler of the HUD nitro button: spends one of the run's nitros.
     /// </summary>
     private void OnNitroPressed()
     {
         if (Game.Instance.Paused || !Game.Instance.GameStarted || Crashed || _netGameOver || Game.Instance.GameOver)
             return;
-        if (IsItemActive(SuperItem.Nitro) || Game.StatsData.NitroCount <= 0)
+        if (IsItemActive(SuperItem.Nitro) || Game.Instance.NitroCount <= 0)
             return;
 
-        Game.StatsData.NitroCount--;
-        Game.SaveUtility.SaveToDisk(false);
-        Utility.SetText(ReferenceManagerInGame.Instance.NitroCountText, Game.StatsData.NitroCount);
+        Game.Instance.NitroCount--;
+        Utility.SetText(ReferenceManagerInGame.Instance.NitroCountText, Game.Instance.NitroCount);
 
         StartItem(SuperItem.Nitro, Game.Settings.PlayerCarParameters.NitroInterval);
     }

@@ -229,13 +229,14 @@ public class RaceJobsDriveTests : RaceJobsTest
     [Fact]
     public void Job22_SwipesKeysAndTaps_ChangeLanes_SwipeUpJumps_NitroButtonSpendsANitro()
     {
-        SecondSession(s => s.NitroCount = 1);
+        SecondSession();
         StartEndless();
+        Assert.Equal("5", Refs.NitroCountText.text);
         Click("NitroButton", 1);
         Click("NitroButton", 1);                  // runs already: not spent twice
         Assert.True(P.Nitro);
-        Assert.Equal(0, Game.StatsData.NitroCount);
-        Assert.Equal("0", Refs.NitroCountText.text);
+        Assert.Equal(4, G.NitroCount);
+        Assert.Equal("4", Refs.NitroCountText.text);
 
         int lane = P.CurrentTrack;
         Program.Swipe("left");
@@ -257,6 +258,11 @@ public class RaceJobsDriveTests : RaceJobsTest
         Assert.Equal(0f, P.Position.y);
         Assert.Equal(1, Game.StatsData.JumpCount);
 
+        while (G.NitroCount > 0)                  // the rest of the run's nitros, one after another
+        {
+            Assert.True(Drive(() => !P.Nitro, 150));
+            Click("NitroButton", 1);
+        }
         Assert.True(Drive(() => !P.Nitro, 150));
         Click("NitroButton", 1);                  // none left
         Assert.False(P.Nitro);
