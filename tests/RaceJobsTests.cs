@@ -433,12 +433,14 @@ public class RaceJobsTutorialTests : RaceJobsTest
                 EngineLoop.Step(300);
                 Assert.True(P.Position.z - z < 1f && !P.Crashed && prompt.activeInHierarchy);
             }
+            if (step == "up") EngineLoop.Step(30);  // a late jump: the car is nearly at a stop before the barrier
             Program.Swipe(step);
             Assert.False(prompt.activeInHierarchy);
             Assert.Equal(1f, Time.timeScale);
         }
         Assert.Equal(new[] { "Tutorial.SwipeLeft", "Tutorial.SwipeRight", "Tutorial.SwipeUp" }.Select(k => LocalizationManager.Instance.GetText(k)), prompts);
         Assert.True(EngineLoop.StepUntil(() => !G.TutorialRunning, 300));
+        Assert.True(Refs.Hud[0].activeSelf);
         Assert.Equal(0, Game.StatsData.HardHit + Game.StatsData.SoftHit);
         Assert.True(Game.StatsData.SeenTutorial);
 

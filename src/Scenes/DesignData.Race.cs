@@ -407,6 +407,7 @@ public static partial class DesignData
         TutorialPointAt(barrier, TutorialType.SwipeUp, 160f, 20f, "Tutorial.SwipeUp");
         var end = Obstacle(chunk, "Sedan", 4, 230f, 0f, true);
         TutorialPointAt(end, TutorialType.End, 225f, 5f, "");
+        end.TutorialPoint.transform.localScale = new Vector3(1f, 3f, 1f); // from the road to a car at the top of a jump
         return chunk.gameObject;
     }
 
