@@ -193,6 +193,7 @@ public class HelicopterBossFight : MovableMono
         _blockDropCount = UnityEngine.Random.Range(BlockDropCountRange.Min, BlockDropCountRange.Max + 1); //Range is exclusive at the second range -_-
         _targetSteer = 3f;
         _platformOnWay = false;
+        _fixedOnPlatformTrack = false;
         _blockDropCounter = 0;
         _movementState = MovementState.GetFront;
         _getFrontTimer = 0f;

@@ -404,6 +404,36 @@ public class RaceJobsBossFightTests : RaceJobsTest
         Assert.Equal(3, Game.StatsData.BossFightPassed);
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void HelicopterFight_StartsOffThePlatformTrack_ANextFightIsNotWonByAJumpBeforeItsPlatform()
+    {
+        SecondSession();
+        StartEndless();
+        var heli = Police.Instance.HelicopterBossFight;
+        int frame = 0, fights = 0, jumpAt = -1;
+        bool platform = false, hitBeforePlatform = false;
+        Messaging.Game.Register(EventGame.BossFightStarted, () =>
+        {
+            if (G.BossFightType != BossfightType.Helicopter) return;
+            fights++;
+            platform = false;
+            jumpAt = frame + 60;                  // as the helicopter comes level with the car
+        });
+        Assert.True(Drive(() =>
+        {
+            if (++frame == jumpAt) Program.Swipe("up");
+            if (G.BossFightRunning && G.BossFightType == BossfightType.Helicopter)
+            {
+                platform |= UnityEngine.Object.FindObjectsOfType<BoxCollider>().Any(c => c.CompareTag(TagNames.JumpPlatform.ToString()));
+                hitBeforePlatform |= heli.SmokeParticle.activeSelf && !platform;
+            }
+            return G.GameOver || fights == 2 && !G.BossFightRunning;
+        }, 4000), "no second helicopter fight");
+        Assert.False(G.GameOver);
+        Assert.False(hitBeforePlatform);
+        Assert.Equal(2, Game.StatsData.BossFightPassedHelicopter);
+    }
 }
 
 public class RaceJobsTutorialTests : RaceJobsTest
