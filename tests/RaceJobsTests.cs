@@ -86,7 +86,14 @@ public abstract class RaceJobsTest : GameTest
         {
             // The helicopter's platform: driven onto, the car jumps into the helicopter.
             var platform = P.GetComponent<CrashDetection>().OtherColliders.FirstOrDefault(c => c != null && c.CompareTag(TagNames.JumpPlatform.ToString()) && c.bounds.min.z > front);
-            if (platform == null) return;
+            if (platform == null)
+            {
+                // Waiting for it in a middle lane, at most two lanes from where it drops.
+                int middle = Mathf.Clamp(P.CurrentTrack, 2, Game.TrackCount - 1);
+                if (G.BossFightRunning && G.BossFightType == BossfightType.Helicopter && middle != P.CurrentTrack && Blocker(middle, back - 6f, front + look) == null)
+                    Program.Swipe(middle < P.CurrentTrack ? "left" : "right");
+                return;
+            }
             int lane = Mathf.Clamp(Mathf.RoundToInt(platform.bounds.center.x / Game.TrackWidth + 2.5f), 1, Game.TrackCount);
             int next = P.CurrentTrack + Math.Sign(lane - P.CurrentTrack);
             if (next != P.CurrentTrack && Blocker(next, back - 6f, platform.bounds.max.z) == null)
@@ -363,6 +370,7 @@ public class RaceJobsPoliceTests : RaceJobsTest
             return G.PoliceLevel == Game.Settings.PoliceLevelScores.Length && G.OvertakeCount >= 2;
         }, 3000));
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, levels);
+        Assert.Equal(levels.Count + 1, Game.Settings.PoliceSettings.PoliceVariations.Length); // read at the level's number: a row of its own for each
         Assert.Equal(G.OvertakeCount, Game.StatsData.OvertakeCount);
         Assert.Equal(G.OvertakeCount, sprites.Count);
         var names = Game.Settings.OvertakesSpriteNames.SelectMany(n => n.SpriteNames).ToList();

@@ -158,6 +158,7 @@ public static partial class DesignData
         {
             PoliceVariations = new[]
             {
+                new PoliceVariationSetting(), // police level 0, which no run has: PoliceLevel starts at 1 and indexes these rows
                 new PoliceVariationSetting { FollowDuration = 5, HitInterval = 5, DamageAmount = 10, HitDuration = 0.35f, HitReactionChance = 0.25f, DelayMultiplierOnHit = 100 },
                 new PoliceVariationSetting { FollowDuration = 6, HitInterval = 4.5f, DamageAmount = 10, HitDuration = 0.35f, HitReactionChance = 0.3f, DelayMultiplierOnHit = 100 },
                 new PoliceVariationSetting { FollowDuration = 7, HitInterval = 4, DamageAmount = 20, HitDuration = 0.35f, HitReactionChance = 0.35f, DelayMultiplierOnHit = 90 },
