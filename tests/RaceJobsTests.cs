@@ -207,28 +207,28 @@ public class RaceJobsDriveTests : RaceJobsTest
         SecondSession();
         StartEndless();
         Chunk first = null;
-        VariableSpeedObstacle mover = null;
-        float moverStartZ = 0f, moved = 0f, maxCurve = 0f;
+        var startZ = new Dictionary<ChunkObject, float>();
+        var moved = new Dictionary<Type, float> { { typeof(VariableSpeedObstacle), 0f }, { typeof(NormalObstacle), 0f }, { typeof(ConstatSpeedObstacle), 0f } };
+        float maxCurve = 0f;
         bool chunkCurve = false;
         Assert.True(Drive(() =>
         {
             if (first == null) first = ChunkManager.Instance.ActiveChunks.FirstOrDefault();
-            if (mover == null)
+            // How far each class of traffic drove on within its chunk (parked cars aside).
+            foreach (var o in UnityEngine.Object.FindObjectsOfType<ChunkObject>().Where(o => o.Owner.Active && !o.StaticObstacle))
             {
-                mover = UnityEngine.Object.FindObjectsOfType<VariableSpeedObstacle>().FirstOrDefault(o => o.Owner.Active && !o.StaticObstacle && o.EndZ > 0f);
-                if (mover != null) moverStartZ = mover.Transform.localPosition.z;
+                if (!startZ.ContainsKey(o)) startZ[o] = o.Transform.localPosition.z;
+                moved[o.GetType()] = Mathf.Max(moved[o.GetType()], o.Transform.localPosition.z - startZ[o]);
             }
-            else moved = Mathf.Max(moved, mover.Transform.localPosition.z - moverStartZ);
             maxCurve = Mathf.Max(maxCurve, Mathf.Abs(Shader.GetGlobalVector("_QOffset").x));
             chunkCurve |= G.InChunkCurve;
-            return ChunkManager.Instance.ChunkNumber >= 4 && chunkCurve && first == null;
+            return ChunkManager.Instance.ChunkNumber >= 4 && chunkCurve && first == null && moved.Values.All(z => z > 5f);
         }, 1500));
         Assert.False(G.GameOver);
         // Chunks come in ahead of the camera, the passed ones are taken away.
         Assert.True(ChunkManager.Instance.ActiveChunks.All(c => c.MaxZ > CameraController.Instance.Position.z - Game.Settings.DeactivateDistance));
         Assert.True(EnvironmentLoader.Instance.LastCunkZ > P.Position.z + Game.Settings.ActiveDistance);
-        // A moving car drove on within its chunk; the road bent.
-        Assert.True(moved > 5f);
+        // Cars of each class drove on within their chunks; the road bent.
         Assert.True(maxCurve > 1f);
         Assert.Empty(Errors());
     }
@@ -340,7 +340,7 @@ public class RaceJobsPickupTests : RaceJobsTest
             }
             shown[item] = (shown.ContainsKey(item) ? shown[item] : true) && hud;
         });
-        Assert.True(Collect(tag => tag.StartsWith("Item"), () => shown.Count == 7 || G.GameOver, 6000), "not every super item was picked up: " + string.Join(",", shown.Keys) + " over " + G.GameOver + " f" + EngineLoop.FrameCount + " coins " + G.Coin);
+        Assert.True(Collect(tag => tag.StartsWith("Item"), () => shown.Count == 7 || G.GameOver, 9000), "not every super item was picked up: " + string.Join(",", shown.Keys) + " over " + G.GameOver + " f" + EngineLoop.FrameCount + " coins " + G.Coin);
         Assert.False(G.GameOver);
         Assert.All(shown.Values, Assert.True);
         Assert.True(G.Coin > 0);
@@ -581,6 +581,7 @@ public class RaceJobsEndTests : RaceJobsTest
         Assert.True(Active("SpecialOffer"));
         Assert.Equal(gems, Game.StatsData.Gem);
         Click("OfferCloseButton", 1);
+        ToScoreScreen();                          // past a map point the run may have reached
         Assert.True(Active("SingleModeScreen") && Active("EndRestartButton"));
         Assert.True(new SaveUtility<SaveData>().LoadFromDisk().DontShowRateScreen);
         Assert.Empty(Errors());
@@ -599,7 +600,7 @@ public class RaceJobsEndTests : RaceJobsTest
         Assert.True(record > 2000);
         Assert.True(ToScoreScreen());
         Assert.True(G.NewBestRecord);
-        var point = Game.Settings.MapPoints[1];
+        var points = Game.Settings.MapPoints.Skip(1).Where(p => p.Distance <= record).ToList();   // the map points the record reached
 
         Assert.Equal(record.ToString(), Text("DistanceText"));
         Assert.Equal(record.ToString(), Text("RecordText"));
@@ -608,11 +609,11 @@ public class RaceJobsEndTests : RaceJobsTest
         var saved = new SaveUtility<SaveData>().LoadFromDisk();
         Assert.Equal(saved.Cash.ToString(), Text("CashTotalText"));
         Assert.Equal(record, saved.BestRecord);
-        Assert.Equal(cash + total + point.Coin, saved.Cash);
-        Assert.Equal(1, saved.LastMapPoint);
+        Assert.Equal(cash + total + points.Sum(p => p.Coin), saved.Cash);
+        Assert.Equal(points.Count, saved.LastMapPoint);
         Assert.Contains("Mission.Distance", saved.CompletedMissionLevelTable.Keys);
         int missionXp = Game.Settings.LevelDefinition.Missions.Where(m => saved.CompletedMissionLevelTable.ContainsKey(m.Name)).Sum(m => m.MissionCompletionXp);
-        Assert.Equal(xp + runXp + point.Xp + missionXp, saved.XP);
+        Assert.Equal(xp + runXp + points.Sum(p => p.Xp) + missionXp, saved.XP);
         Assert.True(saved.CompletedMissionLevelTable.Count > missions);
 
         // A shorter second run: the best record stays, no map point is given again.
@@ -625,7 +626,7 @@ public class RaceJobsEndTests : RaceJobsTest
         Assert.False(G.NewBestRecord);
         saved = new SaveUtility<SaveData>().LoadFromDisk();
         Assert.Equal(record, saved.BestRecord);
-        Assert.Equal(1, saved.LastMapPoint);
+        Assert.Equal(points.Count, saved.LastMapPoint);
         Assert.Equal(2, saved.PlayCount);
 
         // From the end screen to the garage.

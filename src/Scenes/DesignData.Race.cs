@@ -313,9 +313,20 @@ public static partial class DesignData
         return chunk;
     }
 
+    /// <summary>A car that drives endZ on as the player comes (VariableSpeedObstacle), or stands parked.</summary>
+    static VariableSpeedObstacle Obstacle(Chunk chunk, string typeName, int track, float z, float endZ, bool parked)
+    {
+        var obstacle = Obstacle<VariableSpeedObstacle>(chunk, typeName, track, z);
+        obstacle.EndZ = parked ? 0f : endZ;
+        obstacle.StaticObstacle = parked;
+        obstacle.MovementDirection = Vector3.forward;
+        obstacle.OnMirrorInvertModel = true;
+        return obstacle;
+    }
+
     /// <summary>A traffic object: its collider, the model slot and the model types it may take.
     /// Lateral children (coins, overtake points) follow it when the chunk is mirrored.</summary>
-    static VariableSpeedObstacle Obstacle(Chunk chunk, string typeName, int track, float z, float endZ, bool parked)
+    static T Obstacle<T>(Chunk chunk, string typeName, int track, float z) where T : ChunkObject
     {
         var category = 0;
         var sub = 0;
@@ -331,17 +342,13 @@ public static partial class DesignData
         var box = go.AddComponent<BoxCollider>();
         box.center = CarColliderCenter;
         box.size = CarColliderSize;
-        var obstacle = go.AddComponent<VariableSpeedObstacle>();
+        var obstacle = go.AddComponent<T>();
         obstacle.Transform = go.transform;
         obstacle.ModelRoot = SceneKit.Node("ModelRoot", go.transform).transform;
         obstacle.PossibleTypes = new[]
         {
             new ChunkObject.ObjectTypeListElement { ObjectType = new ObjectType { TypeName = typeName, CategoryValue = category, SubTypeValue = sub } }
         };
-        obstacle.EndZ = parked ? 0f : endZ;
-        obstacle.StaticObstacle = parked;
-        obstacle.MovementDirection = Vector3.forward;
-        obstacle.OnMirrorInvertModel = true;
         return obstacle;
     }
 
@@ -433,6 +440,7 @@ public static partial class DesignData
         var hatch = Obstacle(chunk, "Hatchback", 3, 40f, 30f, false);
         OvertakePoints(hatch, 0);
         Coins(hatch, 1, Collectible.CollectibleType.BigCoinItem, 0f);
+        Obstacle<ConstatSpeedObstacle>(chunk, "Sedan", 2, 80f);
         return chunk.gameObject;
     }
 
@@ -465,6 +473,7 @@ public static partial class DesignData
         Coins(sedan, -1, Collectible.CollectibleType.Coin, -4f, 0f, 4f);
         var hatch = Obstacle(chunk, "Hatchback", 4, 90f, 0f, true);
         Coins(hatch, -2, Collectible.CollectibleType.BigCoinItem, -10f, 0f);
+        Obstacle<NormalObstacle>(chunk, "Bus", 2, 110f);
         return chunk.gameObject;
     }
 
