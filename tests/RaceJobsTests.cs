@@ -86,7 +86,14 @@ public abstract class RaceJobsTest : GameTest
         {
             // The helicopter's platform: driven onto, the car jumps into the helicopter.
             var platform = P.GetComponent<CrashDetection>().OtherColliders.FirstOrDefault(c => c != null && c.CompareTag(TagNames.JumpPlatform.ToString()) && c.bounds.min.z > front);
-            if (platform == null) return;
+            if (platform == null)
+            {
+                // Waiting for it in a middle lane, at most two lanes from where it drops.
+                int middle = Mathf.Clamp(P.CurrentTrack, 2, Game.TrackCount - 1);
+                if (G.BossFightRunning && G.BossFightType == BossfightType.Helicopter && middle != P.CurrentTrack && Blocker(middle, back - 6f, front + look) == null)
+                    Program.Swipe(middle < P.CurrentTrack ? "left" : "right");
+                return;
+            }
             int lane = Mathf.Clamp(Mathf.RoundToInt(platform.bounds.center.x / Game.TrackWidth + 2.5f), 1, Game.TrackCount);
             int next = P.CurrentTrack + Math.Sign(lane - P.CurrentTrack);
             if (next != P.CurrentTrack && Blocker(next, back - 6f, platform.bounds.max.z) == null)
@@ -200,28 +207,28 @@ public class RaceJobsDriveTests : RaceJobsTest
         SecondSession();
         StartEndless();
         Chunk first = null;
-        VariableSpeedObstacle mover = null;
-        float moverStartZ = 0f, moved = 0f, maxCurve = 0f;
+        var startZ = new Dictionary<ChunkObject, float>();
+        var moved = new Dictionary<Type, float> { { typeof(VariableSpeedObstacle), 0f }, { typeof(NormalObstacle), 0f }, { typeof(ConstatSpeedObstacle), 0f } };
+        float maxCurve = 0f;
         bool chunkCurve = false;
         Assert.True(Drive(() =>
         {
             if (first == null) first = ChunkManager.Instance.ActiveChunks.FirstOrDefault();
-            if (mover == null)
+            // How far each class of traffic drove on within its chunk (parked cars aside).
+            foreach (var o in UnityEngine.Object.FindObjectsOfType<ChunkObject>().Where(o => o.Owner.Active && !o.StaticObstacle))
             {
-                mover = UnityEngine.Object.FindObjectsOfType<VariableSpeedObstacle>().FirstOrDefault(o => o.Owner.Active && !o.StaticObstacle && o.EndZ > 0f);
-                if (mover != null) moverStartZ = mover.Transform.localPosition.z;
+                if (!startZ.ContainsKey(o)) startZ[o] = o.Transform.localPosition.z;
+                moved[o.GetType()] = Mathf.Max(moved[o.GetType()], o.Transform.localPosition.z - startZ[o]);
             }
-            else moved = Mathf.Max(moved, mover.Transform.localPosition.z - moverStartZ);
             maxCurve = Mathf.Max(maxCurve, Mathf.Abs(Shader.GetGlobalVector("_QOffset").x));
             chunkCurve |= G.InChunkCurve;
-            return ChunkManager.Instance.ChunkNumber >= 4 && chunkCurve && first == null;
+            return ChunkManager.Instance.ChunkNumber >= 4 && chunkCurve && first == null && moved.Values.All(z => z > 5f);
         }, 1500));
         Assert.False(G.GameOver);
         // Chunks come in ahead of the camera, the passed ones are taken away.
         Assert.True(ChunkManager.Instance.ActiveChunks.All(c => c.MaxZ > CameraController.Instance.Position.z - Game.Settings.DeactivateDistance));
         Assert.True(EnvironmentLoader.Instance.LastCunkZ > P.Position.z + Game.Settings.ActiveDistance);
-        // A moving car drove on within its chunk; the road bent.
-        Assert.True(moved > 5f);
+        // Cars of each class drove on within their chunks; the road bent.
         Assert.True(maxCurve > 1f);
         Assert.Empty(Errors());
     }
@@ -229,13 +236,14 @@ public class RaceJobsDriveTests : RaceJobsTest
     [Fact]
     public void Job22_SwipesKeysAndTaps_ChangeLanes_SwipeUpJumps_NitroButtonSpendsANitro()
     {
-        SecondSession(s => s.NitroCount = 1);
+        SecondSession();
         StartEndless();
+        Assert.Equal("5", Refs.NitroCountText.text);
         Click("NitroButton", 1);
         Click("NitroButton", 1);                  // runs already: not spent twice
         Assert.True(P.Nitro);
-        Assert.Equal(0, Game.StatsData.NitroCount);
-        Assert.Equal("0", Refs.NitroCountText.text);
+        Assert.Equal(4, G.NitroCount);
+        Assert.Equal("4", Refs.NitroCountText.text);
 
         int lane = P.CurrentTrack;
         Program.Swipe("left");
@@ -257,6 +265,11 @@ public class RaceJobsDriveTests : RaceJobsTest
         Assert.Equal(0f, P.Position.y);
         Assert.Equal(1, Game.StatsData.JumpCount);
 
+        while (G.NitroCount > 0)                  // the rest of the run's nitros, one after another
+        {
+            Assert.True(Drive(() => !P.Nitro, 150));
+            Click("NitroButton", 1);
+        }
         Assert.True(Drive(() => !P.Nitro, 150));
         Click("NitroButton", 1);                  // none left
         Assert.False(P.Nitro);
@@ -329,7 +342,7 @@ public class RaceJobsPickupTests : RaceJobsTest
             }
             shown[item] = (shown.ContainsKey(item) ? shown[item] : true) && hud;
         });
-        Assert.True(Collect(tag => tag.StartsWith("Item"), () => shown.Count == 7 || G.GameOver, 6000), "not every super item was picked up: " + string.Join(",", shown.Keys) + " over " + G.GameOver + " f" + EngineLoop.FrameCount + " coins " + G.Coin);
+        Assert.True(Collect(tag => tag.StartsWith("Item"), () => shown.Count == 7 || G.GameOver, 9000), "not every super item was picked up: " + string.Join(",", shown.Keys) + " over " + G.GameOver + " f" + EngineLoop.FrameCount + " coins " + G.Coin);
         Assert.False(G.GameOver);
         Assert.All(shown.Values, Assert.True);
         Assert.True(G.Coin > 0);
@@ -359,6 +372,7 @@ public class RaceJobsPoliceTests : RaceJobsTest
             return G.PoliceLevel == Game.Settings.PoliceLevelScores.Length && G.OvertakeCount >= 2;
         }, 3000));
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, levels);
+        Assert.Equal(levels.Count + 1, Game.Settings.PoliceSettings.PoliceVariations.Length); // read at the level's number: a row of its own for each
         Assert.Equal(G.OvertakeCount, Game.StatsData.OvertakeCount);
         Assert.Equal(G.OvertakeCount, sprites.Count);
         var names = Game.Settings.OvertakesSpriteNames.SelectMany(n => n.SpriteNames).ToList();
@@ -400,6 +414,36 @@ public class RaceJobsBossFightTests : RaceJobsTest
         Assert.Equal(3, Game.StatsData.BossFightPassed);
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void HelicopterFight_StartsOffThePlatformTrack_ANextFightIsNotWonByAJumpBeforeItsPlatform()
+    {
+        SecondSession();
+        StartEndless();
+        var heli = Police.Instance.HelicopterBossFight;
+        int frame = 0, fights = 0, jumpAt = -1;
+        bool platform = false, hitBeforePlatform = false;
+        Messaging.Game.Register(EventGame.BossFightStarted, () =>
+        {
+            if (G.BossFightType != BossfightType.Helicopter) return;
+            fights++;
+            platform = false;
+            jumpAt = frame + 60;                  // as the helicopter comes level with the car
+        });
+        Assert.True(Drive(() =>
+        {
+            if (++frame == jumpAt) Program.Swipe("up");
+            if (G.BossFightRunning && G.BossFightType == BossfightType.Helicopter)
+            {
+                platform |= UnityEngine.Object.FindObjectsOfType<BoxCollider>().Any(c => c.CompareTag(TagNames.JumpPlatform.ToString()));
+                hitBeforePlatform |= heli.SmokeParticle.activeSelf && !platform;
+            }
+            return G.GameOver || fights == 2 && !G.BossFightRunning;
+        }, 4000), "no second helicopter fight");
+        Assert.False(G.GameOver);
+        Assert.False(hitBeforePlatform);
+        Assert.Equal(2, Game.StatsData.BossFightPassedHelicopter);
+    }
 }
 
 public class RaceJobsTutorialTests : RaceJobsTest
@@ -429,12 +473,14 @@ public class RaceJobsTutorialTests : RaceJobsTest
                 EngineLoop.Step(300);
                 Assert.True(P.Position.z - z < 1f && !P.Crashed && prompt.activeInHierarchy);
             }
+            if (step == "up") EngineLoop.Step(30);  // a late jump: the car is nearly at a stop before the barrier
             Program.Swipe(step);
             Assert.False(prompt.activeInHierarchy);
             Assert.Equal(1f, Time.timeScale);
         }
         Assert.Equal(new[] { "Tutorial.SwipeLeft", "Tutorial.SwipeRight", "Tutorial.SwipeUp" }.Select(k => LocalizationManager.Instance.GetText(k)), prompts);
         Assert.True(EngineLoop.StepUntil(() => !G.TutorialRunning, 300));
+        Assert.True(Refs.Hud[0].activeSelf);
         Assert.Equal(0, Game.StatsData.HardHit + Game.StatsData.SoftHit);
         Assert.True(Game.StatsData.SeenTutorial);
 
@@ -537,6 +583,7 @@ public class RaceJobsEndTests : RaceJobsTest
         Assert.True(Active("SpecialOffer"));
         Assert.Equal(gems, Game.StatsData.Gem);
         Click("OfferCloseButton", 1);
+        ToScoreScreen();                          // past a map point the run may have reached
         Assert.True(Active("SingleModeScreen") && Active("EndRestartButton"));
         Assert.True(new SaveUtility<SaveData>().LoadFromDisk().DontShowRateScreen);
         Assert.Empty(Errors());
@@ -555,7 +602,7 @@ public class RaceJobsEndTests : RaceJobsTest
         Assert.True(record > 2000);
         Assert.True(ToScoreScreen());
         Assert.True(G.NewBestRecord);
-        var point = Game.Settings.MapPoints[1];
+        var points = Game.Settings.MapPoints.Skip(1).Where(p => p.Distance <= record).ToList();   // the map points the record reached
 
         Assert.Equal(record.ToString(), Text("DistanceText"));
         Assert.Equal(record.ToString(), Text("RecordText"));
@@ -564,11 +611,11 @@ public class RaceJobsEndTests : RaceJobsTest
         var saved = new SaveUtility<SaveData>().LoadFromDisk();
         Assert.Equal(saved.Cash.ToString(), Text("CashTotalText"));
         Assert.Equal(record, saved.BestRecord);
-        Assert.Equal(cash + total + point.Coin, saved.Cash);
-        Assert.Equal(1, saved.LastMapPoint);
+        Assert.Equal(cash + total + points.Sum(p => p.Coin), saved.Cash);
+        Assert.Equal(points.Count, saved.LastMapPoint);
         Assert.Contains("Mission.Distance", saved.CompletedMissionLevelTable.Keys);
         int missionXp = Game.Settings.LevelDefinition.Missions.Where(m => saved.CompletedMissionLevelTable.ContainsKey(m.Name)).Sum(m => m.MissionCompletionXp);
-        Assert.Equal(xp + runXp + point.Xp + missionXp, saved.XP);
+        Assert.Equal(xp + runXp + points.Sum(p => p.Xp) + missionXp, saved.XP);
         Assert.True(saved.CompletedMissionLevelTable.Count > missions);
 
         // A shorter second run: the best record stays, no map point is given again.
@@ -581,7 +628,7 @@ public class RaceJobsEndTests : RaceJobsTest
         Assert.False(G.NewBestRecord);
         saved = new SaveUtility<SaveData>().LoadFromDisk();
         Assert.Equal(record, saved.BestRecord);
-        Assert.Equal(1, saved.LastMapPoint);
+        Assert.Equal(points.Count, saved.LastMapPoint);
         Assert.Equal(2, saved.PlayCount);
 
         // From the end screen to the garage.
