@@ -330,7 +330,7 @@ public partial class GameDesignSettings : ScriptableObject
         }
         // Reads GameMode from Instance rather than this, so it follows the singleton even when
         // called on another asset.
-        var energyCost = Instance.GameMode == GameMode.Endless ? EndlessEnergyCost : SPLevelEnergyCost;
+        var energyCost = Instance.GameMode == GameMode.SPEndless ? EndlessEnergyCost : SPLevelEnergyCost;
 		if (energyCost > Game.StatsData.Energy) {
 			return StartingGameResult.NoEnergy;
         }

@@ -127,9 +127,10 @@ public class MenuJobsNavigationTests : MenuJobsTest
     }
 
     [Fact]
-    public void ModeSelection_Endless_StartsAnEndlessRace()
+    public void ModeSelection_Endless_StartsAnEndlessRaceWithOneEnergy()
     {
         BootReturning();
+        Game.StatsData.SetEnergy(1);
         Click("PlayButton", 15);
         Click("EndlessModeButton", 1);
         Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainScene, 600));
