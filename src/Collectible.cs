@@ -167,11 +167,6 @@ public class Collectible : MonoBehaviour
         else
         {
 
-            // Every third pick drops the oldest entry, so at most three recent items stay
-            // excluded.
-            if (_itemPickCount > 0 && _itemPickCount % 3 == 0)
-                _lasItemTypes.Dequeue();
-
             var itemChanceTable = new Dictionary<SuperItem, float>()
             {
                 {SuperItem.Invincibility, GameDesignSettings.Instance.UpgradeDefinition.ItemLevelSetting.InvincibilityDropChance},
@@ -214,6 +209,9 @@ public class Collectible : MonoBehaviour
             }
 
             _lasItemTypes.Enqueue(selectedItem);
+            // Drops the oldest entry, so at most the three latest picks stay excluded.
+            if (_lasItemTypes.Count > 3)
+                _lasItemTypes.Dequeue();
 
             _itemPickCount++;
         }

@@ -350,6 +350,17 @@ public class RaceJobsPickupTests : RaceJobsTest
         Assert.True(Game.StatsData.ItemCollectedCountTable.Count == 7 && Game.StatsData.CoinCollect > 0);
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void SuperItemPicks_NoKindComesAgainWithinThreePicks()
+    {
+        SecondSession();
+        StartEndless();
+        Collectible.ResetItemPicking();
+        var picks = Enumerable.Range(0, 40).Select(_ => Collectible.GetRandomSuperItem()).ToList();
+        for (int i = 1; i < picks.Count; i++)
+            Assert.DoesNotContain(picks[i], picks.Skip(Math.Max(0, i - 3)).Take(Math.Min(i, 3)));
+    }
 }
 
 public class RaceJobsPoliceTests : RaceJobsTest
