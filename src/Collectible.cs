@@ -16,8 +16,6 @@ public class Collectible : MonoBehaviour
         BigCoinItem = 1
     }
 
-    private static int _itemPickCount;
-
     /// <summary>
     /// Holds recent picks that are excluded from the next weighted roll.
     /// </summary>
@@ -28,7 +26,6 @@ public class Collectible : MonoBehaviour
     public static void ResetItemPicking()
     {
         _lasItemTypes.Clear();
-        _itemPickCount = 0;
     }
 
     private static Pool<Transform> _collectibleModelPool;
@@ -212,8 +209,6 @@ public class Collectible : MonoBehaviour
             // Drops the oldest entry, so at most the three latest picks stay excluded.
             if (_lasItemTypes.Count > 3)
                 _lasItemTypes.Dequeue();
-
-            _itemPickCount++;
         }
 
         return selectedItem;
