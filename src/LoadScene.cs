@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System;
 using ICSharpCode.SharpZipLib.Zip;
 
 public class LoadScene : MonoBehaviour
@@ -115,6 +116,34 @@ public class LoadScene : MonoBehaviour
         {
             return;
         }
+
+        Dictionary<string, string> settingsDictionary;
+        List<Dictionary<string, string>> levelsList;
+        List<Dictionary<string, string>> policeVariationList;
+        List<Dictionary<string, string>> levelScoresList;
+        List<Dictionary<string, string>> carVariationList;
+        // A corrupt archive or one without an expected entry counts as a failed download: it is not
+        // saved, and the other URL or the saved copy can still load.
+        try
+        {
+            using (var memoryStream = new MemoryStream(data))
+            {
+                var zipFile = new ZipFile(memoryStream);
+
+                levelsList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile, "SPLevels.csv"));
+                policeVariationList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile,"PoliceVariations.csv"));
+                levelScoresList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile, "LevelScore.csv"));
+                carVariationList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile, "Cars.csv"));        
+                settingsDictionary = Utility.GetNameValueTableForRow(Utility.GetZipFileContent(zipFile, "Settings.csv"), 1);
+            }
+
+            GameDesignSettings.ExtractSettings(GameDesignSettings.Instance, levelsList, policeVariationList, settingsDictionary, levelScoresList, carVariationList);
+        }
+        catch (Exception)
+        {
+            _failCount++;
+            return;
+        }
         _downloaded = true;
 
         if (save)
@@ -123,26 +152,6 @@ public class LoadScene : MonoBehaviour
             Game.StatsData.CsvSettingVersion = 1;
             Game.SaveUtility.SaveToDisk(false); 
         }
-
-        Dictionary<string, string> settingsDictionary;
-        List<Dictionary<string, string>> levelsList;
-        List<Dictionary<string, string>> policeVariationList;
-        List<Dictionary<string, string>> levelScoresList;
-        List<Dictionary<string, string>> carVariationList;
-        using (var memoryStream = new MemoryStream(data))
-        {
-            var zipFile = new ZipFile(memoryStream);
-
-            levelsList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile, "SPLevels.csv"));
-            policeVariationList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile,"PoliceVariations.csv"));
-            levelScoresList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile, "LevelScore.csv"));
-            carVariationList = Utility.GetNameValueTableListForAllRows(Utility.GetZipFileContent(zipFile, "Cars.csv"));        
-            settingsDictionary = Utility.GetNameValueTableForRow(Utility.GetZipFileContent(zipFile, "Settings.csv"), 1);
-        }
-
-        GameDesignSettings.ExtractSettings(GameDesignSettings.Instance, levelsList, policeVariationList, settingsDictionary, levelScoresList, carVariationList);
-
-     
 
         GameDesignSettings.Instance.OnlineSettingLoaded = true;
 

@@ -85,6 +85,28 @@ public class ServiceJobsStartTests : ServiceJobsTest
     }
 
     [Fact]
+    public void Boot_ACorruptSettingsDownload_IsNotSaved_TheBackupLoads_AndTheSavedCopyStillWorksOffline()
+    {
+        // The first address answers a file that is no zip archive.
+        DesignData.Settings.OnlineSettingsUrlCSV = "http://www.settings.example/TGMW.Settings2.txt";
+        DesignData.Settings.EnergyRefillInterval = 1;
+        Boot();
+
+        Assert.Equal(600, GameDesignSettings.Instance.EnergyRefillInterval);
+        Assert.True(GameDesignSettings.Instance.OnlineSettingLoaded);
+        Assert.Equal((byte)'P', new SaveUtility<SaveData>().LoadFromDisk().CsvSetting[0]);
+        Assert.Empty(Errors());
+
+        Restart();
+        EngineLoop.HostMap["*"] = ServerDown;
+        DesignData.Settings.EnergyRefillInterval = 1;
+        Boot();
+
+        Assert.Equal(600, GameDesignSettings.Instance.EnergyRefillInterval);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Profile_SavedOnPause_LoadedBackAfterARestart()
     {
         Boot();
