@@ -376,6 +376,8 @@ public class LocalAdvManager : SingletonMono<LocalAdvManager>
 		{
 			OnDidDismissInterstitial();
 		}
+		// Only the next ad shown makes a later close a Close again.
+		_advLoaded = false;
 	}
 	
     /// <summary>
@@ -451,7 +453,7 @@ public class LocalAdvManager : SingletonMono<LocalAdvManager>
                 if (builtinBannerTable.ContainsKey(kv.Key))
                 {
                     AdImageLink builtinBanner = builtinBannerTable[kv.Key];
-                    _bannerShuffleBag.AddEntity(new AdImageLink {SpriteName = kv.Key, AdLink = builtinBanner.AdLink}, kv.Value.Probability);
+                    _bannerShuffleBag.AddEntity(new AdImageLink {SpriteName = kv.Key, AdLink = builtinBanner.AdLink, OthersAdv = builtinBanner.OthersAdv}, kv.Value.Probability);
                 }
             }
 
@@ -617,11 +619,12 @@ public class LocalAdvManager : SingletonMono<LocalAdvManager>
         AdImageLink banner = _bannerShuffleBag.Next();
         if(!ShowOthersAdv)
         {
-            // Loops with no end if every entry in the bag is OthersAdv while ShowOthersAdv is
-            // false.
-            while(banner.OthersAdv)
+            // Two rounds of the bag draw every entry at least once; when all of them are OthersAdv
+            // (or the bag is empty) there is no banner to show.
+            var draws = 0;
+            while(banner != null && banner.OthersAdv)
             {
-                banner = _bannerShuffleBag.Next();
+                banner = ++draws < 2 * _bannerShuffleBag.Size ? _bannerShuffleBag.Next() : null;
             }
         }
         return banner;
@@ -643,14 +646,13 @@ public class LocalAdvManager : SingletonMono<LocalAdvManager>
     /// </summary>
     private void OnBannerPressed() 
     {
-        // Refreshes before opening the link, but the link is read after the refresh, so it may be
-        // the new banner's link.
-        RefereshBanner();
-		
+        // Opens the link of the banner that was tapped, then refreshes.
         if (!string.IsNullOrEmpty(_currentBannerAdLink)) 
         {
             Application.OpenURL(_currentBannerAdLink);
         }
+		
+        RefereshBanner();
     }
 	
     /// <summary>
@@ -659,6 +661,7 @@ public class LocalAdvManager : SingletonMono<LocalAdvManager>
     /// <param name="banner">Banner.</param>
     private void ShowBanner(AdImageLink banner)
     {
+        if (banner == null) return;
         _currentBannerAdLink = banner.AdLink;
         _showingBanner = true;
 		

@@ -559,6 +559,79 @@ public class ServiceJobsAdsTests : ServiceJobsTest
         Assert.Empty(Errors());
     }
 
+    /// <summary>Taps the banner on screen a few times; each tap opens the link of the banner tapped.</summary>
+    static string[] TapBanners(LocalAdvManager ads, int taps)
+    {
+        var opened = new string[taps];
+        for (var i = 0; i < taps; i++)
+        {
+            var shown = ads.BuiltinBanners.Single(b => b.SpriteName == ads.PrebuildSprite.CurrentSprite.name);
+            Click("BannerButton", 1);
+            opened[i] = EngineLoop.Log.Last(l => l.StartsWith("[Application] OpenURL"));
+            Assert.Equal("[Application] OpenURL " + shown.AdLink, opened[i]);
+        }
+        return opened;
+    }
+
+    [Fact]
+    public void Banner_ATapOpensTheTappedBannersLink_ThenTheNextBannerShows()
+    {
+        EngineLoop.HostMap["*"] = ServerDown;
+        Boot();
+        var ads = SingletonMono<LocalAdvManager>.Instance;
+        ads.BuiltinBanners = ads.BuiltinBanners.Concat(new[] { new AdImageLink { SpriteName = "Banner_Game2", AdLink = "http://www.game-store.example/app/game2" } }).ToArray();
+        StartRace();
+
+        Assert.Equal(2, TapBanners(ads, 4).Distinct().Count());
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
+    public void Banner_OtherAdvertisersBannersFromTheSettingsAreLeftOut_WithNoneOfOurOwnNoBannerShows()
+    {
+        var folder = EngineLoop.DataPath + "-server";
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "TGMW.Settings2.txt"), @"{
+  ""NetworkGameMode"": { ""Server"": """", ""MaxCCU"": 100, ""Online"": true, ""ServerOnline"": true },
+  ""Banner"": [ { ""Banner"": 0, ""Link"": ""Adad"", ""URL"": """" }, { ""Banner"": 50, ""Link"": ""Banner_Game1"", ""URL"": """" },
+                { ""Banner"": 50, ""Link"": ""Banner_Other"", ""URL"": """" } ],
+  ""SpecialAd"": { ""Active"": false, ""Code"": """", ""Link"": """", ""URL"": """" }
+}");
+        var server = new StandInServer();
+        var url = server.Start(folder);
+        var online = GlobalSettings.NetGameOnline;
+        var adad = GlobalSettings.AdadProbability;
+        var address = GlobalSettings.ServerAdress;
+        var other = new AdImageLink { SpriteName = "Banner_Other", AdLink = "http://www.other-ads.example/app", OthersAdv = true };
+        try
+        {
+            EngineLoop.HostMap["*"] = url;
+            Boot();
+            Assert.True(GlobalSettings.Loaded);
+            var ads = SingletonMono<LocalAdvManager>.Instance;
+            ads.BuiltinBanners = ads.BuiltinBanners.Concat(new[] { other }).ToArray();
+            StartRace();
+            Assert.All(TapBanners(ads, 8), l => Assert.Equal("[Application] OpenURL http://www.game-store.example/app/game1", l));
+
+            // The settings' one banner of ours has no sprite in the game: only the other's is left.
+            ads.BuiltinBanners = new[] { other };
+            Click("PauseButton");
+            Click("PauseRestartButton");
+            WaitForRun();
+            EngineLoop.Step(30);
+            Assert.False(ads.BannerRoot.activeSelf);
+            Assert.Empty(Errors());
+        }
+        finally
+        {
+            GlobalSettings.NetGameOnline = online;
+            GlobalSettings.AdadProbability = adad;
+            GlobalSettings.ServerAdress = address;
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+    }
+
     [Fact]
     public void PushId_IsRegisteredAndLogged_RateAppGivesItsGiftOnce()
     {
