@@ -651,14 +651,13 @@ public class ServiceManager : SingletonMono<ServiceManager>
         // The score is truncated to an int before it is compared or sent. Example: 152.9 with meta
         // "3" becomes "152-3".
         string data = string.Format("{0}-{1}", (int)score, meta);
-        // Resending the same data only cancels the pending send once it is older than Timeout, and
-        // then it cancels by the int time token. Any send still in flight is cancelled below by
-        // "scoreSend" anyway.
+        // Resending the same data only cancels the pending send once it is older than Timeout.
+        // Any send still in flight is cancelled below by "scoreSend" anyway.
         if (data.Equals(_lastScoreData))
         {
             if (_sendingScore && Time - _lastScoreSendTime > Timeout)
             {
-                _leaderboardService.CancelAsync(_lastScoreSendTime);
+                _leaderboardService.CancelAsync("scoreSend");
                 _sendingScore = false;
             }
         }
@@ -914,7 +913,7 @@ public class ServiceManager : SingletonMono<ServiceManager>
             LeaderboardDataReady = false;
             if (UpdatingLeaderboard)
             {
-                _leaderboardService.CancelAsync((int)_leaderboardUpdateStartTime);
+                CancelLeaderboardUpdate();
             }
             _leaderboardUpdateStartTime = -1;
             _lastLeaderboardIndex = Game.StatsData.CarIndex;
@@ -937,8 +936,8 @@ public class ServiceManager : SingletonMono<ServiceManager>
                 if (Time - _leaderboardUpdateStartTime < MinTimeBetweenLeaderboardUpdates)
                 {
                     _leaderboardUpdated = true;
+                    return;
                 }
-                return;
             }
         }
         if (UpdatingLeaderboard) return;
@@ -974,8 +973,8 @@ public class ServiceManager : SingletonMono<ServiceManager>
                 if (Time - _netLeaderboardUpdateStartTime < MinTimeBetweenLeaderboardUpdates)
                 {
                     _netLeaderboardUpdated = true;
+                    return;
                 }
-                return;
             }
         }
         if (UpdatingNetLeaderboard) return;

@@ -418,6 +418,33 @@ public class ServiceJobsBackendTests : ServiceJobsTest
     }
 
     [Fact]
+    public void Boards_AreFetchedAgainAfterTwoMinutes_AndFollowACarPickedWhileAFetchIsUnderWay()
+    {
+        Game.StatsData.SetCarBestScore(0, 800);
+        Boot();
+        var services = ServiceManager.Instance;
+        Assert.True(EngineLoop.StepUntil(() => services.LeaderboardDataReady && services.NetLeaderboardDataReady && services.UserScores[0].Rank == 3, 300), "the boards did not come back");
+
+        // Two players beat the boards from their devices; over two minutes later the player opens the board.
+        new Quaralin.GameServices.Leaderboard.LeaderboardService().SendScoreAsync(AppCode, "Leaderboard.TGMW.CAR0", 1, "arash-2931", 5000, "", "0");
+        new Quaralin.GameServices.Leaderboard.LeaderboardService().SendScoreAsync(AppCode, "Leaderboard.TGMW.Online1", 2, "sara-4417", 90, "", "{\"Wins\":5,\"Looses\":1}");
+        EngineLoop.Step(121 * 30);
+        Click("SocialButton");
+        Click("LeaderboardButton", 30);
+        Assert.Equal("Arash:5000", services.WeeklyLeaderboard[0].Name + ":" + services.WeeklyLeaderboard[0].Record);
+        Assert.Equal("Sara:90", services.NetWeeklyLeaderboard[0].Name + ":" + services.NetWeeklyLeaderboard[0].Record);
+
+        // The garage's select sets the car and asks for its boards; a second pick comes before the first answer.
+        Game.StatsData.CarIndex = 1;
+        services.UpdateLeaderboards();
+        Game.StatsData.CarIndex = 2;
+        services.UpdateLeaderboards();
+        Assert.True(EngineLoop.StepUntil(() => services.LeaderboardDataReady && !services.UpdatingLeaderboard, 300), "the boards did not come back");
+        Assert.Equal("Kaveh:4100", services.WeeklyLeaderboard[0].Name + ":" + services.WeeklyLeaderboard[0].Record);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Restart_FindsItsAccountAndItsScoreAgain()
     {
         Game.StatsData.SetCarBestScore(0, 800);
