@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public class GameManager : SingletonMono<GameManager> {
 
@@ -37,9 +38,9 @@ public class GameManager : SingletonMono<GameManager> {
     {
         get
         {
-            // Joins the version parts into one integer, so "1.2.3" becomes 123. A non-numeric part
-            // throws, and "1.10" and "11.0" give the same number.
-            return int.Parse(Application.version.Replace(".", string.Empty));
+            // Joins the version parts into one integer, two digits a part, so "1.2.3" becomes 10203
+            // and "1.2.10" stays below "1.3.0". A non-numeric part throws.
+            return Application.version.Split('.').Aggregate(0, (number, part) => number * 100 + int.Parse(part));
         }
     }
 

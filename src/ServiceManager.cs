@@ -154,9 +154,10 @@ public class ServiceManager : SingletonMono<ServiceManager>
 
     public void Init()
     {
-        // The version string is read as one number with the dots removed, so "1.2.3" becomes 123.
-        // Int.Parse throws if Application.version holds anything other than digits and dots.
-        _currentVersion = int.Parse(Application.version.Replace(".", string.Empty));
+        // The version string is read as one number, two digits a part, so "1.2.3" becomes 10203
+        // and "1.2.10" stays below "1.3.0". Int.Parse throws if Application.version holds anything
+        // other than digits and dots.
+        _currentVersion = Application.version.Split('.').Aggregate(0, (number, part) => number * 100 + int.Parse(part));
         CheckForUpdate();
 
         // A zero AccountVersion sends even registered players back through Register. Every other
@@ -314,13 +315,13 @@ public class ServiceManager : SingletonMono<ServiceManager>
         }
 
         // The result is expected as "version-flag". The first part is compared to the current
-        // version with its dots removed the same way. The second part forces an update only if it
+        // version read as a number the same way. The second part forces an update only if it
         // contains "FORCE" in any case. A result without a '-' makes info[1] throw.
         var info = args.Result.Split('-');
         VersionChecked = true;
-        var lastVersion = int.Parse(info[0].Replace(".", string.Empty));
+        var lastVersion = info[0].Split('.').Aggregate(0, (number, part) => number * 100 + int.Parse(part));
         // A forced update needs both an older current build and the FORCE flag. Example: current
-        // 123 and result "1.2.4-force" gives 123 < 124, so the update is forced.
+        // 10203 and result "1.2.4-force" gives 10203 < 10204, so the update is forced.
         _forceUpdate = _currentVersion < lastVersion && info[1].ToUpper().Contains("FORCE");
         if (_forceUpdate)
         {

@@ -144,7 +144,7 @@ public class VelveVelLog : SingletonMono<VelveVelLog>
 	{
 		var json = new JSONClass();
 		json["Device"] = new JSONData(SystemInfo.deviceModel);
-		json["Version"] = new JSONData(GameManager.GameVersion);
+		json["Version"] = new JSONData((int)AppVer);
 		json["LogString"] = logStr;
 		json["StackTrace"] = stackTrace;
 		var outputStr = json.ToString();

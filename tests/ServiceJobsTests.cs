@@ -464,7 +464,7 @@ public class ServiceJobsBackendTests : ServiceJobsTest
     {
         ServiceBackend.SetLatestVersion("1.0.1", false);
         Boot();
-        Assert.Equal(101, Game.StatsData.LastVersion);
+        Assert.Equal(10001, Game.StatsData.LastVersion);
         Assert.False(Game.StatsData.ForceUpdate);
         Assert.DoesNotContain("ForceQuitExitButton", ActiveButtons());
 
@@ -472,8 +472,36 @@ public class ServiceJobsBackendTests : ServiceJobsTest
         SingletonMono<ServiceManager>.Instance.CheckForUpdate();
         Assert.True(EngineLoop.StepUntil(() => ActiveButtons().Contains("ForceQuitExitButton"), 120), "no force-quit screen");
         Assert.True(Game.StatsData.ForceUpdate);
-        Assert.Equal(101, Game.StatsData.ForceUpdateVersion);
+        Assert.Equal(10001, Game.StatsData.ForceUpdateVersion);
         Assert.Empty(Errors());
+    }
+
+    [Fact]
+    public void VersionCheck_ComparesTheVersionsPartByPart()
+    {
+        try
+        {
+            // This build, 1.10.0, is newer than 1.9.10: no update is forced.
+            EngineLoop.Version = "1.10.0";
+            ServiceBackend.SetLatestVersion("1.9.10", true);
+            Boot();
+            Assert.True(ServiceManager.Instance.VersionChecked);
+            Assert.False(Game.StatsData.ForceUpdate);
+            Assert.DoesNotContain("ForceQuitExitButton", ActiveButtons());
+
+            // This build, 1.9.10, is older than 1.10.0: the forced update shows the force-quit screen.
+            Restart();
+            EngineLoop.Version = "1.9.10";
+            ServiceBackend.SetLatestVersion("1.10.0", true);
+            Boot();
+            Assert.True(EngineLoop.StepUntil(() => ActiveButtons().Contains("ForceQuitExitButton"), 120), "no force-quit screen");
+            Assert.True(Game.StatsData.ForceUpdate);
+            Assert.Empty(Errors());
+        }
+        finally
+        {
+            EngineLoop.Version = "1.0.0";
+        }
     }
 
     [Fact]
