@@ -135,8 +135,10 @@ public class GameManager : SingletonMono<GameManager> {
 
         HideBanner();
 
-        // Ads, services and rewarded video start only once a connection is found.
-        Singleton<InternetConnectionDetector>.Instance.CheckInternetConnection(EnableDisableInternetDependentServices);
+        // Ads, services and rewarded video start only once a connection is found; every check is
+        // heard, so they start when a connection comes later.
+        Singleton<InternetConnectionDetector>.Instance.OnTestConnectionFinished += EnableDisableInternetDependentServices;
+        Singleton<InternetConnectionDetector>.Instance.CheckInternetConnection();
         
 
         InitOneSignal();

@@ -56,17 +56,16 @@ public class InternetConnectionDetector : SingletonMono<InternetConnectionDetect
 	private string _alternateUrl = "http://www.google.com";
 
 	/// <summary>
-	/// Waits until at least one second after startup before the first request. Callbacks queued
-	/// while a check is running are still invoked, with the current result, instead of starting a
-	/// second check.
+	/// Waits until at least one second after startup before the first request. A call made while a
+	/// check is running waits for that check and gets its result, instead of starting a second
+	/// check. Listeners of OnTestConnectionFinished hear every check once; a caller's callback is
+	/// called once.
 	/// </summary>
 	private IEnumerator CheckInternetConnectionCo(Action<bool> onTestConnectionFinished = null)
 	{
 		if (Time.realtimeSinceStartup < 1)
 			yield return new WaitForSeconds(1f);
 
-		// Subscribers added here are never removed, so every later check calls them again.
-		OnTestConnectionFinished += onTestConnectionFinished;
 		if (!_internetCheckInProgress)
 		{
 			_internetCheckInProgress = true;
@@ -82,9 +81,16 @@ public class InternetConnectionDetector : SingletonMono<InternetConnectionDetect
 					break;
 			}
 			_internetCheckInProgress = false;
+			if (OnTestConnectionFinished != null)
+				OnTestConnectionFinished(HasInternetConnection);
 		}
-		if (OnTestConnectionFinished != null)
-			OnTestConnectionFinished(HasInternetConnection);
+		else
+		{
+			while (_internetCheckInProgress)
+				yield return null;
+		}
+		if (onTestConnectionFinished != null)
+			onTestConnectionFinished(HasInternetConnection);
 
 	}
 }

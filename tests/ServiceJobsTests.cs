@@ -325,6 +325,30 @@ public class ServiceJobsInternetTests : ServiceJobsTest
         Assert.DoesNotContain("DailyGiftButton", ActiveButtons());
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void OfflineThenOnline_EachCallerHearsItsCheckOnce_AndTheGameManagerHearsEveryCheck()
+    {
+        EngineLoop.HostMap["*"] = ServerDown;
+        Boot();
+        var detector = InternetConnectionDetector.Instance;
+        var otherAnalytics = SingletonMono<AnalyticManager>.Instance.OtherAnalyticsRoot;
+        Assert.False(otherAnalytics.activeSelf);
+
+        // The connection comes back; two callers ask in the same frame, then the rechecks run.
+        EngineLoop.HostMap["*"] = Server.BaseUrl;
+        var first = new System.Collections.Generic.List<bool>();
+        var second = new System.Collections.Generic.List<bool>();
+        detector.CheckInternetConnection(first.Add);
+        detector.CheckInternetConnection(second.Add);
+        EngineLoop.Step(25 * 30);
+
+        Assert.Equal(new[] { true }, first);
+        Assert.Equal(new[] { true }, second);
+        // The game manager hears the checks: the analytics that need a connection follow it.
+        Assert.True(otherAnalytics.activeSelf);
+        Assert.Empty(Errors());
+    }
 }
 
 // ---------------------------------------------------------------- 30: billing
