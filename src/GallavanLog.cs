@@ -127,12 +127,13 @@ public class GallavanLog : MonoBehaviour
 		if (File.Exists(path) == false)
 			yield break;
 		var lastLog = new LogCache();
+		var count = 0;
 		using (var file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
 		{
 			lastLog = ReadCache<LogCache>(file);
 			if (lastLog != null)
 			{
-				var count = lastLog.FormDatas.Count;
+				count = lastLog.FormDatas.Count;
 				for (int i = count - 1; i >= 0; i--)
 				{
 					var formData = lastLog.FormDatas[i];
@@ -149,8 +150,12 @@ public class GallavanLog : MonoBehaviour
 				}
 			}
 		}
-		using (var fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+		using (var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
 		{
+			// Logs cached while these were being sent were added after the ones read above; they stay.
+			var cached = ReadCache<LogCache>(fs);
+			if (lastLog != null && cached != null && cached.FormDatas.Count > count)
+				lastLog.FormDatas.AddRange(cached.FormDatas.GetRange(count, cached.FormDatas.Count - count));
 			WriteCache(fs, lastLog);
 		}
 	}
@@ -166,13 +171,14 @@ public class GallavanLog : MonoBehaviour
 		if (File.Exists(path) == false)
 			yield break;
 		var lastLog = new BatchLogCache<T>();
+		var count = 0;
 		List<byte[]> batchedDatas = new List<byte[]>();
 		using (var file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
 		{
 			lastLog = ReadCache<BatchLogCache<T>>(file);
 			if (lastLog != null)
 			{
-				var count = lastLog.Datas.Count;
+				count = lastLog.Datas.Count;
 				var batches = new List<List<T>>();
 				var currentCount = 0;
 				var batch = new List<T>();
@@ -223,8 +229,12 @@ public class GallavanLog : MonoBehaviour
 
 		if (lastLog != null)
 		{
-			using (var fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+			using (var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
 			{
+				// Logs cached while the batches were being sent were added after the ones read above.
+				var cached = ReadCache<BatchLogCache<T>>(fs);
+				if (cached != null && cached.Datas.Count > count)
+					lastLog.Datas.AddRange(cached.Datas.GetRange(count, cached.Datas.Count - count));
 				WriteCache(fs, lastLog);
 			}
 		}

@@ -618,6 +618,38 @@ public class ServiceJobsLogTests : ServiceJobsTest
         Assert.True(EngineLoop.StepUntil(() => Posts("PlayScope").Length == 2, 4000), "no second play log");
         Assert.All(Posts("PlayScope"), p => Assert.Equal("Health", (string)Newtonsoft.Json.Linq.JObject.Parse(p.BodyText)["StartItems"]));
     }
+
+    /// <summary>The purchase states of the info logs in the file cache, oldest first.</summary>
+    static string[] CachedPurchaseStates()
+    {
+        var cache = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Application.persistentDataPath + @"\ilogcache.c"));
+        return cache["FormDatas"].Select(f => Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)f["Data"]))))
+            .Where(i => (string)i["Key"] == "Purchase").Select(i => (string)Newtonsoft.Json.Linq.JObject.Parse((string)i["Value"])["State"]).ToArray();
+    }
+
+    [Fact]
+    public void InfoLog_CachedWhileTheCacheIsBeingSent_StaysInTheCache()
+    {
+        EngineLoop.HostMap["*"] = ServerDown;
+        Boot();
+        var log = SingletonMono<VelveVelLog>.Instance;
+        log.SendPurchaseInfoLog("Offline1", "", "TGMW2_Pack1", "");
+        log.SendPurchaseInfoLog("Offline2", "", "TGMW2_Pack1", "");
+        EngineLoop.Step(2);
+        Assert.Equal(new[] { "Offline1", "Offline2" }, CachedPurchaseStates());
+
+        // The server is back: a log goes through and the cache is sent after it, a log a frame.
+        EngineLoop.HostMap["*"] = Server.BaseUrl;
+        log.SendPurchaseInfoLog("Online", "", "TGMW2_Pack1", "");
+        EngineLoop.Step(1);
+        // The connection drops while the cache is being sent; the log made then is cached.
+        EngineLoop.HostMap["*"] = ServerDown;
+        log.SendPurchaseInfoLog("Dropped", "", "TGMW2_Pack1", "");
+        EngineLoop.Step(5);
+
+        Assert.Equal(new[] { "Offline1", "Dropped" }, CachedPurchaseStates());
+        Assert.Empty(Errors());
+    }
 }
 
 // ---------------------------------------------------------------- 33: banners, push, rate app
