@@ -66,6 +66,8 @@ public class VelveVelLog : SingletonMono<VelveVelLog>
 		Logger.SendCashedLogs(PlayerLogUrl, PlayerLogCacheFileName);
 		Logger.SendCashedLogs(InfoLogUrl, InfoLogCacheFileName);
 		Logger.SendCashedLogs(PurchaseLogUrl, PurchaseLogCacheFileName);
+		Logger.SendCashedLogs(PushNotifictionUrl, PushNotifictionCacheFileName);
+		Logger.SendCashedLogs(NetGameLogUrl, NetGameLogCacheFileName);
 	}
 
 	public void SendPushNotificationLog()
