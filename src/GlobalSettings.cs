@@ -19,8 +19,8 @@ public class GlobalSettings : SingletonMono<GlobalSettings>
     static string CachePath { get { return Application.persistentDataPath + "/CacheRGN/"; } }
     static string SpecialCachePath { get { return CachePath + "Special"; } }
 
-    static string SettingFileUrl { get { return "http://203.0.113.10:9801/TGMW.Settings2.txt"; } }
-    static string SettingFileUrlBackup { get { return "http://www.settings-backup.example/CheckFiles/TGMW.Settings2.txt"; } }
+    static string SettingFileUrl { get { return "https://203.0.113.10:9801/TGMW.Settings2.txt"; } }
+    static string SettingFileUrlBackup { get { return "https://www.settings-backup.example/CheckFiles/TGMW.Settings2.txt"; } }
 
 
     public static bool Loaded { get; set; }
