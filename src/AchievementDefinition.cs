@@ -67,13 +67,15 @@ public class AchievementDefinition
 
     /// <summary>
     /// Both condition arrays must be non-null when registering or unregistering. Reset already
-    /// clears each counter's CompletedEvent, so handlers are never doubled.
+    /// clears each counter's CompletedEvent, so handlers are never doubled. Only registering
+    /// clears a failure; unregistering keeps it.
     /// </summary>
     public void Init(bool register = true)
     {
         Reset();
         if (register)
         {
+            _failed = false;
             foreach (var clauseCounter in ConditionsToNotHappen)
             {
                 clauseCounter.CompletedEvent += OnNegativeCompleted;
@@ -192,7 +194,6 @@ public class AchievementDefinition
                 counter.Reset();
             }
         }
-        _failed = false;
     }
 
     private void OnNegativeCompleted()
