@@ -22,6 +22,7 @@ public class LocalizeLayout : MonoBehaviour
 	private bool ManipulateTextAnchor = true;
 	public bool InvertRotationOnRTL;
 	private LanguageDirection _textDirection;
+	private Quaternion _rotation;
 	[Serializable]
 	public class LayoutState
 	{
@@ -50,6 +51,8 @@ public class LocalizeLayout : MonoBehaviour
 		_transform = transform;
 		_layouts.Add(LanguageDirection.RTL, LayoutOnRTL);
 		_layouts.Add(LanguageDirection.LTR, LayoutOnLTR);
+		// The rotation as laid out; each language change sets it or its inverse from this one.
+		_rotation = _transform.rotation;
 		// Requires LocalizationManager.Instance and CurrentLanguageData to be set before this
 		// Awake runs.
 		LocalizationManager.Instance.LanguageChanged += OnLanguageChanged;
@@ -95,8 +98,8 @@ public class LocalizeLayout : MonoBehaviour
 		}
 		if (_layouts[_textDirection].LocalPosition != LockType.None)
 			_transform.localPosition = new Vector3(Mathf.Abs(_transform.localPosition.x)*(int)_layouts[_textDirection].LocalPosition, _transform.localPosition.y, _transform.localPosition.z);
-		if(InvertRotationOnRTL&&_textDirection==LanguageDirection.RTL)
-			_transform.rotation=Quaternion.Euler(_transform.rotation.eulerAngles*-1);
+		if(InvertRotationOnRTL)
+			_transform.rotation=_textDirection==LanguageDirection.RTL?Quaternion.Euler(_rotation.eulerAngles*-1):_rotation;
 	}
 
 
