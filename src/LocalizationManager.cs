@@ -43,14 +43,14 @@ public class LocalizationManager
 
 	/// <summary>
 	/// Resources.Load paths are relative to a Resources folder. For example, "Assets/Resources/Loc"
-	/// becomes "Loc", because the +1 skips the slash.
+	/// becomes "Loc", the slash after the folder trimmed, and "Assets/Resources" becomes "".
 	/// </summary>
 	public void Init(string resourcesPath)
 	{
 		_fontDataTable = new Dictionary<Language, tk2dFontData>();
 		_outlineFontDataTable = new Dictionary<Language, tk2dFontData>();
         if (resourcesPath.Contains("Resources"))
-            resourcesPath = resourcesPath.Substring(resourcesPath.IndexOf("Resources") + "Resources".Length + 1);
+            resourcesPath = resourcesPath.Substring(resourcesPath.IndexOf("Resources") + "Resources".Length).TrimStart('/');
 	    _localizationDataPath = resourcesPath;
         LoadData();
 	}
