@@ -5,10 +5,9 @@ public class Localizer : MonoBehaviour
 {
 	public string TextName;
 	/// <summary>
-	/// The Color constructor takes values from 0 to 1, so components this large go beyond the
-	/// normal range.
+	/// Orange-brown, given in 0 to 255 components as a Color32.
 	/// </summary>
-	public Color OutlineColor = new Color(145,65,0, 143);
+	public Color OutlineColor = new Color32(145,65,0, 143);
 
 	protected tk2dTextMesh _textMesh;
 	protected MeshFilter MeshFilter;
@@ -201,9 +200,6 @@ public class Localizer : MonoBehaviour
 				{
 					var go = new GameObject("outline");
 					transform = go.transform;
-					// Called before any MeshFilter exists on the new object, so this returns none,
-					// and the later FixPosition for the outline has no mesh filter.
-					OutlineMeshFilter = transform.GetComponent<MeshFilter>();
 					OutlineTransform = transform;
 					transform.parent = base.transform;
 					// The parent is moved 0.01 toward the camera and the outline 0.01 behind it,
@@ -215,6 +211,8 @@ public class Localizer : MonoBehaviour
 					transform.localRotation = Quaternion.identity;
 					go.layer = gameObject.layer;
 					_outlineTextMesh = go.AddComponent<tk2dTextMesh>();
+					// Taken once the text mesh has added its MeshFilter, for the outline's FixPosition.
+					OutlineMeshFilter = transform.GetComponent<MeshFilter>();
 				}
 				else
 				{
@@ -248,6 +246,7 @@ public class Localizer : MonoBehaviour
 		_textMesh.text = Parameters != null ? LocalizationManager.Instance.GetText(TextName, Parameters) : LocalizationManager.Instance.GetText(TextName);
 		_textMesh.Commit();
 		FixPosition(Transform, MeshFilter, _textMesh.anchor);
+		HandleOutline(_textMesh.text);
 	}
 
     public void OnDestroy()
