@@ -342,8 +342,13 @@ public class Messenger<TEvent>
     {
         SortedDictionary<float, List<DelayedInfo>> publish = _delayedEventPublished[parameterCount];
         float lastKey = System.Linq.Enumerable.First(publish.Keys);
+        List<DelayedInfo> batch = publish[lastKey];
 
-        foreach (DelayedInfo lastPublish in publish[lastKey])
+        // The batch is removed before its handlers run, so a message a handler schedules goes
+        // under a new key instead of into the list being enumerated.
+        publish.Remove(lastKey);
+
+        foreach (DelayedInfo lastPublish in batch)
         {
             if (!lastPublish.IsForId)
             {
@@ -369,13 +374,9 @@ public class Messenger<TEvent>
             }
         }
 
-        // The batch is removed after all handlers run. A handler that schedules a message merging
-        // into this key adds to the list being enumerated, which throws.
-        publish.Remove(lastKey);
-
-        // With this queue empty, BaseTime goes back to 0, so the next delays are measured from a
-        // fresh origin. The other queue's pending keys keep their old absolute times.
-        if (publish.Count == 0)
+        // With both queues empty, BaseTime goes back to 0, so the next delays are measured from a
+        // fresh origin. While either queue holds keys, they keep the time line they were set on.
+        if (System.Linq.Enumerable.All(_delayedEventPublished, queue => queue.Count == 0))
             _timerComponent.BaseTime = 0;
     }
 
@@ -440,11 +441,9 @@ public class Messenger<TEvent>
     {
         Dictionary<int, Dictionary<TEvent, System.Delegate>> delayedListeners = _delayedEventListeners[parameterCount];
 
-        // This branch indexes key 0 directly, which throws KeyNotFoundException if no key-0
-        // registration of this arity ever happened.
         if (!isForId)
         {
-            if (delayedListeners[0].ContainsKey(eventType))
+            if (delayedListeners.ContainsKey(0) && delayedListeners[0].ContainsKey(eventType))
                 delayedListeners[0][eventType] = System.Delegate.Remove(delayedListeners[0][eventType], action);
         }
         else

@@ -581,6 +581,28 @@ public class ServiceJobsMessagingTests : ServiceJobsTest
         EngineLoop.Step(20);
         Assert.Equal(7, delayed);
 
+        // A parameterless message that empties its queue leaves the int one on its own time.
+        var plain = 0;
+        bus.RegisterForDelayedMessage(EventGame.PlayerJumped, () => plain++);
+        bus.FireDelayedMessage(0.5f, EventGame.PlayerJumped);
+        bus.FireDelayedMessage(1f, EventGame.GameOver, 5);
+        EngineLoop.Step(20);
+        Assert.Equal(1, plain);
+        Assert.Equal(7, delayed);
+        EngineLoop.Step(15);
+        Assert.Equal(12, delayed);
+
+        // A handler that schedules the next message within the same 0.1 s slot: both are delivered.
+        var chained = 0;
+        bus.RegisterForDelayedMessage<int>(EventGame.PlayerCrashed, n =>
+        {
+            chained += n;
+            if (n == 1) bus.FireDelayedMessage(0.05f, EventGame.PlayerCrashed, 2);
+        });
+        bus.FireDelayedMessage(0.5f, EventGame.PlayerCrashed, 1);
+        EngineLoop.Step(20);
+        Assert.Equal(3, chained);
+
         bus.FireExtendedEvent(ExtendedEventType.ActivateEvent, EventGame.CarPartRepaired, "Wheel");
         var late = "";
         bus.RegisterForExtendedEvent<string>(EventGame.CarPartRepaired, part => late = part);
