@@ -51,6 +51,11 @@ public class MessengerTimer : MonoBehaviour
         Messaging.Game.Register<bool>(EventGame.GamePaused, OnGamePaused);
     }
 
+    private void OnDestroy()
+    {
+        Messaging.Game.UnRegister<bool>(EventGame.GamePaused, OnGamePaused);
+    }
+
     private void OnGamePaused(bool isPaused)
     {
         _isGamePaused = isPaused;
