@@ -109,14 +109,15 @@ public class StatsCounterInitializer : AchievementManager.IStatsCounterInitializ
             if (condition.TypeToCount != EventStatChange.LevelChange)
             {
                 // The first seeding stores the current total and saves at once, so the baseline
-                // survives a restart. It is keyed by achievement name, so all counters of one
-                // achievement share it.
-                if (!statsData.CounterMissionStartingValueTable.ContainsKey(condition.Owner.Name))
+                // survives a restart. It is keyed by achievement name and stat, so each counter of
+                // one achievement has its own.
+                var key = string.Format("{0}-{1}", condition.Owner.Name, statName);
+                if (!statsData.CounterMissionStartingValueTable.ContainsKey(key))
                 {
-                    statsData.CounterMissionStartingValueTable[condition.Owner.Name] = lifeTimeVal;
+                    statsData.CounterMissionStartingValueTable[key] = lifeTimeVal;
                     Game.SaveUtility.SaveToDisk(true);
                 }
-                startVal = statsData.CounterMissionStartingValueTable[condition.Owner.Name];
+                startVal = statsData.CounterMissionStartingValueTable[key];
             }
 
             return (lifeTimeVal - startVal);
@@ -169,15 +170,16 @@ public class StatsCounterInitializer : AchievementManager.IStatsCounterInitializ
 
         // If this is a missiondaily(not safe to check start =>check level change) and the start value not saved, save it
         int startValue = 0;
-        // Same shared per-achievement baseline rule as for item counters.
+        // Same per-achievement and per-stat baseline rule as for item counters.
         if (condition.TypeToCount != EventStatChange.LevelChange)
         {
-            if (!statsData.CounterMissionStartingValueTable.ContainsKey(condition.Owner.Name))
+            var key = string.Format("{0}-{1}", condition.Owner.Name, condition.TypeToCount);
+            if (!statsData.CounterMissionStartingValueTable.ContainsKey(key))
             {
-                statsData.CounterMissionStartingValueTable[condition.Owner.Name] = statsTable[condition.TypeToCount];
+                statsData.CounterMissionStartingValueTable[key] = statsTable[condition.TypeToCount];
                 Game.SaveUtility.SaveToDisk(true);
             }
-            startValue = statsData.CounterMissionStartingValueTable[condition.Owner.Name];
+            startValue = statsData.CounterMissionStartingValueTable[key];
         }
 
         return (statsTable[condition.TypeToCount] - startValue);

@@ -262,6 +262,33 @@ public class ServiceJobsMissionTests : ServiceJobsTest
         Assert.Equal(LocalizationManager.Instance.GetText("General.Achievement"), achievements.PopupText.text);
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void Missions_TwoCountersOverRuns_EachCountsFromItsOwnStatsTotal()
+    {
+        // The jump mission also asks for 3 nitros over runs; the profile has used nitro 4 times before.
+        var jump = DesignData.Settings.LevelDefinition.Missions.First(m => m.Name == "Mission.Jump");
+        jump.ConditionsToHappen = new[]
+        {
+            jump.ConditionsToHappen[0],
+            new StatsCounter { TypeToCount = EventStatChange.NitroUsed, GoalCount = 3, GoalCondition = Condition.GreaterOrEqual, SingleRun = false, ItemToCount = "" }
+        };
+        Game.StatsData.NitroUsed = 4;
+        Game.StatsData.SelectedMissions = new[] { 0, 1, 2 };
+        Boot();
+        StartRace();
+
+        Assert.Contains(jump, SingletonMono<GameAchievementManager>.Instance.CurrentMissions);
+        Assert.Equal(new[] { 0, 0 }, jump.ConditionsToHappen.Select(c => c.CurrentCount));
+        FireMissionEvents(jump, 2);
+        Assert.Equal(new[] { 2, 2 }, jump.ConditionsToHappen.Select(c => c.CurrentCount));
+        for (var i = 0; i < 3; i++) Messaging.Stats.Fire(EventStatChange.Jump);
+        Assert.False(GameAchievementManager.AchievementCompleted(jump.Name));
+        Messaging.Stats.Fire(EventStatChange.NitroUsed);
+        EngineLoop.Step(2);
+        Assert.True(GameAchievementManager.AchievementCompleted(jump.Name));
+        Assert.Empty(Errors());
+    }
 }
 
 // ---------------------------------------------------------------- 6: internet check and time
