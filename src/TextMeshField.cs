@@ -311,12 +311,12 @@ public class TextMeshField : MonoBehaviour
                         if (index < 0)
                         {
                             target.Append(part.Substring(0, CharactersInLine) + "\n");
-                            phrase = phrase.Substring(CharactersInLine + 1, phrase.Length - CharactersInLine);
+                            phrase = phrase.Substring(CharactersInLine, phrase.Length - CharactersInLine);
                         }
                         else
                         {
                             target.Append(part.Substring(0, index) + "\n");
-                            phrase = phrase.Substring(index + 1, phrase.Length - index - 2);
+                            phrase = phrase.Substring(index + 1, phrase.Length - index - 1);
                         }
                     }
                 }
