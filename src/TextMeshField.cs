@@ -40,6 +40,9 @@ public class TextMeshField : MonoBehaviour
         get { return _active; }
         set
         {
+            // A press inside the field while it is active opens no second keyboard or listener.
+            if (_active == value)
+                return;
             _active = value;
             if (_active)
             {
@@ -197,13 +200,15 @@ public class TextMeshField : MonoBehaviour
             Text = _touchScreenKeyboard.text; ;
             yield return null;
         }
+        // A field already deactivated (Return submitted it, or a press elsewhere) has let its
+        // keyboard go and is not submitted again.
         if (_touchScreenKeyboard != null)
         {
             if (_touchScreenKeyboard.text.Length > 0)
                 HasInput = true;
             Text = _touchScreenKeyboard.text;
+            OnTextSubmited();
         }
-        OnTextSubmited();
         yield break;
     }
 

@@ -764,7 +764,17 @@ public class MenuJobsOtherTests : MenuJobsTest
         Click("SignInButton", 5);
         Assert.True(Shown(Root + "SocialMenu/Social/Profile/ProfileMenu/LoginPage/SignInFailedMessage"));
 
+        // A second press on the active field, then Return on it: each entry is submitted once.
+        var submits = 0;
+        Object.FindObjectsOfType<TextMeshField>().First(f => f.name == "UserNameField").TextSubmited += () => submits++;
+        Click("UserNameField", 0);
         Type("UserNameField", "racer");
+        EngineLoop.Step(2);
+        Assert.Equal(1, submits);
+        Click("UserNameField", 0);
+        Input.PressKey(KeyCode.Return);
+        EngineLoop.Step(3);
+        Assert.Equal(2, submits);
         Type("PasswordField", "wrong");
         Click("SignInButton", 10);
         Assert.True(Shown(Root + "SocialMenu/Social/Profile/ProfileMenu/LoginPage/SignInFailedMessage"));
