@@ -246,13 +246,16 @@ public static class Utility
         if (index < 0)
             return string.Empty;
         byte[] buffer = new byte[4096];
+        // One decoder for the whole entry keeps a character split across two reads whole.
+        Decoder decoder = Encoding.UTF8.GetDecoder();
+        char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
         StringBuilder sb = new StringBuilder();
         using (Stream stream = zipFile.GetInputStream(index))
         {
             int bytesRead = stream.Read(buffer, 0, buffer.Length);
             while (bytesRead > 0)
             {
-                sb.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
+                sb.Append(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
                 bytesRead = stream.Read(buffer, 0, buffer.Length);
             }
         }
@@ -266,7 +269,13 @@ public static class Utility
         {
             var fieldCount = reader.FieldCount;
             string[] headers = reader.GetFieldHeaders();
-            reader.ReadNextRecord();
+            // The header line is row 0, so rowIndex 1 is the first data row; a row the content
+            // does not have gives an empty table.
+            for (int row = 0; row < rowIndex; row++)
+            {
+                if (!reader.ReadNextRecord())
+                    return nameValueTable;
+            }
             for (int i = 0; i < fieldCount; i++)
             {
                 nameValueTable[headers[i]] = reader[i];

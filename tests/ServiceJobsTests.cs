@@ -70,6 +70,28 @@ public class ServiceJobsStartTests : ServiceJobsTest
     }
 
     [Fact]
+    public void Boot_CsvSettingsWithPersianTextAcrossTheFirst4KB_KeepItWhole()
+    {
+        // The server's sheets, the first car named in Persian, its name starting one byte before 4 KB.
+        var folder = Path.Combine(EngineLoop.DataPath, "DesignSettings");
+        Directory.CreateDirectory(folder);
+        foreach (var file in Directory.GetFiles(Path.Combine(EngineLoop.ResourcesPath, "Server", "DesignSettings")))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        var lines = File.ReadAllLines(Path.Combine(folder, "Cars.csv"));
+        var head = lines[0] + "\n#";
+        var padding = new string('x', 4095 - head.Length - 1 - "1,".Length);
+        File.WriteAllText(Path.Combine(folder, "Cars.csv"), head + padding + "\n" + lines[1].Replace(",Falcon,", ",فالکن,") + "\n" + string.Join("\n", lines.Skip(2)));
+        var zip = Path.Combine(EngineLoop.DataPath, "DesignSettings.zip");
+        System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
+        DesignData.Settings.OnlineSettingsUrlCSV = DesignData.Settings.OnlineSettingsUrlBackupCSV = new Uri(zip).AbsoluteUri;
+        Boot();
+
+        Assert.True(GameDesignSettings.Instance.OnlineSettingLoaded);
+        Assert.Equal("فالکن", GameDesignSettings.Instance.CarData.CarProducts[0].Name);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Boot_SettingsDownloadFails_FirstRunPlaysOnTheDesignData()
     {
         DesignData.Settings.OnlineSettingsUrlCSV = "http://www.settings.example/Missing.zip";
