@@ -21,7 +21,7 @@ public static class Singleton<T> where T : Object
                 return _instance;
             }
 
-            _instance = Resources.FindObjectsOfTypeAll<T>().DefaultIfEmpty(null).Single();
+            _instance = Resources.FindObjectsOfTypeAll<T>().FirstOrDefault();
 
             if (_instance != null)
             {
@@ -54,7 +54,7 @@ public class SingletonMono<T> : MonoBehaviour where T : MonoBehaviour
                 return _instance;
             }
 
-            _instance = Resources.FindObjectsOfTypeAll<T>().DefaultIfEmpty(null).Single();
+            _instance = Resources.FindObjectsOfTypeAll<T>().FirstOrDefault();
 
             if (_instance != null)
             {
@@ -92,7 +92,7 @@ public class SingletonScriptable<T> : ScriptableObject where T : ScriptableObjec
                 return _instance;
             }
 
-            _instance = Resources.FindObjectsOfTypeAll<T>().DefaultIfEmpty(null).Single();
+            _instance = Resources.FindObjectsOfTypeAll<T>().FirstOrDefault();
 
             if (_instance != null)
             {
