@@ -70,6 +70,28 @@ public class ServiceJobsStartTests : ServiceJobsTest
     }
 
     [Fact]
+    public void Boot_CsvSettingsWithPersianTextAcrossTheFirst4KB_KeepItWhole()
+    {
+        // The server's sheets, the first car named in Persian, its name starting one byte before 4 KB.
+        var folder = Path.Combine(EngineLoop.DataPath, "DesignSettings");
+        Directory.CreateDirectory(folder);
+        foreach (var file in Directory.GetFiles(Path.Combine(EngineLoop.ResourcesPath, "Server", "DesignSettings")))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        var lines = File.ReadAllLines(Path.Combine(folder, "Cars.csv"));
+        var head = lines[0] + "\n#";
+        var padding = new string('x', 4095 - head.Length - 1 - "1,".Length);
+        File.WriteAllText(Path.Combine(folder, "Cars.csv"), head + padding + "\n" + lines[1].Replace(",Falcon,", ",فالکن,") + "\n" + string.Join("\n", lines.Skip(2)));
+        var zip = Path.Combine(EngineLoop.DataPath, "DesignSettings.zip");
+        System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
+        DesignData.Settings.OnlineSettingsUrlCSV = DesignData.Settings.OnlineSettingsUrlBackupCSV = new Uri(zip).AbsoluteUri;
+        Boot();
+
+        Assert.True(GameDesignSettings.Instance.OnlineSettingLoaded);
+        Assert.Equal("فالکن", GameDesignSettings.Instance.CarData.CarProducts[0].Name);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Boot_SettingsDownloadFails_FirstRunPlaysOnTheDesignData()
     {
         DesignData.Settings.OnlineSettingsUrlCSV = "http://www.settings.example/Missing.zip";
@@ -282,6 +304,33 @@ public class ServiceJobsMissionTests : ServiceJobsTest
         Assert.Equal(xp + first.MissionCompletionXp + second.MissionCompletionXp, Game.StatsData.XP);
         Assert.Equal(Game.GetLevelFromXp(Game.StatsData.XP), Game.StatsData.Level);
         Assert.Equal(LocalizationManager.Instance.GetText("General.Achievement"), achievements.PopupText.text);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
+    public void Missions_TwoCountersOverRuns_EachCountsFromItsOwnStatsTotal()
+    {
+        // The jump mission also asks for 3 nitros over runs; the profile has used nitro 4 times before.
+        var jump = DesignData.Settings.LevelDefinition.Missions.First(m => m.Name == "Mission.Jump");
+        jump.ConditionsToHappen = new[]
+        {
+            jump.ConditionsToHappen[0],
+            new StatsCounter { TypeToCount = EventStatChange.NitroUsed, GoalCount = 3, GoalCondition = Condition.GreaterOrEqual, SingleRun = false, ItemToCount = "" }
+        };
+        Game.StatsData.NitroUsed = 4;
+        Game.StatsData.SelectedMissions = new[] { 0, 1, 2 };
+        Boot();
+        StartRace();
+
+        Assert.Contains(jump, SingletonMono<GameAchievementManager>.Instance.CurrentMissions);
+        Assert.Equal(new[] { 0, 0 }, jump.ConditionsToHappen.Select(c => c.CurrentCount));
+        FireMissionEvents(jump, 2);
+        Assert.Equal(new[] { 2, 2 }, jump.ConditionsToHappen.Select(c => c.CurrentCount));
+        for (var i = 0; i < 3; i++) Messaging.Stats.Fire(EventStatChange.Jump);
+        Assert.False(GameAchievementManager.AchievementCompleted(jump.Name));
+        Messaging.Stats.Fire(EventStatChange.NitroUsed);
+        EngineLoop.Step(2);
+        Assert.True(GameAchievementManager.AchievementCompleted(jump.Name));
         Assert.Empty(Errors());
     }
 }
@@ -786,6 +835,28 @@ public class ServiceJobsMessagingTests : ServiceJobsTest
         Messaging.Game.Fire(EventGame.GamePaused, false);
         EngineLoop.Step(20);
         Assert.Equal(7, delayed);
+
+        // A parameterless message that empties its queue leaves the int one on its own time.
+        var plain = 0;
+        bus.RegisterForDelayedMessage(EventGame.PlayerJumped, () => plain++);
+        bus.FireDelayedMessage(0.5f, EventGame.PlayerJumped);
+        bus.FireDelayedMessage(1f, EventGame.GameOver, 5);
+        EngineLoop.Step(20);
+        Assert.Equal(1, plain);
+        Assert.Equal(7, delayed);
+        EngineLoop.Step(15);
+        Assert.Equal(12, delayed);
+
+        // A handler that schedules the next message within the same 0.1 s slot: both are delivered.
+        var chained = 0;
+        bus.RegisterForDelayedMessage<int>(EventGame.PlayerCrashed, n =>
+        {
+            chained += n;
+            if (n == 1) bus.FireDelayedMessage(0.05f, EventGame.PlayerCrashed, 2);
+        });
+        bus.FireDelayedMessage(0.5f, EventGame.PlayerCrashed, 1);
+        EngineLoop.Step(20);
+        Assert.Equal(3, chained);
 
         bus.FireExtendedEvent(ExtendedEventType.ActivateEvent, EventGame.CarPartRepaired, "Wheel");
         var late = "";
