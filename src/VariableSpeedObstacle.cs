@@ -49,6 +49,7 @@ public class VariableSpeedObstacle : ChunkObject
 
 		Transform.parent = Owner.Transform;
 		_reahedTarget = false;
+		_crashed = false;
 	}
 
 
@@ -134,7 +135,7 @@ public class VariableSpeedObstacle : ChunkObject
 		Gizmos.color = Color.green;
 
 		var boxes = new List<BoxCollider>(GetComponentsInChildren<BoxCollider>(true));
-		if (GetComponent<Collider>()) {
+		if (GetComponent<BoxCollider>() && !boxes.Contains(GetComponent<BoxCollider>())) {
 			boxes.Add(GetComponent<BoxCollider>());
 		}
 
@@ -149,9 +150,9 @@ public class VariableSpeedObstacle : ChunkObject
 
 	public  void OnWreck() {
 		_crashed = true;
+		DetachCollectibles();
 		// Unparenting takes the wreck out of the chunk's movement so it stays where it crashed.
 		Transform.parent = null;
-		DetachCollectibles();
 
 		ModelRoot.localScale = new Vector3(1.2f, 0.2f, 1.2f);
 		ModelRoot.localPosition = new Vector3(0f, 0.1f, 0f);
@@ -159,8 +160,8 @@ public class VariableSpeedObstacle : ChunkObject
 
 	public  void OnCrash() {
 		_crashed = true;
-		Transform.parent = null;
 		DetachCollectibles ();
+		Transform.parent = null;
 	}
 
 	private void DetachCollectibles()

@@ -308,6 +308,31 @@ public class RaceJobsDriveTests : RaceJobsTest
         Assert.True(Game.StatsData.HardHit > 0);
         Assert.Equal(1, Game.StatsData.PlayerCrashed);
     }
+
+    [Fact]
+    public void HardHitCar_IsThrownOffItsChunk_ItsCoinsStayInTheChunk()
+    {
+        SecondSession();
+        StartEndless();
+        // Into the lane of the nearest car ahead that carries coins, until one is hit and thrown off.
+        VariableSpeedObstacle thrown = null;
+        Assert.True(EngineLoop.StepUntil(() =>
+        {
+            thrown = UnityEngine.Object.FindObjectsOfType<VariableSpeedObstacle>().FirstOrDefault(o => o.Transform.parent == null && o.Collectibles.Length > 0);
+            if (thrown != null || G.GameOver || P.Crashed) return true;
+            var target = UnityEngine.Object.FindObjectsOfType<VariableSpeedObstacle>()
+                .Where(o => o.Owner.Active && o.Collectibles.Length > 0 && o.Transform.position.z > P.Collider.bounds.max.z + 5f)
+                .OrderBy(o => o.Transform.position.z).FirstOrDefault();
+            if (target != null && G.GameStarted && !G.TutorialRunning)
+            {
+                int lane = Mathf.Clamp(Mathf.RoundToInt(target.Transform.position.x / Game.TrackWidth + 2.5f), 1, Game.TrackCount);
+                if (lane != P.CurrentTrack) Program.Swipe(lane < P.CurrentTrack ? "left" : "right");
+            }
+            return false;
+        }, 3000), "no car with coins was hit");
+        Assert.NotNull(thrown);
+        Assert.All(thrown.Collectibles, c => Assert.Same(thrown.Owner.Transform, c.transform.parent));
+    }
 }
 
 public class RaceJobsPickupTests : RaceJobsTest
