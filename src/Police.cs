@@ -198,13 +198,13 @@ public class Police : MovableMono {
         Vector3 newPos = oldPos;
         newPos.y = 0;
 
-        // Only advances for one TrackChangeSpeed window, so a multi-lane change whose lerp spans N
-        // * TrackChangeSpeed stops short of the end. Lerping from the current x each frame makes
-        // it ease out instead of moving linearly.
-        if (_trackChangeTimer < TrackChangeSpeed) {
+        // Advances over the whole window of the change, N lanes * TrackChangeSpeed, so a
+        // multi-lane change ends on its lane. Lerping from the current x each frame makes it ease
+        // out instead of moving linearly.
+        if (_trackChangeTimer < Mathf.Abs(_previousTrack - _currentTrack) * TrackChangeSpeed) {
             _trackChangeTimer += Time.deltaTime;
             // Scales by the lane distance, e.g. from lane 1 to lane 3 with TrackChangeSpeed 0.2
-            // gives 0.4, so the blend factor at most reaches 0.5 before the timer stops.
+            // gives 0.4, so the blend factor reaches 1 as the timer stops.
             float animationDuration = (Mathf.Abs(_previousTrack - _currentTrack)) * TrackChangeSpeed;
             newPos.x = Mathf.Lerp(newPos.x, _targetX, _trackChangeTimer / animationDuration);
         }
@@ -417,10 +417,10 @@ public class Police : MovableMono {
             if (_hitTimer >= 0) {
                 _hitTimer += Time.deltaTime;
             }
-            // Starts a hit only if the follow time left is longer than HitDuration, so a lunge is
-            // never cut short by the follow timeout.
+            // Starts a hit only if the follow time left is longer than the 0.3 s wind-up and
+            // HitDuration, so a lunge is never cut short by the follow timeout.
             if (_hitTimer > _currentPoliceVariationSetting.HitInterval &&
-                Mathf.Clamp(_currentPoliceVariationSetting.FollowDuration + _followStartTime - Game.time, 0f, float.MaxValue) > HitDuration) {
+                Mathf.Clamp(_currentPoliceVariationSetting.FollowDuration + _followStartTime - Game.time, 0f, float.MaxValue) > HitDuration + 0.3f) {
                 StartHitPlayer();
                 return;
             }
@@ -712,10 +712,10 @@ public class Police : MovableMono {
     private IEnumerator LeftBehindByNitroCo() {
 
         // Waits a frame end so StopOtheMovesCo can stop the hit coroutines after they have run
-        // this frame.
+        // this frame, and waits for it, so a hit's slow motion of that frame is undone below.
         yield return new WaitForEndOfFrame();
 
-        StartCoroutine(StopOtheMovesCo());
+        yield return StartCoroutine(StopOtheMovesCo());
 
         Time.timeScale = 1.0f;
 

@@ -480,6 +480,53 @@ public class RaceJobsBossFightTests : RaceJobsTest
         Assert.False(hitBeforePlatform);
         Assert.Equal(2, Game.StatsData.BossFightPassedHelicopter);
     }
+
+    /// <summary>Steers until the back police lunges and time slows for the dodge; no dodge is made.</summary>
+    static void DriveToALungeInSlowMotion()
+    {
+        Assert.True(EngineLoop.StepUntil(() =>
+        {
+            if (Police.Instance.ReactionTime && Time.timeScale < 1f || G.GameOver) return true;
+            if (!Police.Instance.ReactionTime) Steer();
+            return false;
+        }, 6000), "no lunge");
+        Assert.False(G.GameOver);
+    }
+
+    [Fact]
+    public void BackPoliceLunge_ANitroInItsSlowMotion_BringsTimeBackToNormal()
+    {
+        SecondSession();
+        StartEndless();
+        DriveToALungeInSlowMotion();
+        Click("NitroButton", 10);
+        Assert.True(P.Nitro && !Police.Instance.HittingPlayer);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void BackPoliceChase_WithTooLittleTimeLeftForALunge_StartsNone_NoSlowMotionOutlastsIt()
+    {
+        SecondSession();
+        StartEndless();
+        // A lunge is due a second into each chase, when the chase has its lunge's length and a little left.
+        foreach (var v in Game.Settings.PoliceSettings.PoliceVariations)
+        {
+            v.HitInterval = 1f;
+            v.FollowDuration = v.HitInterval + v.HitDuration + 0.15f;
+        }
+        var police = Police.Instance;
+        bool lunged = false;
+        Assert.True(Drive(() =>
+        {
+            lunged |= police.HittingPlayer;
+            return G.GameOver || Game.StatsData.PoliceTakeover > 0 && !police.gameObject.activeSelf;
+        }, 6000), "no chase ended");
+        Assert.False(G.GameOver);
+        Assert.False(lunged);
+        Assert.False(police.HittingPlayer || police.ReactionTime);
+        Assert.Equal(1f, Time.timeScale);
+    }
 }
 
 public class RaceJobsTutorialTests : RaceJobsTest
