@@ -438,13 +438,14 @@ public class BossFightPolice : MovableMono {
 		Messaging.Stats.Fire(EventStatChange.PoliceMadeToCrash);
 		Game.StatsData.PoliceMadeToCrash++;
 		Game.SaveUtility.SaveToDisk();
+		// The fight is ended first, so its kinematic reset does not undo the crash below.
+		StopAllCoroutines();
+		OnBossFightEnd();
 		Collider.attachedRigidbody.isKinematic = false;
 		Collider.isTrigger = false;
 		Collider.attachedRigidbody.constraints = RigidbodyConstraints.None;
 		Collider.attachedRigidbody.SetDensity(5f);
 		Collider.attachedRigidbody.AddForceAtPosition(-forceVector*Player.Instance.FinalSpeed*5, Collider.bounds.center, ForceMode.Impulse );
-		StopAllCoroutines();
-		OnBossFightEnd();
 	}
 
 	public enum MovementState

@@ -169,14 +169,15 @@ public class HelicopterBossFight : MovableMono
         {
             _gotHitted = true;
             _movementState = MovementState.Depart;
+            _departStartTime = Game.time;
         }
     }
 
     private void OnDestroy()
     {
-        // Only this event is unregistered here; the PlayerJumped and PlayerCrashed handlers stay
-        // registered past destruction.
         Messaging.Game.UnRegister(EventGame.BossFightFinished, OnBossFightEnd);
+        Messaging.Game.UnRegister(EventGame.PlayerJumped, OnPlayerJump);
+        Messaging.Game.UnRegister(EventGame.PlayerCrashed, OnPlayerCrashed);
     }
 
     public void StartBossFightEvent()
