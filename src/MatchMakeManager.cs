@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using ExitGames.Client.Photon;
 
@@ -26,7 +27,7 @@ public class MatchMakeManager
             }
         }
 
-        var filter = string.Format("{0} BETWEEN {1} AND {2}",
+        var filter = string.Format(CultureInfo.InvariantCulture, "{0} BETWEEN {1} AND {2}",
             "C0",
             rate - (rate * selectedSetting.Range.Min),
             rate + (rate * selectedSetting.Range.Max));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -15,19 +16,19 @@ public class PoliceVariationSetting
     public float DelayMultiplierOnHit = 100;
     
     /// <summary>
-    /// Every column must exist and parse, or the indexer or Parse throws; parsing uses the current
-    /// culture's number format.
+    /// Every column must exist and parse, or the indexer or Parse throws; decimals are read with the
+    /// data's dot, whatever the device's culture.
     /// </summary>
     public static PoliceVariationSetting CreateFromDataRow(Dictionary<string, string> dataRow)
     {
         return new PoliceVariationSetting
         {
-            FollowDuration = float.Parse(dataRow["FollowDuration"]),
-            HitInterval = float.Parse(dataRow["HitInterval"]),
+            FollowDuration = float.Parse(dataRow["FollowDuration"], CultureInfo.InvariantCulture),
+            HitInterval = float.Parse(dataRow["HitInterval"], CultureInfo.InvariantCulture),
             DamageAmount = int.Parse(dataRow["DamageAmount"]),
-			HitDuration = float.Parse(dataRow["HitDuration"]),
-            HitReactionChance = float.Parse(dataRow["HitReactionChance"]),
-            DelayMultiplierOnHit = float.Parse(dataRow["DelayMultiplierOnHit"])
+			HitDuration = float.Parse(dataRow["HitDuration"], CultureInfo.InvariantCulture),
+            HitReactionChance = float.Parse(dataRow["HitReactionChance"], CultureInfo.InvariantCulture),
+            DelayMultiplierOnHit = float.Parse(dataRow["DelayMultiplierOnHit"], CultureInfo.InvariantCulture)
         };
     }
 }

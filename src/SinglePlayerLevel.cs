@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 [Serializable]
 public class SinglePlayerLevel
@@ -18,7 +19,7 @@ public class SinglePlayerLevel
         return new SinglePlayerLevel
         {
             EndCondition = Utility.EnumNameFromString<LevelEndCondition>(dataRow["EndCondition"]).Value,
-            ConditionValue = float.Parse(dataRow["ConditionValue"]),
+            ConditionValue = float.Parse(dataRow["ConditionValue"], CultureInfo.InvariantCulture),
             LevelCompletionXp = int.Parse(dataRow["LevelCompletionXp"])
         };
 	}

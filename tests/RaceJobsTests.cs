@@ -419,6 +419,23 @@ public class RaceJobsPoliceTests : RaceJobsTest
         Assert.Equal(1f, Refs.PoliceLevelProgressBar.ProgressNormalized);
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void PoliceVariations_OnADeviceWithCommaDecimals_KeepTheDataDottedValues()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            SecondSession();
+            var level2 = Game.Settings.PoliceSettings.PoliceVariations[2];   // 6,4.5,10,0.35,0.3,100 in the data
+            Assert.Equal(new[] { 6f, 4.5f, 0.35f, 0.3f }, new[] { level2.FollowDuration, level2.HitInterval, level2.HitDuration, level2.HitReactionChance });
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
 }
 
 public class RaceJobsBossFightTests : RaceJobsTest
