@@ -74,10 +74,9 @@ public class Game : SingletonMono<Game>
     public bool GameStarted { get; set; }
 
     /// <summary>
-    /// True while the race has started, unless the finish flag and the crash flag are both set
-    /// without a disconnect; a disconnect keeps it true even after finish and crash.
+    /// True while the race has started and has not yet finished, crashed or disconnected.
     /// </summary>
-    public bool NetGameRunning { get { return GameStarted && (!NetGameFinish || !_crashed || _disconnect); } }
+    public bool NetGameRunning { get { return GameStarted && !NetGameFinish && !_crashed && !_disconnect; } }
 
     public int StartCoin { get; set; }
 

@@ -597,7 +597,8 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 		NetworkPlayerReplica.OtherReplica = null;
 		NetworkPlayerReplica.MyReplica = null;
 		_gameInfoRequestRecived = false;
-		_gameInfoGenerated = true;
+		_gameInfoGenerated = false;
+		_sceneLoadComplete = _otherSceneLoadComplete = false;
 		_roomCreationTimer = -1;
 		_connectStartTime = -1;
 	}

@@ -803,9 +803,12 @@ public class RaceJobsOnlineTests : RaceJobsTest
         Assert.NotEqual(map.MapStart.position, map.OtherMarker.position);
         Assert.True(Drive(() => G.GameOver, 3000), "the race did not end");
         Assert.True(G.NetGoalRechead && G.Record >= goal);
-        Assert.True(EngineLoop.StepUntil(() => Active("NetGameFinishScreen"), 300));
         var mm = MultiplayerManager.Instance;
+        mm.SendMessage("OnDisconnectedFromPhoton");   // the connection drops once the race is over: still won or lost on time
+        Assert.True(EngineLoop.StepUntil(() => Active("NetGameFinishScreen"), 300));
         bool win = Game.StatsData.NetWinCount == 1;
+        Assert.False(mm.MyResult.Disconnect);
+        Assert.Equal(!mm.WinnerBot, win);
         Assert.Equal(win ? 0 : 1, Game.StatsData.NetLooseCount);
         Assert.Equal(win, Active("NetWinTitle"));
         Assert.Equal(!win, Active("NetLooseTitle"));
@@ -818,6 +821,9 @@ public class RaceJobsOnlineTests : RaceJobsTest
         Click("NewNetGameButton", 1);
         Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainMenu, 900));
         Assert.True(EngineLoop.StepUntil(() => Active("RivalGroup"), 900), "no rival for the new match");
+        // It starts once its race scene is set up, as the first did, not under the loading screen.
+        Assert.True(EngineLoop.StepUntil(() => G != old && G != null && G.GameStarted, 900));
+        Assert.False(LoadingScreen.Instance.UIRoot.activeInHierarchy);
         WaitNewRun(old);
         Assert.Equal(energy - 2, Game.StatsData.Energy);
 
