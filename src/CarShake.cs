@@ -68,10 +68,10 @@ public class CarShake : MonoBehaviour {
 		var upperBoundary = new Vector3(Random.Range(-MaxAxisOff.x, MaxAxisOff.x), Random.Range(-MaxAxisOff.y, MaxAxisOff.y), Random.Range(-MaxAxisOff.z, MaxAxisOff.z));
 		var newPos = _startLocalPostion + upperBoundary;
 
-		// This compares against the squared distance with an unsquared threshold. Negating the
-		// point mirrors it through the local origin, not through the start position.
+		// This compares against the squared distance with an unsquared threshold. The offset is
+		// then mirrored through the start position.
 		if ((newPos - _targetPos).sqrMagnitude < _arriveDistance) {
-			newPos *= -1;
+			newPos = _startLocalPostion - upperBoundary;
 		}
 		_targetPos = newPos;
 	}

@@ -120,7 +120,7 @@ public class ChunkObject : MovableMono
         // Change car wide and center offset.
         if (ChangeColliderSizeCenter && Colliders.Length == 1)
         {
-            var boxCollider = (BoxCollider)Colliders[0];
+            var boxCollider = Colliders[0] as BoxCollider;
             if (boxCollider != null)
             {
                 boxCollider.center = Game.Instance.DesignSettings.TrafficCarColliderCenter;
