@@ -308,6 +308,31 @@ public class RaceJobsDriveTests : RaceJobsTest
         Assert.True(Game.StatsData.HardHit > 0);
         Assert.Equal(1, Game.StatsData.PlayerCrashed);
     }
+
+    [Fact]
+    public void HardHitCar_IsThrownOffItsChunk_ItsCoinsStayInTheChunk()
+    {
+        SecondSession();
+        StartEndless();
+        // Into the lane of the nearest car ahead that carries coins, until one is hit and thrown off.
+        VariableSpeedObstacle thrown = null;
+        Assert.True(EngineLoop.StepUntil(() =>
+        {
+            thrown = UnityEngine.Object.FindObjectsOfType<VariableSpeedObstacle>().FirstOrDefault(o => o.Transform.parent == null && o.Collectibles.Length > 0);
+            if (thrown != null || G.GameOver || P.Crashed) return true;
+            var target = UnityEngine.Object.FindObjectsOfType<VariableSpeedObstacle>()
+                .Where(o => o.Owner.Active && o.Collectibles.Length > 0 && o.Transform.position.z > P.Collider.bounds.max.z + 5f)
+                .OrderBy(o => o.Transform.position.z).FirstOrDefault();
+            if (target != null && G.GameStarted && !G.TutorialRunning)
+            {
+                int lane = Mathf.Clamp(Mathf.RoundToInt(target.Transform.position.x / Game.TrackWidth + 2.5f), 1, Game.TrackCount);
+                if (lane != P.CurrentTrack) Program.Swipe(lane < P.CurrentTrack ? "left" : "right");
+            }
+            return false;
+        }, 3000), "no car with coins was hit");
+        Assert.NotNull(thrown);
+        Assert.All(thrown.Collectibles, c => Assert.Same(thrown.Owner.Transform, c.transform.parent));
+    }
 }
 
 public class RaceJobsPickupTests : RaceJobsTest
@@ -394,6 +419,23 @@ public class RaceJobsPoliceTests : RaceJobsTest
         Assert.Equal(1f, Refs.PoliceLevelProgressBar.ProgressNormalized);
         Assert.Empty(Errors());
     }
+
+    [Fact]
+    public void PoliceVariations_OnADeviceWithCommaDecimals_KeepTheDataDottedValues()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            SecondSession();
+            var level2 = Game.Settings.PoliceSettings.PoliceVariations[2];   // 6,4.5,10,0.35,0.3,100 in the data
+            Assert.Equal(new[] { 6f, 4.5f, 0.35f, 0.3f }, new[] { level2.FollowDuration, level2.HitInterval, level2.HitDuration, level2.HitReactionChance });
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
 }
 
 public class RaceJobsBossFightTests : RaceJobsTest
@@ -454,6 +496,53 @@ public class RaceJobsBossFightTests : RaceJobsTest
         Assert.False(G.GameOver);
         Assert.False(hitBeforePlatform);
         Assert.Equal(2, Game.StatsData.BossFightPassedHelicopter);
+    }
+
+    /// <summary>Steers until the back police lunges and time slows for the dodge; no dodge is made.</summary>
+    static void DriveToALungeInSlowMotion()
+    {
+        Assert.True(EngineLoop.StepUntil(() =>
+        {
+            if (Police.Instance.ReactionTime && Time.timeScale < 1f || G.GameOver) return true;
+            if (!Police.Instance.ReactionTime) Steer();
+            return false;
+        }, 6000), "no lunge");
+        Assert.False(G.GameOver);
+    }
+
+    [Fact]
+    public void BackPoliceLunge_ANitroInItsSlowMotion_BringsTimeBackToNormal()
+    {
+        SecondSession();
+        StartEndless();
+        DriveToALungeInSlowMotion();
+        Click("NitroButton", 10);
+        Assert.True(P.Nitro && !Police.Instance.HittingPlayer);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void BackPoliceChase_WithTooLittleTimeLeftForALunge_StartsNone_NoSlowMotionOutlastsIt()
+    {
+        SecondSession();
+        StartEndless();
+        // A lunge is due a second into each chase, when the chase has its lunge's length and a little left.
+        foreach (var v in Game.Settings.PoliceSettings.PoliceVariations)
+        {
+            v.HitInterval = 1f;
+            v.FollowDuration = v.HitInterval + v.HitDuration + 0.15f;
+        }
+        var police = Police.Instance;
+        bool lunged = false;
+        Assert.True(Drive(() =>
+        {
+            lunged |= police.HittingPlayer;
+            return G.GameOver || Game.StatsData.PoliceTakeover > 0 && !police.gameObject.activeSelf;
+        }, 6000), "no chase ended");
+        Assert.False(G.GameOver);
+        Assert.False(lunged);
+        Assert.False(police.HittingPlayer || police.ReactionTime);
+        Assert.Equal(1f, Time.timeScale);
     }
 }
 
@@ -714,9 +803,12 @@ public class RaceJobsOnlineTests : RaceJobsTest
         Assert.NotEqual(map.MapStart.position, map.OtherMarker.position);
         Assert.True(Drive(() => G.GameOver, 3000), "the race did not end");
         Assert.True(G.NetGoalRechead && G.Record >= goal);
-        Assert.True(EngineLoop.StepUntil(() => Active("NetGameFinishScreen"), 300));
         var mm = MultiplayerManager.Instance;
+        mm.SendMessage("OnDisconnectedFromPhoton");   // the connection drops once the race is over: still won or lost on time
+        Assert.True(EngineLoop.StepUntil(() => Active("NetGameFinishScreen"), 300));
         bool win = Game.StatsData.NetWinCount == 1;
+        Assert.False(mm.MyResult.Disconnect);
+        Assert.Equal(!mm.WinnerBot, win);
         Assert.Equal(win ? 0 : 1, Game.StatsData.NetLooseCount);
         Assert.Equal(win, Active("NetWinTitle"));
         Assert.Equal(!win, Active("NetLooseTitle"));
@@ -729,6 +821,9 @@ public class RaceJobsOnlineTests : RaceJobsTest
         Click("NewNetGameButton", 1);
         Assert.True(EngineLoop.StepUntil(() => Application.loadedLevelName == GameScenes.MainMenu, 900));
         Assert.True(EngineLoop.StepUntil(() => Active("RivalGroup"), 900), "no rival for the new match");
+        // It starts once its race scene is set up, as the first did, not under the loading screen.
+        Assert.True(EngineLoop.StepUntil(() => G != old && G != null && G.GameStarted, 900));
+        Assert.False(LoadingScreen.Instance.UIRoot.activeInHierarchy);
         WaitNewRun(old);
         Assert.Equal(energy - 2, Game.StatsData.Energy);
 
