@@ -82,7 +82,6 @@ public class CarSelectionCarosol : MonoBehaviour
     {
         if (Input.GetMouseButtonDown(0))
         {
-            _state = CaroselState.Moving;
             _staticTimer = 0;
             _startPos = Input.mousePosition;
             // The press is mapped to world space at the boundary depth, so drags move in world
@@ -94,6 +93,7 @@ public class CarSelectionCarosol : MonoBehaviour
             _downOnBoundary = Boundary.Raycast(ViewCamera.ScreenPointToRay(Input.mousePosition), out hit, 1000);
             if (_downOnBoundary)
             {
+                _state = CaroselState.Moving;
                 _targetPos = ButtonRoot.position;
                 GarageMenu.ResetTargetRotaion();
             }
@@ -114,22 +114,22 @@ public class CarSelectionCarosol : MonoBehaviour
 
         if (_downOnBoundary && Input.GetMouseButtonUp(0))
         {
-            LimitTargetPosInBound();
+            CenterClosestButton();
             _downOnBoundary = false;
         }
 
         var sqrMag = (ButtonRoot.position - _targetPos).sqrMagnitude;
         if (_state == CaroselState.Moving)
         {
-            // Below 0.001 squared distance nothing changes, so the state stays Moving and the
-            // timer never runs.
+            // Once released and within 0.002 squared distance (or already there), it snaps to the
+            // target and the timer starts.
             if (sqrMag > 0.002f)
             {
                 // Moves 5·dt of the way each frame, which gives an easing approach.
                 ButtonRoot.position = Vector3.Lerp(ButtonRoot.position, _targetPos, Time.deltaTime*5);
                 UpdateButtonScales();
             }
-            else if (sqrMag > 0.001f)
+            else if (!_downOnBoundary)
             {
                 ButtonRoot.position = _targetPos;
                 _state = CaroselState.Static;

@@ -225,6 +225,31 @@ public class MenuJobsGarageTests : MenuJobsTest
     }
 
     [Fact]
+    public void Garage_CarouselDraggedOneCarOn_SelectsThatCar_ATapOnItSelectsTheCentredCar_ATapElsewhereChangesNothing()
+    {
+        BootReturning();
+        OpenGarage();
+        var carousel = Object.FindObjectOfType<CarSelectionCarosol>();
+        var camera = carousel.ViewCamera;
+        var centre = camera.WorldToScreenPoint(carousel.Boundary.bounds.center);
+        var pitch = camera.WorldToScreenPoint(carousel.ButtonRoot.GetChild(1).position).x - camera.WorldToScreenPoint(carousel.ButtonRoot.GetChild(0).position).x;
+        // The strip follows the finger while it is down: a drag of two pitches moves it by one before the release.
+        Input.Drag(centre, new Vector2(centre.x - 2 * pitch, centre.y));
+        EngineLoop.Step(60);
+        Assert.Equal("Viper", Text("CarNameText"));
+
+        Click("NextCarButton", 60);
+        Assert.Equal("Titan", Text("CarNameText"));
+        Program.Tap("left");
+        EngineLoop.Step(30);
+        Assert.Equal("Titan", Text("CarNameText"));
+        Input.Tap(centre);
+        EngineLoop.Step(60);
+        Assert.Equal("Viper", Text("CarNameText"));
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Garage_OpensOnThePlayersCar_AndStaysThere()
     {
         Car(1).Owned = true;
