@@ -113,20 +113,19 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         // If data is already loaded and no update is running, show the overall list now instead of
         // waiting for the event.
         if (ServiceManager.Instance.LeaderboardDataReady && !ServiceManager.Instance.UpdatingLeaderboard) {
-            ToggleGroup.SelectedIndex = 2;
+            OnLeaderboardUpdated();
         }
     }
 
     public void ShowNet() {
         if (ServiceManager.Instance.NetLeaderboardDataReady && !ServiceManager.Instance.UpdatingNetLeaderboard) {
-            ToggleGroup.SelectedIndex = 2;
+            OnNetLeaderboardUpdated();
         }
     }
 
     void OnToggle(tk2dUIToggleButtonGroup toggleGroup) {
-        // Checks only the single-player ready flag, even in online mode; the online handlers check
-        // their own flag again.
-        if (!ServiceManager.Instance.LeaderboardDataReady) {
+        // Checks the ready flag of the data shown; the handlers check it again.
+        if (!(NetLeaderboard ? ServiceManager.Instance.NetLeaderboardDataReady : ServiceManager.Instance.LeaderboardDataReady)) {
             return;
         }
 

@@ -112,8 +112,9 @@ public class ScrollArea : MonoBehaviour
 
         State = CaroselState.Moving;
         // Needed before the first Update so the first parent offset is measured from here rather
-        // than from zero.
+        // than from zero, and no offset measured before is added to the new target.
         _lastParentPos = ButtonRoot.parent.position;
+        _parentOffset = Vector3.zero;
     }
 
     /// <summary>

@@ -777,6 +777,40 @@ public class MenuJobsOtherTests : MenuJobsTest
     }
 
     [Fact]
+    public void Leaderboards_ReopenedAfterTheTwoMinuteCacheShowTheirListAtTheTop_ATabTappedWhileTheCarsBoardReloadsShowsTheOnlineList()
+    {
+        BootReturning();
+        // Left while the screen still slides in, reopened when the boards are no longer fetched again.
+        Click("SocialButton", 1);
+        Click("LeaderboardButton", 1);
+        Click("SocialBackButton", 1);
+        EngineLoop.Step(3700);
+        Click("LeaderboardButton", 30);
+        var rows = Object.FindObjectsOfType<LeaderboarTileItem>().OrderBy(r => r.UserInfo.Rank).Select(r => r.NameText.text);
+        Assert.Equal(new[] { "Arash", "Sara", "Kaveh", Game.StatsData.ProfileName }, rows);
+        var list = LeaderboardManager.Instance.LeaderboardList;
+        Assert.Equal(list.Boundary.bounds.max.y - list.ButtonOffset, list.ButtonRoot.position.y, 3);
+
+        Click("SocialBackButton", 5);
+        Click("SocialBackButton", 15);
+        // A bought car becomes the player's car: its board is fetched when the leaderboard opens (a moment on a
+        // phone, a frame here), and the weekly tab is tapped meanwhile.
+        Game.StatsData.Gem = 50;
+        OpenGarage();
+        Click("NextCarButton", 60);
+        Click("PreviewGemBuyButton", 10);
+        Assert.Equal(1, Game.StatsData.CarIndex);
+        Click("GarageBackButton", 15);
+        Click("SocialButton", 15);
+        Object.FindObjectsOfType<tk2dUIItem>().First(i => i.name == "NetLeaderboardButton").SimulateClick();
+        Object.FindObjectsOfType<tk2dUIItem>().First(i => i.name == "WeeklyTab" && i.isActiveAndEnabled).SimulateClick();
+        Assert.True(LeaderboardManager.Instance.LeaderboardUI.activeSelf);
+        Assert.Same(ServiceManager.Instance.NetWeeklyLeaderboard, LeaderboardManager.Instance.CurrentLeaderboardUserInfos);
+        EngineLoop.Step(5);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Profile_SignInWithEmptyOrWrongFieldsFails_WithTheAccountsNameAndPasswordSucceeds()
     {
         BootReturning();
