@@ -757,6 +757,7 @@ public class MainMenu : SingletonMono<MainMenu>
                 {
                     SingletonMono<MultiplayerManager>.Instance.CancelMatchMake();
                     SingletonMono<MainMenu>.Instance.OnBackButtonPressed();
+                    return;
                 }
                 OnBackButtonPressed();
             }

@@ -177,6 +177,12 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Assert.True(Shown(Root + "MatchMake"));
         Assert.True(MultiplayerManager.Instance.MatchMaking);
         Assert.Equal(GameMode.Competetive, GameDesignSettings.Instance.GameMode);
+
+        // Escape during the search cancels it and goes back once, to the mode selection.
+        Input.PressKey(KeyCode.Escape);
+        EngineLoop.Step(15);
+        Assert.True(Shown(Root + "ModeSelection"));
+        Assert.False(Shown(Root + "MatchMake"));
         Assert.Empty(Errors());
     }
 
