@@ -19,7 +19,7 @@ public class ShaderProgressBar : MonoBehaviour
 
     private void OnProgressChanged()
     {
-        // Skipped while inactive; a value set then reaches the material only on the next set.
+        // Skipped while inactive; a value set then reaches the material when the object is enabled.
         if(!gameObject.activeInHierarchy)
         {
             return;
@@ -77,5 +77,10 @@ public class ShaderProgressBar : MonoBehaviour
                 _material.SetColor(string.Format("_Color{0}", (i + 1)), ColorsToSet[i]);
             }
         }
+    }
+
+    void OnEnable()
+    {
+        OnProgressChanged();
     }
 }

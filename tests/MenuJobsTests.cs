@@ -921,9 +921,14 @@ public class MenuJobsOtherTests : MenuJobsTest
         ReloadMainMenu();
         Assert.True(Shown(Root + "SpecialAd"));
         Assert.False(Shown("MainMenuUI/InfoHud"));
+        // A unit of energy comes back while the ad is up: the hidden gauge shows it when the HUD returns.
+        Game.StatsData.SetEnergy(1);
+        Game.StatsData.EnergyLastRefillTime = InternetTime.Instance.CurrentTime.AddSeconds(-GameDesignSettings.Instance.EnergyRefillInterval);
+        Assert.True(EngineLoop.StepUntil(() => Game.StatsData.Energy == 2, 30));
         Click("SpecialAdLaterButton", 15);
         Assert.True(Shown(Root + "MainMenu"));
         Assert.True(Shown("MainMenuUI/InfoHud"));
+        Assert.Equal(2f / Game.StatsData.EnergySize, MainMenu.Instance.EnergyGUI.RadialProgressBar.GetComponent<Renderer>().material.GetFloat("_CurrentPercent"), 3);
 
         ReloadMainMenu();
         Assert.True(Shown(Root + "SpecialAd"));
