@@ -138,8 +138,8 @@ public class BuyItemMenu : MonoBehaviour
 
 
     /// <summary>
-    /// Runs the normal setup, then replaces the content with tuning icons and always shows the open
-    /// state, even for locked items.
+    /// Runs the normal setup, then replaces the content with tuning icons; items above the player's
+    /// level keep the locked state.
     /// </summary>
     public void SetupTuningMenu(VirtualPrice product, Action onPurchaseSuccess, int levelSpriteId, int tuneIconSpriteId)
     {
@@ -155,8 +155,8 @@ public class BuyItemMenu : MonoBehaviour
 
         TuneContentRoot.SetActive(true);
 
-        LockGroup.SetActive(false);
-        OpenGroup.SetActive(true);
+        LockGroup.SetActive(Game.StatsData.Level < product.PlayerLevel);
+        OpenGroup.SetActive(Game.StatsData.Level >= product.PlayerLevel);
     }
 
     private bool _usingGem;

@@ -44,6 +44,7 @@ public class LeaderboarTileItem : ScrollItem
             Utility.SetPlainText(CarNameText, string.Empty);
             
         }
+        SpecialUserBackground.SetActive(false);
         if (UserInfo.AccountNumber == Game.StatsData.AccountNumber)
         {
             Utility.SetText(NameText,ServiceManager.Instance.GetName(),false);

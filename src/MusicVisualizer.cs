@@ -93,7 +93,7 @@ public class MusicVisualizer : SingletonMono<MusicVisualizer>
     {
         _samples = new float[NumSamples];
 
-        _audioBars = new AudioVisualizerBar[NumLines];
+        _audioBars = new AudioVisualizerBar[BarAreaLowerCenter.childCount];
         for (int i = 0; i < BarAreaLowerCenter.childCount; i++)
         {
             // Bars are taken from child order, so the scene sets their left-to-right order.
