@@ -24,7 +24,7 @@ public class Blinker : MonoBehaviour
         _active = true;
         // Requires at least one child.
         childObject = transform.GetChild(0).gameObject;
-        StartCoroutine(PlayAnimation());
+        StartCoroutine("PlayAnimation");
     }
 
     void OnDisable()

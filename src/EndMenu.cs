@@ -497,7 +497,7 @@ public class EndMenu : SingletonMono<EndMenu>
             () => { if (PlayerLevelHud == null) return; PlayerLevelHud.UpdateUI(_currentXP + SingletonMono<Game>.Instance.XP); }
         );
 
-        float startStarDelay = 0;
+        float startStarDelay = CountDuration;
         for (int i = 0; i < SingletonMono<Game>.Instance.PoliceLevel; i++)
         {
 

@@ -546,7 +546,7 @@ public class GarageMenu : Menu
 			RefreshCarPartButtons();
 
 			var locked = !_selectedCarState.Owned && Game.StatsData.Level < _selectedCarProduct.CarPrice.PlayerLevel;
-			CarLockIcon.SetActive(false);
+			CarLockIcon.SetActive(locked);
 
 			HOTween.To(ModelRoot, 0.5f, new TweenParms().Prop("localScale", Vector3.zero).Ease(EaseType.EaseInBack).OnComplete(() =>
 			{

@@ -103,8 +103,8 @@ public class GiftMenu : Menu
         DailyGiftButtonOn.SetActive(false);
         DailyGiftButtonOff.SetActive(true);
 
-        StopCoroutine(CheckDailyGiftAvailablity());
-        StartCoroutine(CheckDailyGiftAvailablity());
+        StopCoroutine("CheckDailyGiftAvailablity");
+        StartCoroutine("CheckDailyGiftAvailablity");
 
         UpdateAdPlayButton();
     }

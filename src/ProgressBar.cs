@@ -126,6 +126,10 @@ public class ProgressBar : MonoBehaviour
 					{
 						RadialBarMaterial.SetFloat("_Percent2", ProgressValueColors[1].Progress);
 					}
+					else
+					{
+						RadialBarMaterial.SetFloat("_Percent2", (1.0f - ProgressValueColors[1].Progress));
+					}
 				}
 				if (ProgressValueColors.Length > 2)
 				{

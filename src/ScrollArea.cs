@@ -335,9 +335,9 @@ public class ScrollArea : MonoBehaviour
 
         foreach (ScrollItem scrollItem in ScrollItems)
         {
-            // Scale is 2 at the horizontal centre of the boundary and 1 at its edges; it uses x
-            // even for vertical scrolling.
-            float scale = Mathf.Lerp(1, 2, 1 - Mathf.Abs((Mathf.InverseLerp(Boundary.bounds.min.x, Boundary.bounds.max.x, scrollItem.Transform.position.x) - 0.5f) * 2));
+            // Scale is 2 at the centre of the boundary along the scroll axis and 1 at its edges.
+            int axis = VerticalScroll ? 1 : 0;
+            float scale = Mathf.Lerp(1, 2, 1 - Mathf.Abs((Mathf.InverseLerp(Boundary.bounds.min[axis], Boundary.bounds.max[axis], scrollItem.Transform.position[axis]) - 0.5f) * 2));
             scrollItem.Transform.localScale = Vector3.one * scale;
         }
     }
