@@ -177,6 +177,12 @@ public class MenuJobsNavigationTests : MenuJobsTest
         Assert.True(Shown(Root + "MatchMake"));
         Assert.True(MultiplayerManager.Instance.MatchMaking);
         Assert.Equal(GameMode.Competetive, GameDesignSettings.Instance.GameMode);
+
+        // Escape during the search cancels it and goes back once, to the mode selection.
+        Input.PressKey(KeyCode.Escape);
+        EngineLoop.Step(15);
+        Assert.True(Shown(Root + "ModeSelection"));
+        Assert.False(Shown(Root + "MatchMake"));
         Assert.Empty(Errors());
     }
 
@@ -221,6 +227,31 @@ public class MenuJobsGarageTests : MenuJobsTest
         Assert.False(Shown(Garage + "Preview/PreviewBuyMenu/OpenGroup"));
         Assert.False(HasButton("SelectCarButton"));
         Assert.Equal(1, Game.StatsData.CarIndex);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
+    public void Garage_CarouselDraggedOneCarOn_SelectsThatCar_ATapOnItSelectsTheCentredCar_ATapElsewhereChangesNothing()
+    {
+        BootReturning();
+        OpenGarage();
+        var carousel = Object.FindObjectOfType<CarSelectionCarosol>();
+        var camera = carousel.ViewCamera;
+        var centre = camera.WorldToScreenPoint(carousel.Boundary.bounds.center);
+        var pitch = camera.WorldToScreenPoint(carousel.ButtonRoot.GetChild(1).position).x - camera.WorldToScreenPoint(carousel.ButtonRoot.GetChild(0).position).x;
+        // The strip follows the finger while it is down: a drag of two pitches moves it by one before the release.
+        Input.Drag(centre, new Vector2(centre.x - 2 * pitch, centre.y));
+        EngineLoop.Step(60);
+        Assert.Equal("Viper", Text("CarNameText"));
+
+        Click("NextCarButton", 60);
+        Assert.Equal("Titan", Text("CarNameText"));
+        Program.Tap("left");
+        EngineLoop.Step(30);
+        Assert.Equal("Titan", Text("CarNameText"));
+        Input.Tap(centre);
+        EngineLoop.Step(60);
+        Assert.Equal("Viper", Text("CarNameText"));
         Assert.Empty(Errors());
     }
 
@@ -752,6 +783,40 @@ public class MenuJobsOtherTests : MenuJobsTest
     }
 
     [Fact]
+    public void Leaderboards_ReopenedAfterTheTwoMinuteCacheShowTheirListAtTheTop_ATabTappedWhileTheCarsBoardReloadsShowsTheOnlineList()
+    {
+        BootReturning();
+        // Left while the screen still slides in, reopened when the boards are no longer fetched again.
+        Click("SocialButton", 1);
+        Click("LeaderboardButton", 1);
+        Click("SocialBackButton", 1);
+        EngineLoop.Step(3700);
+        Click("LeaderboardButton", 30);
+        var rows = Object.FindObjectsOfType<LeaderboarTileItem>().OrderBy(r => r.UserInfo.Rank).Select(r => r.NameText.text);
+        Assert.Equal(new[] { "Arash", "Sara", "Kaveh", Game.StatsData.ProfileName }, rows);
+        var list = LeaderboardManager.Instance.LeaderboardList;
+        Assert.Equal(list.Boundary.bounds.max.y - list.ButtonOffset, list.ButtonRoot.position.y, 3);
+
+        Click("SocialBackButton", 5);
+        Click("SocialBackButton", 15);
+        // A bought car becomes the player's car: its board is fetched when the leaderboard opens (a moment on a
+        // phone, a frame here), and the weekly tab is tapped meanwhile.
+        Game.StatsData.Gem = 50;
+        OpenGarage();
+        Click("NextCarButton", 60);
+        Click("PreviewGemBuyButton", 10);
+        Assert.Equal(1, Game.StatsData.CarIndex);
+        Click("GarageBackButton", 15);
+        Click("SocialButton", 15);
+        Object.FindObjectsOfType<tk2dUIItem>().First(i => i.name == "NetLeaderboardButton").SimulateClick();
+        Object.FindObjectsOfType<tk2dUIItem>().First(i => i.name == "WeeklyTab" && i.isActiveAndEnabled).SimulateClick();
+        Assert.True(LeaderboardManager.Instance.LeaderboardUI.activeSelf);
+        Assert.Same(ServiceManager.Instance.NetWeeklyLeaderboard, LeaderboardManager.Instance.CurrentLeaderboardUserInfos);
+        EngineLoop.Step(5);
+        Assert.Empty(Errors());
+    }
+
+    [Fact]
     public void Profile_SignInWithEmptyOrWrongFieldsFails_WithTheAccountsNameAndPasswordSucceeds()
     {
         BootReturning();
@@ -866,9 +931,14 @@ public class MenuJobsOtherTests : MenuJobsTest
         ReloadMainMenu();
         Assert.True(Shown(Root + "SpecialAd"));
         Assert.False(Shown("MainMenuUI/InfoHud"));
+        // A unit of energy comes back while the ad is up: the hidden gauge shows it when the HUD returns.
+        Game.StatsData.SetEnergy(1);
+        Game.StatsData.EnergyLastRefillTime = InternetTime.Instance.CurrentTime.AddSeconds(-GameDesignSettings.Instance.EnergyRefillInterval);
+        Assert.True(EngineLoop.StepUntil(() => Game.StatsData.Energy == 2, 30));
         Click("SpecialAdLaterButton", 15);
         Assert.True(Shown(Root + "MainMenu"));
         Assert.True(Shown("MainMenuUI/InfoHud"));
+        Assert.Equal(2f / Game.StatsData.EnergySize, MainMenu.Instance.EnergyGUI.RadialProgressBar.GetComponent<Renderer>().material.GetFloat("_CurrentPercent"), 3);
 
         ReloadMainMenu();
         Assert.True(Shown(Root + "SpecialAd"));
