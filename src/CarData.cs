@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public class CarData : ScriptableObject {
@@ -125,9 +126,9 @@ public class CarProduct {
             GoldPrice = int.Parse(dataRow["GemPrice"]),
             CarRateValue = int.Parse(dataRow["BaseRate"]),
         };
-        target.PhaseASpeedRange = new Vector2Range(new Vector2(float.Parse(dataRow["StartSpeedPahseA"]), float.Parse(dataRow["EndSpeedPahseA"])));
+        target.PhaseASpeedRange = new Vector2Range(new Vector2(float.Parse(dataRow["StartSpeedPahseA"], CultureInfo.InvariantCulture), float.Parse(dataRow["EndSpeedPahseA"], CultureInfo.InvariantCulture)));
         // Phase B starts at phase A's end speed, taken from Min.y of the phase A range.
-        target.PhaseBSpeedRange = new Vector2Range(new Vector2(target.PhaseASpeedRange.Min.y, float.Parse(dataRow["EndSpeedPahseB"])));
+        target.PhaseBSpeedRange = new Vector2Range(new Vector2(target.PhaseASpeedRange.Min.y, float.Parse(dataRow["EndSpeedPahseB"], CultureInfo.InvariantCulture)));
         target.MaxSpeed = int.Parse(dataRow["MaxSpeed"]);
 
         target.AccelerationPhaseA = new FloatRange(int.Parse(dataRow["AccelDurationPahseA"]));
@@ -136,19 +137,19 @@ public class CarProduct {
 
         target.SoftCrashSpeedPenalty = int.Parse(dataRow["SoftPenalty"]);
 
-        target.TrackChangeSpeed = new FloatRange(float.Parse(dataRow["TrackChangeSpeed"]));
+        target.TrackChangeSpeed = new FloatRange(float.Parse(dataRow["TrackChangeSpeed"], CultureInfo.InvariantCulture));
 
         target.NitroDuration = new IntRange(int.Parse(dataRow["NitroDuration"]));
         target.NitroInterval = int.Parse(dataRow["NitroInterval"]);
-        target.NitroSpeedMultiplier = float.Parse(dataRow["NitroSpeedMultiplier"]);
+        target.NitroSpeedMultiplier = float.Parse(dataRow["NitroSpeedMultiplier"], CultureInfo.InvariantCulture);
 
         target.IranOnly = int.Parse(dataRow["IranOnly"]) > 0;
 
         target.MatchMakeSettings = ExtractMatchMakeSettings
             (
              dataRow["NetUpToMatchCounts"].GetArrayFromString(int.Parse),
-             dataRow["NetRangeMins"].GetArrayFromString(float.Parse),
-             dataRow["NetRangeMaxs"].GetArrayFromString(float.Parse));
+             dataRow["NetRangeMins"].GetArrayFromString(s => float.Parse(s, CultureInfo.InvariantCulture)),
+             dataRow["NetRangeMaxs"].GetArrayFromString(s => float.Parse(s, CultureInfo.InvariantCulture)));
 
         // Bodies always have two tiers: the default body, which has only a rate, and the kit.
         target.BodyPrices = new VirtualPrice[2];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -366,7 +367,7 @@ public partial class GameDesignSettings : ScriptableObject
 
 	public static void ExtractMainSettings(GameDesignSettings target, Dictionary<string, string> row)
     {
-        target.OvertakeScores = Utility.GetArrayFromString(row["OvertakeScores"], float.Parse);
+        target.OvertakeScores = Utility.GetArrayFromString(row["OvertakeScores"], s => float.Parse(s, CultureInfo.InvariantCulture));
 
         target.EnvChunkSize = int.Parse(row["EnvChunkSize"]);
         // These distances are parsed as integers, so a decimal value in the sheet makes int.Parse
@@ -375,7 +376,7 @@ public partial class GameDesignSettings : ScriptableObject
         target.ActiveDistance = int.Parse(row["ActiveDistance"]);
         target.DeactivateDistance = int.Parse(row["DeactivateDistance"]);
 
-        var range = Utility.GetArrayFromString(row["PoliceDelayRange"], float.Parse);
+        var range = Utility.GetArrayFromString(row["PoliceDelayRange"], s => float.Parse(s, CultureInfo.InvariantCulture));
         // Only the first two values are used; fewer than two throws.
         target.PoliceDelayRange = new Vector2(range[0], range[1]);
         target.PoliceLevelScores = Utility.GetArrayFromString(row["PoliceLevelScores"], int.Parse);
@@ -383,16 +384,16 @@ public partial class GameDesignSettings : ScriptableObject
         // Parsed as an integer even though the field is a float, so fractional multipliers fail to
         // parse.
         target.TakeoverScoreMultiplierOnPolice = int.Parse(row["TakeoverScoreMultiplierOnPolice"]);
-        target.NetGameWinCoinRewardPercent = float.Parse(row["NetGameWinCoinRewardPercent"]);
-        target.NetBotOffset = float.Parse(row["NetBotOffset"]);
+        target.NetGameWinCoinRewardPercent = float.Parse(row["NetGameWinCoinRewardPercent"], CultureInfo.InvariantCulture);
+        target.NetBotOffset = float.Parse(row["NetBotOffset"], CultureInfo.InvariantCulture);
         var intRange = Utility.GetArrayFromString(row["NetBotWinRateRange"], int.Parse);
         target.NetBotWinRateRange = new IntRange(intRange[0], intRange[1]);
         intRange = Utility.GetArrayFromString(row["NetGameDurationRange"], int.Parse);
         target.NetGameDurationRange = new IntRange(intRange[0], intRange[1]);
-        range = Utility.GetArrayFromString(row["NetBotRankRange"], float.Parse);
+        range = Utility.GetArrayFromString(row["NetBotRankRange"], s => float.Parse(s, CultureInfo.InvariantCulture));
         target.NetBotRankRange = new FloatRange(range[0], range[1]);
 
-        target.NetWinnerBotChance = float.Parse(row["NetWinnerBotChance"]);
+        target.NetWinnerBotChance = float.Parse(row["NetWinnerBotChance"], CultureInfo.InvariantCulture);
         target.NetMaxWaitForMatchMake = int.Parse(row["NetMaxWaitForMatchMake"]);
         target.NetJoinRandomTryCount = int.Parse(row["NetJoinRandomTryCount"]);
         // This column is optional, so the serialized default of 10 stays when it is absent.

@@ -421,7 +421,7 @@ public class RaceJobsPoliceTests : RaceJobsTest
     }
 
     [Fact]
-    public void PoliceVariations_OnADeviceWithCommaDecimals_KeepTheDataDottedValues()
+    public void DesignData_OnADeviceWithCommaDecimals_KeepsTheDataDottedValues()
     {
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
@@ -430,6 +430,8 @@ public class RaceJobsPoliceTests : RaceJobsTest
             SecondSession();
             var level2 = Game.Settings.PoliceSettings.PoliceVariations[2];   // 6,4.5,10,0.35,0.3,100 in the data
             Assert.Equal(new[] { 6f, 4.5f, 0.35f, 0.3f }, new[] { level2.FollowDuration, level2.HitInterval, level2.HitDuration, level2.HitReactionChance });
+            // The main settings and the cars are read the same way (0.2 and 1.3 in the data).
+            Assert.Equal(new[] { 0.2f, 1.3f }, new[] { GameDesignSettings.Instance.NetBotOffset, GameDesignSettings.Instance.CarData.CarProducts[0].NitroSpeedMultiplier });
         }
         finally
         {
