@@ -53,9 +53,8 @@ public class GPGManager : MonoBehaviour
 
     public void UpdateScore(float score)
     {
-        // Score is rounded to a whole number and sent with an empty leaderboard id; the result is
-        // ignored.
-        PlayGamesPlatform.Instance.ReportScore(Mathf.RoundToInt(score), string.Empty, delegate(bool b)
+        // Score is rounded to a whole number and sent to LeaderboardId; the result is ignored.
+        PlayGamesPlatform.Instance.ReportScore(Mathf.RoundToInt(score), LeaderboardId, delegate(bool b)
             {
             });
     }
