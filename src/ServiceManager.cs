@@ -154,10 +154,8 @@ public class ServiceManager : SingletonMono<ServiceManager>
 
     public void Init()
     {
-        // The version string is read as one number, two digits a part, so "1.2.3" becomes 10203
-        // and "1.2.10" stays below "1.3.0". Int.Parse throws if Application.version holds anything
-        // other than digits and dots.
-        _currentVersion = Application.version.Split('.').Aggregate(0, (number, part) => number * 100 + int.Parse(part));
+        // The version read as one number, two digits a part, as GameManager.GameVersion reads it.
+        _currentVersion = GameManager.GameVersion;
         CheckForUpdate();
 
         // A zero AccountVersion sends even registered players back through Register. Every other
