@@ -59,7 +59,6 @@ public class AchievementManager : MonoBehaviour
         _achievements = new List<AchievementDefinition>(_achievements.Count);
         for (int i = 0; i < _achievements.Count; i++)
         {
-            var achievement = _achievements[i];
             _achievements[i] = (AchievementDefinition)Utility.Clone(_achievements[i]);
         }
     }

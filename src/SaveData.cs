@@ -562,20 +562,16 @@ public class SaveData
 
 	public int NumberOwnedCars(){
 		// Car 0 is skipped and then counted once by adding 1, so it never counts twice.
-		var result =_garageState.Values.Count (s => {
+		return _garageState.Values.Count (s => {
             return s.CarId != 0 && (s.Owned || s.UnlockedPackage);
         }) + 1;
-
-        return result;
 	}
 
 	public int NumberOwnedBodies(){
 
-        var result = _garageState.Values
+        return _garageState.Values
             .Where(s => s.Owned)
             .Count(s => s.UnlockedPackage || s.OwnedBodies.Count > 1);
-
-        return result;
 	}
 
 	public int NumberOwnedWheels(){
