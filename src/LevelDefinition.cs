@@ -62,10 +62,10 @@ public class LevelDefinition : ScriptableObject
         // on screen.
         for (int i = 0; i < currentMissions.Count; i++)
         {
-            var missionIndex = result.FindIndex(m => currentMissions[i].MissionIndex == m.MissionIndex);
-            if(missionIndex != -1 && i < result.Count)
+            var resultIndex = result.FindIndex(m => currentMissions[i].MissionIndex == m.MissionIndex);
+            if(resultIndex != -1 && i < result.Count)
             {
-                result.RemoveAt(missionIndex);
+                result.RemoveAt(resultIndex);
                 result.Insert(i, currentMissions[i]);
             }
         }

@@ -341,34 +341,34 @@ public class Messenger<TEvent>
     private void FireDelayedEvent(int parameterCount)
     {
         SortedDictionary<float, List<DelayedInfo>> publish = _delayedEventPublished[parameterCount];
-        float lastKey = System.Linq.Enumerable.First(publish.Keys);
-        List<DelayedInfo> batch = publish[lastKey];
+        float earliestKey = System.Linq.Enumerable.First(publish.Keys);
+        List<DelayedInfo> batch = publish[earliestKey];
 
         // The batch is removed before its handlers run, so a message a handler schedules goes
         // under a new key instead of into the list being enumerated.
-        publish.Remove(lastKey);
+        publish.Remove(earliestKey);
 
-        foreach (DelayedInfo lastPublish in batch)
+        foreach (DelayedInfo delayedMessage in batch)
         {
-            if (!lastPublish.IsForId)
+            if (!delayedMessage.IsForId)
             {
                 // Entries without an id only reach handlers stored under key 0.
-                if (_delayedEventListeners[parameterCount].ContainsKey(0) && _delayedEventListeners[parameterCount][0].ContainsKey(lastPublish.Event))
+                if (_delayedEventListeners[parameterCount].ContainsKey(0) && _delayedEventListeners[parameterCount][0].ContainsKey(delayedMessage.Event))
                 {
-                    System.Delegate d = _delayedEventListeners[parameterCount][0][lastPublish.Event];
+                    System.Delegate d = _delayedEventListeners[parameterCount][0][delayedMessage.Event];
 
                     if (d != null)
-                        d.DynamicInvoke(lastPublish.Args);
+                        d.DynamicInvoke(delayedMessage.Args);
                 }
             }
             else
             {
-                if (_delayedEventListeners[parameterCount].ContainsKey(lastPublish.Id) && _delayedEventListeners[parameterCount][lastPublish.Id].ContainsKey(lastPublish.Event))
+                if (_delayedEventListeners[parameterCount].ContainsKey(delayedMessage.Id) && _delayedEventListeners[parameterCount][delayedMessage.Id].ContainsKey(delayedMessage.Event))
                 {
-                    System.Delegate d = _delayedEventListeners[parameterCount][lastPublish.Id][lastPublish.Event];
+                    System.Delegate d = _delayedEventListeners[parameterCount][delayedMessage.Id][delayedMessage.Event];
 
                     if (d != null)
-                        d.DynamicInvoke(lastPublish.Args);
+                        d.DynamicInvoke(delayedMessage.Args);
                 }
                     
             }
@@ -552,15 +552,15 @@ public class Messenger<TEvent>
         }
         else
         {
-            Dictionary<TEvent, System.Delegate> aList = listeners[receiverId];
+            Dictionary<TEvent, System.Delegate> receiverListeners = listeners[receiverId];
 
-            if (!aList.ContainsKey(eventType))
+            if (!receiverListeners.ContainsKey(eventType))
             {
-                aList.Add(eventType, action);
+                receiverListeners.Add(eventType, action);
             }
             else
             {
-                aList[eventType] = System.Delegate.Combine(aList[eventType], action);
+                receiverListeners[eventType] = System.Delegate.Combine(receiverListeners[eventType], action);
             }
         }
     }
@@ -601,11 +601,11 @@ public class Messenger<TEvent>
 
         if (idCollection.ContainsKey(receiverId))
         {
-            Dictionary<TEvent, System.Delegate> aList = idCollection[receiverId];
+            Dictionary<TEvent, System.Delegate> receiverListeners = idCollection[receiverId];
 
-            if (aList.ContainsKey(eventType))
+            if (receiverListeners.ContainsKey(eventType))
             {
-                aList[eventType] = System.Delegate.Remove(aList[eventType], action);
+                receiverListeners[eventType] = System.Delegate.Remove(receiverListeners[eventType], action);
             }
         }
     }
@@ -650,9 +650,9 @@ public class Messenger<TEvent>
 
         if (idCollection.ContainsKey(receiverId))
         {
-            Dictionary<TEvent, System.Delegate> aList = idCollection[receiverId];
+            Dictionary<TEvent, System.Delegate> receiverListeners = idCollection[receiverId];
 
-            foreach (TEvent key in System.Linq.Enumerable.ToArray(aList.Keys))
+            foreach (TEvent key in System.Linq.Enumerable.ToArray(receiverListeners.Keys))
             {
                 UnRegisterForId(parameterCount, receiverId, key, action);
             }

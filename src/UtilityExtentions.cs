@@ -64,11 +64,11 @@ public static class Utility
 
     public static void DestroyObjects(this IEnumerable<GameObject> objs, float delay)
     {
-        var mx = objs.ToList();
+        var objList = objs.ToList();
 
-        foreach (var x in mx)
+        foreach (var obj in objList)
         {
-            GameObject.Destroy(x,delay);
+            GameObject.Destroy(obj,delay);
         }
     }
 

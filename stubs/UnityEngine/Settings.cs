@@ -28,8 +28,8 @@ namespace UnityEngine
         {
             string target;
             if (!HostMap.TryGetValue(uri.Host, out target) && !HostMap.TryGetValue("*", out target)) return uri;
-            var b = new Uri(target);
-            return new UriBuilder(uri) { Scheme = b.Scheme, Host = b.Host, Port = b.Port }.Uri;
+            var targetUri = new Uri(target);
+            return new UriBuilder(uri) { Scheme = targetUri.Scheme, Host = targetUri.Host, Port = targetUri.Port }.Uri;
         }
     }
 }
