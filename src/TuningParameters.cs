@@ -5,11 +5,11 @@ using UnityEngine;
 public class TuningParameters
 {
 	public int Health;
+        public int NitroDuration;
         /// <summary>
         /// SpeedRangeA and SpeedRangeB hold a min and max in x and y, with matching A and B
         /// accelerations.
         /// </summary>
-        public int NitroDuration;
         public Vector2 SpeedRangeA = new Vector2(70, 100);
         public Vector2 SpeedRangeB = new Vector2(70, 100);
 	public float AccelerationA = 180;
