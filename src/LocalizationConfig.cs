@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Holds two configured paths. Neither is read in the code shown.
+/// Where the localization data lives: ResourcesPath is handed to LocalizationManager.Init;
+/// ExcelPath is not read.
 /// </summary>
 public class LocalizationConfig : ScriptableObject
 {
