@@ -34,7 +34,7 @@ public class LocalizationManager
 
     private string _localizationDataPath = string.Empty;
 
-	public Dictionary<string, string> _localizationTextsTable
+	public Dictionary<string, string> LocalizationTextsTable
 	{
 		get { return CurrentLanguageData.LocalizationTextsTable; }
 	} 
@@ -67,14 +67,14 @@ public class LocalizationManager
 		localizationDataTable = new Dictionary<Language, LocalizationData>();
 		foreach (LocalizationData languageData in data)
 		{
-			var value = Resources.Load(_localizationDataPath + "/Font/" + languageData.FontData) as GameObject;
-			if (value != null)
-				_fontDataTable[languageData.Language] = (value.GetComponent<tk2dFontData>());
+			var fontPrefab = Resources.Load(_localizationDataPath + "/Font/" + languageData.FontData) as GameObject;
+			if (fontPrefab != null)
+				_fontDataTable[languageData.Language] = (fontPrefab.GetComponent<tk2dFontData>());
 		    if (!string.IsNullOrEmpty(languageData.OutlineFonData))
 		    {
-		        value = Resources.Load(_localizationDataPath + "/Font/" + languageData.OutlineFonData) as GameObject;
-		        if (value != null)
-		            _outlineFontDataTable[languageData.Language] = (value.GetComponent<tk2dFontData>());
+		        fontPrefab = Resources.Load(_localizationDataPath + "/Font/" + languageData.OutlineFonData) as GameObject;
+		        if (fontPrefab != null)
+		            _outlineFontDataTable[languageData.Language] = (fontPrefab.GetComponent<tk2dFontData>());
 		    }
 			localizationDataTable[languageData.Language] = languageData;
 			languageData.PopulateTable();
@@ -87,12 +87,12 @@ public class LocalizationManager
         if (languageData == null)
             return;
 		// Unlike the bulk load, fonts here are looked up in a per-language subfolder under Font.
-		var value = Resources.Load(_localizationDataPath + "/Font/" + languageData.Language + "/" + languageData.FontData) as GameObject;
-        if (value != null)
-		    _fontDataTable[languageData.Language] = (value.GetComponent<tk2dFontData>());
-		value = Resources.Load(_localizationDataPath + "/Font/" + languageData.Language + "/" + languageData.OutlineFonData) as GameObject;
-        if (value != null)
-		    _outlineFontDataTable[languageData.Language] = (value.GetComponent<tk2dFontData>());
+		var fontPrefab = Resources.Load(_localizationDataPath + "/Font/" + languageData.Language + "/" + languageData.FontData) as GameObject;
+        if (fontPrefab != null)
+		    _fontDataTable[languageData.Language] = (fontPrefab.GetComponent<tk2dFontData>());
+		fontPrefab = Resources.Load(_localizationDataPath + "/Font/" + languageData.Language + "/" + languageData.OutlineFonData) as GameObject;
+        if (fontPrefab != null)
+		    _outlineFontDataTable[languageData.Language] = (fontPrefab.GetComponent<tk2dFontData>());
 		localizationDataTable[languageData.Language] = languageData;
 		languageData.PopulateTable();
 	}
@@ -130,7 +130,7 @@ public class LocalizationManager
 	public string GetText(string name, params object[] parameters)
 	{
 		// A missing key shows "..." rather than throwing.
-		var value = _localizationTextsTable.ContainsKey(name) ? _localizationTextsTable[name] : "...";
+		var value = LocalizationTextsTable.ContainsKey(name) ? LocalizationTextsTable[name] : "...";
 		if(Language == Language.Fa)
 			return SubtituteNumbers(NBidi.NBidi.LogicalToVisual(parameters.Length > 0 ? string.Format(value, parameters) : value));
 		return NBidi.NBidi.LogicalToVisual(parameters.Length > 0 ? string.Format(value, parameters) : value);
@@ -146,7 +146,7 @@ public class LocalizationManager
 
 	public string GetTextWithoutNbidi(string name)
 	{
-		return _localizationTextsTable.ContainsKey(name) ? _localizationTextsTable[name] : "...";
+		return LocalizationTextsTable.ContainsKey(name) ? LocalizationTextsTable[name] : "...";
 	}
 
 	public void GetLangSetting(Language language, out tk2dFontData fontdata, out tk2dFontData outlineFontdata, out float spacing)
@@ -163,20 +163,20 @@ public class LocalizationManager
 		var text = number.ToString();
 		foreach (char digit in text)
 		{
-			var PersianNumber = Convert.ToUInt16(digit);
+			var digitCode = Convert.ToUInt16(digit);
 			// Shifts an ASCII digit up by 1584, which maps '0' (48) to U+0660 (1632) and '5' (53)
 			// to U+0665.
-			PersianNumber += 1584;
-			result.Append(Convert.ToChar(PersianNumber));
+			digitCode += 1584;
+			result.Append(Convert.ToChar(digitCode));
 		}
 		return result.ToString();
 	}
 
 	private char NumberInArabicForm(char number)
 	{
-		var PersianNumber = Convert.ToUInt16(number);
-		PersianNumber += 1584;
-		return Convert.ToChar(PersianNumber);
+		var digitCode = Convert.ToUInt16(number);
+		digitCode += 1584;
+		return Convert.ToChar(digitCode);
 	}
 
 	private string SubtituteNumbers(string str)
