@@ -30,9 +30,9 @@ public class AudioPlayer : MonoBehaviour
         {
             // New volume is pushed to every existing source first; sources added later read it
             // through the getter.
-            DoActionOverSources(delegate(AudioSource a)
+            DoActionOverSources(delegate(AudioSource source)
             {
-                a.volume = value;
+                source.volume = value;
             });
             _volume = value;
         }
@@ -50,18 +50,18 @@ public class AudioPlayer : MonoBehaviour
     {
         for (int i = 0; i < count; i++)
         {
-            AudioSource audioSources = gameObject.AddComponent<AudioSource>();
-            _audioSources.Add(audioSources);
+            AudioSource audioSource = gameObject.AddComponent<AudioSource>();
+            _audioSources.Add(audioSource);
 
-            audioSources.loop = Loop;
-            audioSources.volume = volume;
-            audioSources.mute = _mute;
-            audioSources.playOnAwake = false;
+            audioSource.loop = Loop;
+            audioSource.volume = volume;
+            audioSource.mute = _mute;
+            audioSource.playOnAwake = false;
 
             // Keeps sources added after SetOutput routed to the same mixer group.
             if (_outputGroup != null)
             {
-                audioSources.outputAudioMixerGroup = _outputGroup;
+                audioSource.outputAudioMixerGroup = _outputGroup;
             }
         }
     }
@@ -188,9 +188,9 @@ public class AudioPlayer : MonoBehaviour
 
     public void StopAll()
     {
-        DoActionOverSources(delegate(AudioSource a)
+        DoActionOverSources(delegate(AudioSource source)
         {
-            a.Stop();
+            source.Stop();
         });
     }
 
@@ -198,18 +198,18 @@ public class AudioPlayer : MonoBehaviour
     {
         _mute = mute;
 
-        DoActionOverSources(delegate(AudioSource a)
+        DoActionOverSources(delegate(AudioSource source)
         {
-            a.mute = mute;
+            source.mute = mute;
         });
     }
 
 
     private void DoActionOverSources(System.Action<AudioSource> action)
     {
-        foreach (AudioSource audioSources in _audioSources)
+        foreach (AudioSource audioSource in _audioSources)
         {
-            action(audioSources);
+            action(audioSource);
         }
     }
 
