@@ -92,15 +92,15 @@ public class Localizer : MonoBehaviour
 			return;
 		_textMesh.font = LocalizationManager.Instance.FontData;
 		_textMesh.Spacing = LocalizationManager.Instance.Spacing;
-		var s = Parameters == null ? LocalizationManager.Instance.GetText(TextName) : LocalizationManager.Instance.GetText(TextName, Parameters);
-		_textMesh.text = s;
+		var text = Parameters == null ? LocalizationManager.Instance.GetText(TextName) : LocalizationManager.Instance.GetText(TextName, Parameters);
+		_textMesh.text = text;
 		// The scale is absolute, taken from the current language, so repeated changes do not
 		// accumulate.
 		_textMesh.transform.localScale = Vector3.one * LocalizationManager.Instance.FontScale;
 		_textMesh.LineSpacing = LineSpacing;
 		_textMesh.Commit();
 		FixPosition(Transform, MeshFilter, _textMesh.anchor);
-		HandleOutline(s);
+		HandleOutline(text);
 	}
 
 	[ContextMenu("Fix Text Position")]
@@ -114,13 +114,13 @@ public class Localizer : MonoBehaviour
 		FixPosition(Transform, MeshFilter, _textMesh.anchor);
 	}
 
-	void FixPosition(Transform tfm, MeshFilter meshFilter, TextAnchor anchor,bool doit=true)
+	void FixPosition(Transform tfm, MeshFilter meshFilter, TextAnchor anchor,bool apply=true)
 	{
 		// Nothing happens unless FixAnchor is set. A coroutine cannot start on an inactive object,
 		// so the fix is postponed to OnEnable.
 		if (!FixAnchor)
 			return;
-		if (!doit) return;
+		if (!apply) return;
 		if (gameObject.activeInHierarchy)
 			StartCoroutine(FixPositionCo(tfm, meshFilter, anchor));
         else
