@@ -142,7 +142,7 @@ public class TextMeshField : MonoBehaviour
         if (HasInput)
         {
             float multiplyer = 1f;
-            float yShift = _textRenderer.bounds.extents.y;
+            float indicatorGap = _textRenderer.bounds.extents.y;
 
             if (TextMesh.anchor == TextAnchor.UpperLeft || TextMesh.anchor == TextAnchor.MiddleLeft || TextMesh.anchor == TextAnchor.LowerLeft)
             {
@@ -151,7 +151,7 @@ public class TextMeshField : MonoBehaviour
             else if (TextMesh.anchor == TextAnchor.UpperRight || TextMesh.anchor == TextAnchor.MiddleRight || TextMesh.anchor == TextAnchor.LowerRight)
             {
                 multiplyer = -2;
-                yShift = 0.012f;
+                indicatorGap = 0.012f;
             }
 
             if (IsRTL)
@@ -159,7 +159,7 @@ public class TextMeshField : MonoBehaviour
                 multiplyer *= -1;
             }
 
-            var localPosition = Vector3.right * (_textRenderer.bounds.extents.x + yShift) * multiplyer;
+            var localPosition = Vector3.right * (_textRenderer.bounds.extents.x + indicatorGap) * multiplyer;
             TextIndicator.localPosition = localPosition;
             if (text.Length >= MaxCharacter)
             {
@@ -330,15 +330,15 @@ public class TextMeshField : MonoBehaviour
         }
 
         var space = TextMesh.GetMeshDimensionsForString(" ");
-        var sizeX = space.x;
+        var spaceWidth = space.x;
 
-        double max = -1;
+        double maxWidth = -1;
         var lines = target.ToString().Split('\n');
-        var xSize = new float[lines.Length];
+        var lineWidths = new float[lines.Length];
         for (var i = 0; i < lines.Length; i++)
         {
-            xSize[i] = TextMesh.GetMeshDimensionsForString(lines[i]).x;
-            max = xSize[i] > max ? xSize[i] : max;
+            lineWidths[i] = TextMesh.GetMeshDimensionsForString(lines[i]).x;
+            maxWidth = lineWidths[i] > maxWidth ? lineWidths[i] : maxWidth;
 
         }
         target.Remove(0, target.Length);
@@ -357,23 +357,23 @@ public class TextMeshField : MonoBehaviour
             else
             {
                 var words = str.Split(' ');
-                var ws = Mathf.RoundToInt((float)((max - xSize[i]) / sizeX));
-                var wst = ws / (words.Length - 1);
-                var wsm = ws % (words.Length - 1);
-                var strb = new StringBuilder();
+                var missingSpaces = Mathf.RoundToInt((float)((maxWidth - lineWidths[i]) / spaceWidth));
+                var spacesPerGap = missingSpaces / (words.Length - 1);
+                var widerGaps = missingSpaces % (words.Length - 1);
+                var justified = new StringBuilder();
                 for (var j = 0; j < words.Length; j++)
                 {
-                    var sp = wst + (j < wsm ? 1 : 0);
+                    var gapSpaces = spacesPerGap + (j < widerGaps ? 1 : 0);
                     if (j == words.Length - 1)
                     {
-                        strb.Append(words[j]);
+                        justified.Append(words[j]);
                     }
                     else
                     {
-                        strb.Append(words[j] + new string(' ', sp + 1));
+                        justified.Append(words[j] + new string(' ', gapSpaces + 1));
                     }
                 }
-                result = strb.ToString();
+                result = justified.ToString();
             }
             target.AppendLine(result);
         }
