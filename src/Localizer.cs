@@ -142,7 +142,7 @@ public class Localizer : MonoBehaviour
 		// are read.
 		yield return new WaitForEndOfFrame();
 		var bounds = meshFilter.sharedMesh.bounds;
-		Vector3 anchorPos = Vector3.zero; ;
+		Vector3 anchorPos = Vector3.zero;
 		switch (anchor)
 		{
 			case TextAnchor.UpperLeft:

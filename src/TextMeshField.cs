@@ -128,7 +128,7 @@ public class TextMeshField : MonoBehaviour
 
     private void OnLanguageChanged()
     {
-        Language = LocalizationManager.Instance.Language;;
+        Language = LocalizationManager.Instance.Language;
         IsRTL = LocalizationManager.Instance.CurrentLanguageData.Direction == LanguageDirection.RTL;
         UpdateText();
     }
@@ -197,7 +197,7 @@ public class TextMeshField : MonoBehaviour
         {
             if (_touchScreenKeyboard.text.Length > 0)
                 HasInput = true;
-            Text = _touchScreenKeyboard.text; ;
+            Text = _touchScreenKeyboard.text;
             yield return null;
         }
         // A field already deactivated (Return submitted it, or a press elsewhere) has let its
