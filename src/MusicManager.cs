@@ -89,10 +89,10 @@ public class MusicManager : SingletonMono<MusicManager>
         for (int i = 0; i < boughtMusics.Length; i++)
             allmusic.Add(GameDesignSettings.Instance.MusicDataBase.MusicInfos[boughtMusics[i]]);
         Dictionary<int , CarMusicInfo> cars = GameDesignSettings.Instance.MusicDataBase.CarIndexMusicTable;
-        foreach (var item in GameDesignSettings.Instance.CarData.CarProductTable.Keys)
+        foreach (var carIndex in GameDesignSettings.Instance.CarData.CarProductTable.Keys)
         {
-            if (Game.StatsData.CarMusicIsBought(item))
-                allmusic.Add(cars[item]);
+            if (Game.StatsData.CarMusicIsBought(carIndex))
+                allmusic.Add(cars[carIndex]);
         }
         _availableMusics = allmusic.Where(m => !MusicBlocked(m.Clip.name)).ToArray();
     }

@@ -57,9 +57,9 @@ public class TipDatabase : ScriptableObject
 	/// loading texts go in shuffled with no weighting.
 	/// </summary>
 	public void Init() {
-        foreach (var tip in TipGroups)
+        foreach (var tipGroup in TipGroups)
         {
-            tip.TipBag = new ShuffleBag<TipContent>(Utility.Shuffle(tip.Tips));
+            tipGroup.TipBag = new ShuffleBag<TipContent>(Utility.Shuffle(tipGroup.Tips));
         }
 
         TipGroupBag = new ShuffleBag<TipGroup>();
