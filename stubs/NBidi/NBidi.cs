@@ -280,20 +280,20 @@ namespace NBidi
                     sb.Append(c);
                     continue;
                 }
-                int p = Neighbour(s, i - 1, -1);
-                var prev = p < 0 ? Joining.None : GetJoining(s[p]);
+                int prevIndex = Neighbour(s, i - 1, -1);
+                var prev = prevIndex < 0 ? Joining.None : GetJoining(s[prevIndex]);
                 bool joinsPrev = prev == Joining.Dual || prev == Joining.Causing;
-                int q = Neighbour(s, i + 1, 1);
-                var next = q < 0 ? Joining.None : GetJoining(s[q]);
+                int nextIndex = Neighbour(s, i + 1, 1);
+                var next = nextIndex < 0 ? Joining.None : GetJoining(s[nextIndex]);
                 bool joinsNext = next == Joining.Dual || next == Joining.Right || next == Joining.Causing;
 
                 string ligature;
-                if (c == Lam && q >= 0 && LamAlef.TryGetValue(s[q], out ligature))
+                if (c == Lam && nextIndex >= 0 && LamAlef.TryGetValue(s[nextIndex], out ligature))
                 {
                     sb.Append(joinsPrev ? ligature[1] : ligature[0]);
                     // Marks on the lam stay; the alef is part of the ligature.
-                    sb.Append(s, i + 1, q - i - 1);
-                    i = q;
+                    sb.Append(s, i + 1, nextIndex - i - 1);
+                    i = nextIndex;
                     continue;
                 }
 
