@@ -106,10 +106,10 @@ public class GlobalSettings : SingletonMono<GlobalSettings>
 
         for (int i = 0; i < banners.Count; i++)
         {
-            JSONNode t = banners[i];
-            if (!string.IsNullOrEmpty(t["Link"].Value))
+            JSONNode banner = banners[i];
+            if (!string.IsNullOrEmpty(banner["Link"].Value))
             {
-                AdInfo adInfo = new AdInfo() { Probability = t["Banner"].AsInt, Link = t["Link"].Value, Url = t["URL"].Value };
+                AdInfo adInfo = new AdInfo() { Probability = banner["Banner"].AsInt, Link = banner["Link"].Value, Url = banner["URL"].Value };
                 adInfos.Add(adInfo);
             }
         }
@@ -230,8 +230,8 @@ public class GlobalSettings : SingletonMono<GlobalSettings>
         {
             Directory.CreateDirectory(SpecialCachePath);
         }
-        var perifx = "sp_" + code + ".png";
-        var path = Path.Combine(SpecialCachePath, perifx);
+        var fileName = "sp_" + code + ".png";
+        var path = Path.Combine(SpecialCachePath, fileName);
         if (!File.Exists(path))
         {
             File.WriteAllBytes(path, data);
