@@ -1093,13 +1093,13 @@ public class ServiceManager : SingletonMono<ServiceManager>
         // UserScores always has three entries in the order weekly, monthly, overall.
         // OverallRanking and UpdateLocalRatingboard rely on that order. A period without this
         // player gets record 0 and rank 0.
-        var w = ratings.Weekly != null ? ratings.Weekly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
-        var m = ratings.Monthly != null ? ratings.Monthly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
-        var o = ratings.Overall != null ? ratings.Overall.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
+        var myWeekly = ratings.Weekly != null ? ratings.Weekly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
+        var myMonthly = ratings.Monthly != null ? ratings.Monthly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
+        var myOverall = ratings.Overall != null ? ratings.Overall.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
 
-        UserScores.Add(new UserInfo { Record = w != null ? (float)w.Score : 0, Rank = w != null ? (int)w.Rating : 0 });
-        UserScores.Add(new UserInfo { Record = m != null ? (float)m.Score : 0, Rank = m != null ? (int)m.Rating : 0 });
-        UserScores.Add(new UserInfo { Record = o != null ? (float)o.Score : 0, Rank = o != null ? (int)o.Rating : 0 });
+        UserScores.Add(new UserInfo { Record = myWeekly != null ? (float)myWeekly.Score : 0, Rank = myWeekly != null ? (int)myWeekly.Rating : 0 });
+        UserScores.Add(new UserInfo { Record = myMonthly != null ? (float)myMonthly.Score : 0, Rank = myMonthly != null ? (int)myMonthly.Rating : 0 });
+        UserScores.Add(new UserInfo { Record = myOverall != null ? (float)myOverall.Score : 0, Rank = myOverall != null ? (int)myOverall.Rating : 0 });
 
         _leaderboardUpdated = true;
         LeaderboardDataReady = true;
@@ -1231,19 +1231,19 @@ public class ServiceManager : SingletonMono<ServiceManager>
             return;
         }
 
-        var w = ratings.Weekly != null ? ratings.Weekly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
-        var m = ratings.Monthly != null ? ratings.Monthly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
-        var o = ratings.Overall != null ? ratings.Overall.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
+        var myWeekly = ratings.Weekly != null ? ratings.Weekly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
+        var myMonthly = ratings.Monthly != null ? ratings.Monthly.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
+        var myOverall = ratings.Overall != null ? ratings.Overall.FirstOrDefault(r => r.UserAccountNumber == Game.StatsData.AccountNumber) : null;
 
-        if (w != null)
+        if (myWeekly != null)
         {
-            MyNetScores[0].Record = (int)w.Score;
-            MyNetScores[0].Rank = (int)w.Rating;
+            MyNetScores[0].Record = (int)myWeekly.Score;
+            MyNetScores[0].Rank = (int)myWeekly.Rating;
             int wins = 0;
             int looses = 0;
-            if (!string.IsNullOrEmpty(w.MetaData))
+            if (!string.IsNullOrEmpty(myWeekly.MetaData))
             {
-                JSONNode metaInfo = JSONNode.Parse(w.MetaData);
+                JSONNode metaInfo = JSONNode.Parse(myWeekly.MetaData);
                 wins = metaInfo["Wins"].AsInt;
                 looses = metaInfo["Looses"].AsInt;
             }
@@ -1251,15 +1251,15 @@ public class ServiceManager : SingletonMono<ServiceManager>
             MyNetScores[0].NetWinCount = wins;
         }
 
-        if (m != null)
+        if (myMonthly != null)
         {
-            MyNetScores[1].Record = (int)m.Score;
-            MyNetScores[1].Rank = (int)m.Rating;
+            MyNetScores[1].Record = (int)myMonthly.Score;
+            MyNetScores[1].Rank = (int)myMonthly.Rating;
             int wins = 0;
             int looses = 0;
-            if (!string.IsNullOrEmpty(m.MetaData))
+            if (!string.IsNullOrEmpty(myMonthly.MetaData))
             {
-                JSONNode metaInfo = JSONNode.Parse(m.MetaData);
+                JSONNode metaInfo = JSONNode.Parse(myMonthly.MetaData);
                 wins = metaInfo["Wins"].AsInt;
                 looses = metaInfo["Looses"].AsInt;
             }
@@ -1267,15 +1267,15 @@ public class ServiceManager : SingletonMono<ServiceManager>
             MyNetScores[1].NetWinCount = wins;
         }
 
-        if (o != null)
+        if (myOverall != null)
         {
-            MyNetScores[2].Record = (int)o.Score;
-            MyNetScores[2].Rank = (int)o.Rating;
+            MyNetScores[2].Record = (int)myOverall.Score;
+            MyNetScores[2].Rank = (int)myOverall.Rating;
             int wins = 0;
             int looses = 0;
-            if (!string.IsNullOrEmpty(o.MetaData))
+            if (!string.IsNullOrEmpty(myOverall.MetaData))
             {
-                JSONNode metaInfo = JSONNode.Parse(o.MetaData);
+                JSONNode metaInfo = JSONNode.Parse(myOverall.MetaData);
                 wins = metaInfo["Wins"].AsInt;
                 looses = metaInfo["Looses"].AsInt;
             }
