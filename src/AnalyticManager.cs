@@ -320,7 +320,7 @@ public class AnalyticManager : SingletonMono<AnalyticManager>
         float.TryParse(price, out itemPrice);
 		
         GameAnalyticsSDK.GA_Design.NewEvent("purchase:" + purchaseState + ":" + itemName, itemPrice);
-        GOA.LogItem(token, itemName, itemName, "realMoney", (double)itemPrice, 1L);
+        GOA.LogItem(token, itemName, itemName, "realMoney", itemPrice, 1L);
     }
 	
     /// <summary>
@@ -338,6 +338,6 @@ public class AnalyticManager : SingletonMono<AnalyticManager>
         // Logged as a sink, meaning the virtual currency was spent.
         GameAnalyticsSDK.GA_Resource.NewEvent(GameAnalyticsSDK.GA_Resource.GAResourceFlowType.GAResourceFlowTypeSink, currency, price, itemName, itemName);
         // "0" fills the transaction id slot because virtual purchases have no store token.
-        GOA.LogItem("0", itemName, itemName, "virtual", (double)price, 1L, currency);
+        GOA.LogItem("0", itemName, itemName, "virtual", price, 1L, currency);
     }
 }
