@@ -58,7 +58,6 @@ public class GallavanLog : MonoBehaviour
 
 	IEnumerator SendLogAsRegularTypeCo(byte[] bodyData, string logServiceUrl, string cacheFileName)
 	{
-		var start = Time.realtimeSinceStartup;
 		var www = new WWW(logServiceUrl, bodyData, Headers);
 		yield return www;
 		if (string.IsNullOrEmpty(www.error) == false)

@@ -4,8 +4,7 @@ namespace SimpleJSON
     {
         public static JSONNode Parse(string aJSON)
         {
-            JSONNode result = JSONNode.Parse(aJSON);
-            return result;
+            return JSONNode.Parse(aJSON);
         }
     }
 }
