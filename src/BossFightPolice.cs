@@ -148,7 +148,7 @@ public class BossFightPolice : MovableMono {
 		if (_currentTrack == 1) {
 			_targetRotation = 1f;
 		}
-		if (_currentTrack == 4) {
+		if (_currentTrack == Game.TrackCount) {
 			_targetRotation = -1f;
 		}
 
@@ -356,7 +356,7 @@ public class BossFightPolice : MovableMono {
 		}
 
 		// Tracks are 1 to 4, and at an edge only the turn animation plays.
-		var nextTrack = Mathf.Clamp(_currentTrack + dir, 1, 4);
+		var nextTrack = Mathf.Clamp(_currentTrack + dir, 1, Game.TrackCount);
 		if (_currentTrack == nextTrack) {
 			yield break;
 		}
@@ -384,7 +384,7 @@ public class BossFightPolice : MovableMono {
 			timer += Time.deltaTime;
 			// The ray starts one lane width (3 units) to the side and 20 units behind the
 			// collider, and is cast both ways along the lane to find traffic.
-			var start = new Vector3(_transform.position.x + 3*dir, Collider.bounds.center.y, Collider.bounds.min.z-20f);
+			var start = new Vector3(_transform.position.x + Game.TrackWidth*dir, Collider.bounds.center.y, Collider.bounds.min.z-20f);
 			var end = start + Vector3.forward* rayLength;
 			ray1 = new Ray(start, Vector3.forward);
 			ray2 = new Ray(end, Vector3.back);
@@ -403,7 +403,7 @@ public class BossFightPolice : MovableMono {
 
 	public void ChangeToTrack(int trackNumber)
 	{
-		var track = Mathf.Clamp(trackNumber, 1, 4);
+		var track = Mathf.Clamp(trackNumber, 1, Game.TrackCount);
 
 		_currentTrack = track;
 

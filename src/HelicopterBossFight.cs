@@ -600,7 +600,7 @@ public class HelicopterBossFight : MovableMono
 
         // Clamped to tracks 1..4; if the clamp leaves the track unchanged, the timer and target
         // stay as they are.
-        int nextTrack = Mathf.Clamp(_currentTrack + dir, 1, 4);
+        int nextTrack = Mathf.Clamp(_currentTrack + dir, 1, Game.TrackCount);
 
         if (_currentTrack == nextTrack)
             yield break;
@@ -614,7 +614,7 @@ public class HelicopterBossFight : MovableMono
 
     public void ChangeToTrack(int trackNumber)
     {
-        int changeTo = Mathf.Clamp(trackNumber, 1, 4);
+        int changeTo = Mathf.Clamp(trackNumber, 1, Game.TrackCount);
 
         // Tracks 2 and 3 each have a half chance to step down one, and 4 always becomes 3, so the
         // result is 1..3 for the gap below.

@@ -805,7 +805,7 @@ public class Police : MovableMono {
 
     public void ChangeTrack(int trackNumber) {
         // Lanes run 1 to 4. Out-of-range requests are clamped to the edge lane.
-        int trackToChange = Mathf.Clamp(trackNumber, 1, 4);
+        int trackToChange = Mathf.Clamp(trackNumber, 1, Game.TrackCount);
         int newTrackDif = trackToChange - _currentTrack;
         if (newTrackDif == 0)
             return;
@@ -855,7 +855,7 @@ public class Police : MovableMono {
             timer += Time.deltaTime;
             // Casts from 20 units behind the car in the next lane over, both forward and back
             // along the same segment, so hits from either end block the turn.
-            Vector3 start = new Vector3(_transform.position.x + 3f * dir, Collider.bounds.center.y, Collider.bounds.min.z - 20f);
+            Vector3 start = new Vector3(_transform.position.x + Game.TrackWidth * dir, Collider.bounds.center.y, Collider.bounds.min.z - 20f);
             Vector3 end = start + Vector3.forward * rayLength;
             ray1 = new Ray(start, Vector3.forward);
             ray2 = new Ray(end, Vector3.back);
