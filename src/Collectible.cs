@@ -43,7 +43,7 @@ public class Collectible : MonoBehaviour
 
         foreach (var model in models)
         {
-            var instantiatedModel = (Instantiate(model, Vector3.zero, Quaternion.identity) as GameObject).transform;
+            var instantiatedModel = Instantiate(model, Vector3.zero, Quaternion.identity).transform;
             instantiatedModel.name = model.name;
             instantiatedModel.gameObject.SetActive(false);
             _collectibleModelPool.AddToPool(model.name, instantiatedModel);
@@ -52,7 +52,7 @@ public class Collectible : MonoBehaviour
         if (GameDesignSettings.Instance.GameMode != GameMode.Competetive)
             for (var i = 0; i < 46; i++)
             {
-                var instantiatedModel = (Instantiate(Game.Settings.SmallCoinPrefab, Vector3.zero, Quaternion.identity) as GameObject).transform;
+                var instantiatedModel = Instantiate(Game.Settings.SmallCoinPrefab, Vector3.zero, Quaternion.identity).transform;
                 instantiatedModel.name = Game.Settings.SmallCoinPrefab.name;
                 instantiatedModel.gameObject.SetActive(false);
                 _collectibleModelPool.AddToPool(Game.Settings.SmallCoinPrefab.name, instantiatedModel);
@@ -139,7 +139,7 @@ public class Collectible : MonoBehaviour
         }
         else
         {
-            _modelTfm = (Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject).transform;
+            _modelTfm = Instantiate(prefab, Vector3.zero, Quaternion.identity).transform;
             _modelTfm.name = prefab.name;
         }
 

@@ -462,7 +462,7 @@ public class Game : SingletonMono<Game>
 
         if (AudioManager.Instance == null)
         {
-            AudioManager.Instance = Instantiate(AudioManagerPrefab, Vector3.zero, Quaternion.identity) as AudioManager;
+            AudioManager.Instance = Instantiate(AudioManagerPrefab, Vector3.zero, Quaternion.identity);
         }
 
         InitiateGame();
@@ -781,7 +781,7 @@ public class Game : SingletonMono<Game>
         var bodyPrefab = product.BodyModels[StatsData.CarState.SelectedBody];
         // The body prefab is chosen by the selected body index, and the same index picks the
         // material set.
-        var body = (Transform)Instantiate(bodyPrefab, Vector3.zero, Quaternion.identity);
+        var body = Instantiate(bodyPrefab, Vector3.zero, Quaternion.identity);
 
         // Body Material Swap Script
         // All Models
@@ -814,7 +814,7 @@ public class Game : SingletonMono<Game>
         if (StatsData.CarState.SelectedWheel >= 0)
         {
             var wheelPrefab = product.WheelModels[StatsData.CarState.SelectedWheel];
-            var wheel = (Transform)Instantiate(wheelPrefab, Vector3.zero, Quaternion.identity);
+            var wheel = Instantiate(wheelPrefab, Vector3.zero, Quaternion.identity);
 
             // Organize
             wheel.parent = body;
@@ -839,7 +839,7 @@ public class Game : SingletonMono<Game>
         if (StatsData.CarState.SelectedSpoiler >= 0)
         {
             var spoilerPrefab = product.SpoilerModels[StatsData.CarState.SelectedSpoiler];
-            var spoiler = (Transform)Instantiate(spoilerPrefab, Vector3.zero, Quaternion.identity);
+            var spoiler = Instantiate(spoilerPrefab, Vector3.zero, Quaternion.identity);
 
             // Organize
             spoiler.parent = body;

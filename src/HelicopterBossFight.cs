@@ -423,7 +423,7 @@ public class HelicopterBossFight : MovableMono
         _thisDistanceOnPlatformDrop = Transform.position.z - pos.z;
         _playerDistanceOnPlatformDrop = pos.z - Player.Instance.Position.z;
 
-        _platformObject = Instantiate(PlatfromPrefab, pos, Quaternion.identity) as GameObject;
+        _platformObject = Instantiate(PlatfromPrefab, pos, Quaternion.identity);
         _platfromTransform = _platformObject.transform;
         Collider col = _platformObject.GetComponent<Collider>();
         Player.Instance.AddRemoveBlockCollider(col, true);
@@ -442,7 +442,7 @@ public class HelicopterBossFight : MovableMono
 
         // Axis 0 is x and axis 2 is z: the block snaps to the line just crossed and sits BlockZPos
         // ahead of the helicopter.
-        GameObject block = Instantiate(BlockPrefab, Transform.position.SetAxisValue(0, _currentLine).SetAxisValue(2, Transform.position.z + BlockZPos), Quaternion.identity) as GameObject;
+        GameObject block = Instantiate(BlockPrefab, Transform.position.SetAxisValue(0, _currentLine).SetAxisValue(2, Transform.position.z + BlockZPos), Quaternion.identity);
         Collider col = block.GetComponent<Collider>();
         Player.Instance.AddRemoveBlockCollider(col, true);
         Police.Instance.AddRemoveBlockCollider(col, true);
