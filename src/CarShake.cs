@@ -65,13 +65,13 @@ public class CarShake : MonoBehaviour {
 
 	private void GetNextTarget()
 	{
-		var upperBoundary = new Vector3(Random.Range(-MaxAxisOff.x, MaxAxisOff.x), Random.Range(-MaxAxisOff.y, MaxAxisOff.y), Random.Range(-MaxAxisOff.z, MaxAxisOff.z));
-		var newPos = _startLocalPostion + upperBoundary;
+		var offset = new Vector3(Random.Range(-MaxAxisOff.x, MaxAxisOff.x), Random.Range(-MaxAxisOff.y, MaxAxisOff.y), Random.Range(-MaxAxisOff.z, MaxAxisOff.z));
+		var newPos = _startLocalPostion + offset;
 
 		// This compares against the squared distance with an unsquared threshold. The offset is
 		// then mirrored through the start position.
 		if ((newPos - _targetPos).sqrMagnitude < _arriveDistance) {
-			newPos = _startLocalPostion - upperBoundary;
+			newPos = _startLocalPostion - offset;
 		}
 		_targetPos = newPos;
 	}

@@ -316,11 +316,11 @@ public class HelicopterBossFight : MovableMono
                 _nextPos.z += ZSteerForwardSpeed * Time.deltaTime;
             }
 
-            // temp is 0 at x = 0 and 1 at |x| = 3, so steering slows from SteerSpeed near the
-            // centre to 0.5 at the outer lines; at |x| = 1.5 temp is 0.5 and speed is the lerp at
+            // edgeWeight is 0 at x = 0 and 1 at |x| = 3, so steering slows from SteerSpeed near the
+            // centre to 0.5 at the outer lines; at |x| = 1.5 edgeWeight is 0.5 and speed is the lerp at
             // 0.25.
-            float temp = Mathf.InverseLerp(3, 0, 3 - Mathf.Abs(_nextPos.x));
-            float steerSpeed = Mathf.Lerp(SteerSpeed, 0.5f, temp * temp);
+            float edgeWeight = Mathf.InverseLerp(3, 0, 3 - Mathf.Abs(_nextPos.x));
+            float steerSpeed = Mathf.Lerp(SteerSpeed, 0.5f, edgeWeight * edgeWeight);
             _nextPos.x += Mathf.Sign(_targetSteer) * steerSpeed * Time.deltaTime;
 
             // Direction flips only once x passes the target on the same side, giving a zig-zag

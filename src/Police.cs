@@ -481,11 +481,11 @@ public class Police : MovableMono {
             t2 = (Time.time - startTime) / _transitionDuration + t1;
             float hitCurveValue = HitCurve.Evaluate(t2);
             {
-                float ti = (Time.time - startTime) / HitReactionChance;
-                float tic = HitSlowMotionCurve.Evaluate(ti);
+                float reactionProgress = (Time.time - startTime) / HitReactionChance;
+                float slowMotionScale = HitSlowMotionCurve.Evaluate(reactionProgress);
                 // Slow motion during the reaction window. The curve value is used only when below
                 // 1, so time never speeds up.
-                Time.timeScale = tic < 1f ? tic : 1f;
+                Time.timeScale = slowMotionScale < 1f ? slowMotionScale : 1f;
             }
             currentDistance = Mathf.Lerp(_transitionStartDistance, _transitionEndDistance, hitCurveValue);
             _transitionOldZ = _transform.position.z;
@@ -901,11 +901,11 @@ public class Police : MovableMono {
             container.SendMessage("OnCrash", SendMessageOptions.DontRequireReceiver);
         }
 
-        Vector3 fv = col.bounds.center - Collider.bounds.center;
+        Vector3 forceVector = col.bounds.center - Collider.bounds.center;
         // Weights the sideways part more, so crashes throw the car off to the side.
-        fv.x *= 3;
-        fv.Normalize();
-        OnCrashed(fv);
+        forceVector.x *= 3;
+        forceVector.Normalize();
+        OnCrashed(forceVector);
     }
 
     void OnCrashed(Vector3 forceVector) {

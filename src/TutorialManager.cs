@@ -159,7 +159,7 @@ public class TutorialManager : SingletonMono<TutorialManager>
         SingletonMono<SwipeController>.Instance.Swipe -= SwipeActionCallback;
         SingletonMono<SwipeController>.Instance.Swipe += SwipeActionCallback;
     }
-    private void SwipeActionCallback(Tuple<int> tuple)
+    private void SwipeActionCallback(Tuple<int> direction)
     {
         // The handler unsubscribes first so the re-raised swipe below does not reach it again.
         SingletonMono<SwipeController>.Instance.Swipe -= SwipeActionCallback;
@@ -167,14 +167,14 @@ public class TutorialManager : SingletonMono<TutorialManager>
         switch (_tutorialPoint.TutorialType)
         {
             case TutorialType.SwipeLeft:
-                success = tuple.x < 0 && tuple.y == 0;
+                success = direction.x < 0 && direction.y == 0;
                 break;
             case TutorialType.SwipRight:
-                success = tuple.x > 0 && tuple.y == 0;
+                success = direction.x > 0 && direction.y == 0;
                 break;
             case TutorialType.SwipeUp:
                 // Only a pure axis swipe counts: any movement on the other axis fails.
-                success = tuple.x == 0 && tuple.y > 0;
+                success = direction.x == 0 && direction.y > 0;
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -185,7 +185,7 @@ public class TutorialManager : SingletonMono<TutorialManager>
             // TutorialRunning is dropped briefly so other listeners act on the re-raised swipe,
             // which makes the correct gesture move the car.
             SingletonMono<Game>.Instance.TutorialRunning = false;
-            SingletonMono<SwipeController>.Instance.RaiseSwipe(tuple);
+            SingletonMono<SwipeController>.Instance.RaiseSwipe(direction);
             SingletonMono<Game>.Instance.TutorialRunning = true;
             EndTutorial();
         }
