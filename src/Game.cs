@@ -588,8 +588,7 @@ public class Game : SingletonMono<Game>
         float t = 0;
         while (t < duration)
         {
-            float cp = Mathf.Lerp(startProgress, targetProgress, t / duration);
-            progressBar.ProgressNormalized = cp;
+            progressBar.ProgressNormalized = Mathf.Lerp(startProgress, targetProgress, t / duration);
 
             yield return new WaitForEndOfFrame();
 

@@ -256,8 +256,7 @@ public class HelicopterBossFight : MovableMono
 
         // Starts at GetInFrontSpeedMultiplier times player speed and eases down to player speed as
         // it arrives; with multiplier 2 and player speed 10, 20 falls to 10.
-        float speed = Mathf.Lerp(Player.Instance.FinalSpeed * GetInFrontSpeedMultiplier, Player.Instance.FinalSpeed, evaluate);
-        Speed = speed;
+        Speed = Mathf.Lerp(Player.Instance.FinalSpeed * GetInFrontSpeedMultiplier, Player.Instance.FinalSpeed, evaluate);
 
         next.z = Player.Instance.Position.z + distance;
         next.x = Mathf.Lerp(0f, -3f, evaluate);

@@ -238,8 +238,7 @@ public class Police : MovableMono {
                 // t runs from 0 to 1 over JumpDuration and drives both the height curve and the
                 // paused jump animation, so they stay in step.
                 float t = Mathf.InverseLerp(0f, JumpDuration, _jumpTimer);
-                float jumpPosY = JumpCurve.Evaluate(t) * JumpHeight;
-                newPos.y = jumpPosY;
+                newPos.y = JumpCurve.Evaluate(t) * JumpHeight;
                 JumpAnimation.normalizedTime = t;
             }
 
@@ -573,7 +572,6 @@ public class Police : MovableMono {
         float currentDistance = Player.Instance.Position.z - _transform.position.z;
         float t1 = Mathf.InverseLerp(_transitionStartDistance, _transitionEndDistance, currentDistance);
         float t2 = t1;
-        var pos = _transform.position;
         _transform.position = _transform.position;
         float startTime = Time.time;
 
@@ -727,7 +725,6 @@ public class Police : MovableMono {
         float currentDistance = Player.Instance.Position.z - _transform.position.z;
         float t1 = Mathf.InverseLerp(transitionStartDistance, transitionEndDistance, currentDistance);
         float t2 = t1;
-        var pos = _transform.position;
         _transform.position = _transform.position;
         float startTime = Time.time;
 
