@@ -256,8 +256,7 @@ public class HelicopterBossFight : MovableMono
 
         // Starts at GetInFrontSpeedMultiplier times player speed and eases down to player speed as
         // it arrives; with multiplier 2 and player speed 10, 20 falls to 10.
-        float speed = Mathf.Lerp(Player.Instance.FinalSpeed * GetInFrontSpeedMultiplier, Player.Instance.FinalSpeed, evaluate);
-        Speed = speed;
+        Speed = Mathf.Lerp(Player.Instance.FinalSpeed * GetInFrontSpeedMultiplier, Player.Instance.FinalSpeed, evaluate);
 
         next.z = Player.Instance.Position.z + distance;
         next.x = Mathf.Lerp(0f, -3f, evaluate);
@@ -316,11 +315,11 @@ public class HelicopterBossFight : MovableMono
                 _nextPos.z += ZSteerForwardSpeed * Time.deltaTime;
             }
 
-            // temp is 0 at x = 0 and 1 at |x| = 3, so steering slows from SteerSpeed near the
-            // centre to 0.5 at the outer lines; at |x| = 1.5 temp is 0.5 and speed is the lerp at
+            // edgeWeight is 0 at x = 0 and 1 at |x| = 3, so steering slows from SteerSpeed near the
+            // centre to 0.5 at the outer lines; at |x| = 1.5 edgeWeight is 0.5 and speed is the lerp at
             // 0.25.
-            float temp = Mathf.InverseLerp(3, 0, 3 - Mathf.Abs(_nextPos.x));
-            float steerSpeed = Mathf.Lerp(SteerSpeed, 0.5f, temp * temp);
+            float edgeWeight = Mathf.InverseLerp(3, 0, 3 - Mathf.Abs(_nextPos.x));
+            float steerSpeed = Mathf.Lerp(SteerSpeed, 0.5f, edgeWeight * edgeWeight);
             _nextPos.x += Mathf.Sign(_targetSteer) * steerSpeed * Time.deltaTime;
 
             // Direction flips only once x passes the target on the same side, giving a zig-zag
@@ -423,7 +422,7 @@ public class HelicopterBossFight : MovableMono
         _thisDistanceOnPlatformDrop = Transform.position.z - pos.z;
         _playerDistanceOnPlatformDrop = pos.z - Player.Instance.Position.z;
 
-        _platformObject = Instantiate(PlatfromPrefab, pos, Quaternion.identity) as GameObject;
+        _platformObject = Instantiate(PlatfromPrefab, pos, Quaternion.identity);
         _platfromTransform = _platformObject.transform;
         Collider col = _platformObject.GetComponent<Collider>();
         Player.Instance.AddRemoveBlockCollider(col, true);
@@ -442,7 +441,7 @@ public class HelicopterBossFight : MovableMono
 
         // Axis 0 is x and axis 2 is z: the block snaps to the line just crossed and sits BlockZPos
         // ahead of the helicopter.
-        GameObject block = Instantiate(BlockPrefab, Transform.position.SetAxisValue(0, _currentLine).SetAxisValue(2, Transform.position.z + BlockZPos), Quaternion.identity) as GameObject;
+        GameObject block = Instantiate(BlockPrefab, Transform.position.SetAxisValue(0, _currentLine).SetAxisValue(2, Transform.position.z + BlockZPos), Quaternion.identity);
         Collider col = block.GetComponent<Collider>();
         Player.Instance.AddRemoveBlockCollider(col, true);
         Police.Instance.AddRemoveBlockCollider(col, true);
@@ -600,7 +599,7 @@ public class HelicopterBossFight : MovableMono
 
         // Clamped to tracks 1..4; if the clamp leaves the track unchanged, the timer and target
         // stay as they are.
-        int nextTrack = Mathf.Clamp(_currentTrack + dir, 1, 4);
+        int nextTrack = Mathf.Clamp(_currentTrack + dir, 1, Game.TrackCount);
 
         if (_currentTrack == nextTrack)
             yield break;
@@ -614,7 +613,7 @@ public class HelicopterBossFight : MovableMono
 
     public void ChangeToTrack(int trackNumber)
     {
-        int changeTo = Mathf.Clamp(trackNumber, 1, 4);
+        int changeTo = Mathf.Clamp(trackNumber, 1, Game.TrackCount);
 
         // Tracks 2 and 3 each have a half chance to step down one, and 4 always becomes 3, so the
         // result is 1..3 for the gap below.

@@ -238,8 +238,7 @@ public class Police : MovableMono {
                 // t runs from 0 to 1 over JumpDuration and drives both the height curve and the
                 // paused jump animation, so they stay in step.
                 float t = Mathf.InverseLerp(0f, JumpDuration, _jumpTimer);
-                float jumpPosY = JumpCurve.Evaluate(t) * JumpHeight;
-                newPos.y = jumpPosY;
+                newPos.y = JumpCurve.Evaluate(t) * JumpHeight;
                 JumpAnimation.normalizedTime = t;
             }
 
@@ -481,11 +480,11 @@ public class Police : MovableMono {
             t2 = (Time.time - startTime) / _transitionDuration + t1;
             float hitCurveValue = HitCurve.Evaluate(t2);
             {
-                float ti = (Time.time - startTime) / HitReactionChance;
-                float tic = HitSlowMotionCurve.Evaluate(ti);
+                float reactionProgress = (Time.time - startTime) / HitReactionChance;
+                float slowMotionScale = HitSlowMotionCurve.Evaluate(reactionProgress);
                 // Slow motion during the reaction window. The curve value is used only when below
                 // 1, so time never speeds up.
-                Time.timeScale = tic < 1f ? tic : 1f;
+                Time.timeScale = slowMotionScale < 1f ? slowMotionScale : 1f;
             }
             currentDistance = Mathf.Lerp(_transitionStartDistance, _transitionEndDistance, hitCurveValue);
             _transitionOldZ = _transform.position.z;
@@ -573,7 +572,6 @@ public class Police : MovableMono {
         float currentDistance = Player.Instance.Position.z - _transform.position.z;
         float t1 = Mathf.InverseLerp(_transitionStartDistance, _transitionEndDistance, currentDistance);
         float t2 = t1;
-        var pos = _transform.position;
         _transform.position = _transform.position;
         float startTime = Time.time;
 
@@ -727,7 +725,6 @@ public class Police : MovableMono {
         float currentDistance = Player.Instance.Position.z - _transform.position.z;
         float t1 = Mathf.InverseLerp(transitionStartDistance, transitionEndDistance, currentDistance);
         float t2 = t1;
-        var pos = _transform.position;
         _transform.position = _transform.position;
         float startTime = Time.time;
 
@@ -805,7 +802,7 @@ public class Police : MovableMono {
 
     public void ChangeTrack(int trackNumber) {
         // Lanes run 1 to 4. Out-of-range requests are clamped to the edge lane.
-        int trackToChange = Mathf.Clamp(trackNumber, 1, 4);
+        int trackToChange = Mathf.Clamp(trackNumber, 1, Game.TrackCount);
         int newTrackDif = trackToChange - _currentTrack;
         if (newTrackDif == 0)
             return;
@@ -855,7 +852,7 @@ public class Police : MovableMono {
             timer += Time.deltaTime;
             // Casts from 20 units behind the car in the next lane over, both forward and back
             // along the same segment, so hits from either end block the turn.
-            Vector3 start = new Vector3(_transform.position.x + 3f * dir, Collider.bounds.center.y, Collider.bounds.min.z - 20f);
+            Vector3 start = new Vector3(_transform.position.x + Game.TrackWidth * dir, Collider.bounds.center.y, Collider.bounds.min.z - 20f);
             Vector3 end = start + Vector3.forward * rayLength;
             ray1 = new Ray(start, Vector3.forward);
             ray2 = new Ray(end, Vector3.back);
@@ -901,11 +898,11 @@ public class Police : MovableMono {
             container.SendMessage("OnCrash", SendMessageOptions.DontRequireReceiver);
         }
 
-        Vector3 fv = col.bounds.center - Collider.bounds.center;
+        Vector3 forceVector = col.bounds.center - Collider.bounds.center;
         // Weights the sideways part more, so crashes throw the car off to the side.
-        fv.x *= 3;
-        fv.Normalize();
-        OnCrashed(fv);
+        forceVector.x *= 3;
+        forceVector.Normalize();
+        OnCrashed(forceVector);
     }
 
     void OnCrashed(Vector3 forceVector) {
