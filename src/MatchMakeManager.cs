@@ -28,7 +28,7 @@ public class MatchMakeManager
         }
 
         var filter = string.Format(CultureInfo.InvariantCulture, "{0} BETWEEN {1} AND {2}",
-            "C0",
+            RoomPropNames.Rate,
             rate - (rate * selectedSetting.Range.Min),
             rate + (rate * selectedSetting.Range.Max));
 
@@ -49,8 +49,8 @@ public class MatchMakeManager
     {
         var roomOptions = new RoomOptions { 
             maxPlayers = 2,
-            customRoomProperties = new Hashtable { { "C0", rate } },
-            customRoomPropertiesForLobby = new[] { "C0" },
+            customRoomProperties = new Hashtable { { RoomPropNames.Rate, rate } },
+            customRoomPropertiesForLobby = new[] { RoomPropNames.Rate },
             isVisible = visible };
         PhotonNetwork.CreateRoom(RoomNameFromPlayerId(playerId), roomOptions, MultiplayerManager.Lobby);
     }

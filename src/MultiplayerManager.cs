@@ -175,15 +175,15 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 		PhotonNetwork.playerName = Game.StatsData.ProfileName;
 		PhotonPlayer player = PhotonNetwork.player;
 			var hash=new ExitGames.Client.Photon.Hashtable();
-			hash.Add("IC", Game.StatsData.CarIndex);
-			hash.Add("IB", Game.StatsData.CarState.SelectedBody);
-			hash.Add("IW", Game.StatsData.CarState.SelectedWheel);
-			hash.Add("IS", Game.StatsData.CarState.SelectedSpoiler);
-			hash.Add("IM", Game.StatsData.CarState.SelectedMaterial);
-			hash.Add("WR", MyWinRate);
-			hash.Add("RK", MyRank);
-		hash.Add("RS",Player.RecordSpeedMin);
-		hash.Add("C0", Game.StatsData.CarState.CarRate);
+			hash.Add(RoomPropNames.CarIndex, Game.StatsData.CarIndex);
+			hash.Add(RoomPropNames.BodyIndex, Game.StatsData.CarState.SelectedBody);
+			hash.Add(RoomPropNames.WheelIndex, Game.StatsData.CarState.SelectedWheel);
+			hash.Add(RoomPropNames.SpoilerIndex, Game.StatsData.CarState.SelectedSpoiler);
+			hash.Add(RoomPropNames.MaterialIndex, Game.StatsData.CarState.SelectedMaterial);
+			hash.Add(RoomPropNames.WinRate, MyWinRate);
+			hash.Add(RoomPropNames.Rank, MyRank);
+		hash.Add(RoomPropNames.RecordSpeed,Player.RecordSpeedMin);
+		hash.Add(RoomPropNames.Rate, Game.StatsData.CarState.CarRate);
 			player.customProperties=hash;
 	}
 
@@ -341,42 +341,42 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 		if(WinnerBot){
 			CarProduct bestCar = GameDesignSettings.Instance.CarData.CarProducts.FirstOrDefault(c=>c.GarageIndex > carData.GarageIndex);
 			if(Game.StatsData.CarState.SelectedBody == 0 || bestCar == null){
-				hash.Add("IC", Game.StatsData.CarIndex);
-				hash.Add("IB", 1);
-				hash.Add("IW", 4);
-				hash.Add("IS", 4);
-				hash.Add("IM", 4);
+				hash.Add(RoomPropNames.CarIndex, Game.StatsData.CarIndex);
+				hash.Add(RoomPropNames.BodyIndex, 1);
+				hash.Add(RoomPropNames.WheelIndex, 4);
+				hash.Add(RoomPropNames.SpoilerIndex, 4);
+				hash.Add(RoomPropNames.MaterialIndex, 4);
 			} else {
-				hash.Add("IC", bestCar.Index);
-				hash.Add("IB", 0);
-				hash.Add("IW", Random.Range(0, 5));
-				hash.Add("IS", Random.Range(0, 5));
-				hash.Add("IM", Random.Range(0, 5));
+				hash.Add(RoomPropNames.CarIndex, bestCar.Index);
+				hash.Add(RoomPropNames.BodyIndex, 0);
+				hash.Add(RoomPropNames.WheelIndex, Random.Range(0, 5));
+				hash.Add(RoomPropNames.SpoilerIndex, Random.Range(0, 5));
+				hash.Add(RoomPropNames.MaterialIndex, Random.Range(0, 5));
 			}
 		} else {
 			CarProduct lesserCar = GameDesignSettings.Instance.CarData.CarProducts.FirstOrDefault(c=>c.GarageIndex == carData.GarageIndex - 1);
 			if(Game.StatsData.BossFightLoose == 1 || lesserCar == null){
-				hash.Add("IC", Game.StatsData.CarIndex);
-				hash.Add("IB", 0);
-				hash.Add("IW", Random.Range(0, Game.StatsData.CarState.SelectedWheel + 1));
-				hash.Add("IS", Random.Range(0, Game.StatsData.CarState.SelectedSpoiler + 1));
-				hash.Add("IM", Random.Range(0, Game.StatsData.CarState.SelectedMaterial + 1));
+				hash.Add(RoomPropNames.CarIndex, Game.StatsData.CarIndex);
+				hash.Add(RoomPropNames.BodyIndex, 0);
+				hash.Add(RoomPropNames.WheelIndex, Random.Range(0, Game.StatsData.CarState.SelectedWheel + 1));
+				hash.Add(RoomPropNames.SpoilerIndex, Random.Range(0, Game.StatsData.CarState.SelectedSpoiler + 1));
+				hash.Add(RoomPropNames.MaterialIndex, Random.Range(0, Game.StatsData.CarState.SelectedMaterial + 1));
 			} else {
-				hash.Add("IC", lesserCar.Index);
-				hash.Add("IB", Random.Range(0, 2));
-				hash.Add("IW", Random.Range(0, 5));
-				hash.Add("IS", Random.Range(0, 5));
-				hash.Add("IM", Random.Range(0, 5));
+				hash.Add(RoomPropNames.CarIndex, lesserCar.Index);
+				hash.Add(RoomPropNames.BodyIndex, Random.Range(0, 2));
+				hash.Add(RoomPropNames.WheelIndex, Random.Range(0, 5));
+				hash.Add(RoomPropNames.SpoilerIndex, Random.Range(0, 5));
+				hash.Add(RoomPropNames.MaterialIndex, Random.Range(0, 5));
 			}
 		}
-		_otherCarIndex = (int)hash["IC"];
-		_otherBodyIndex = (int)hash["IB"];
-		_otherWheelIndex = (int)hash["IW"];
-		_otherSpoilerIndex = (int)hash["IS"];
-		_otherMaterialIndex = (int)hash["IM"];
-		hash.Add("C0", CarProduct.CalculateCarRate(_otherCarIndex, _otherBodyIndex, _otherWheelIndex, _otherSpoilerIndex, _otherMaterialIndex));
+		_otherCarIndex = (int)hash[RoomPropNames.CarIndex];
+		_otherBodyIndex = (int)hash[RoomPropNames.BodyIndex];
+		_otherWheelIndex = (int)hash[RoomPropNames.WheelIndex];
+		_otherSpoilerIndex = (int)hash[RoomPropNames.SpoilerIndex];
+		_otherMaterialIndex = (int)hash[RoomPropNames.MaterialIndex];
+		hash.Add(RoomPropNames.Rate, CarProduct.CalculateCarRate(_otherCarIndex, _otherBodyIndex, _otherWheelIndex, _otherSpoilerIndex, _otherMaterialIndex));
 
-		hash.Add("RS", Player.RecordSpeedMin);
+		hash.Add(RoomPropNames.RecordSpeed, Player.RecordSpeedMin);
 
 		LoadOtherCarModel(hash);
 	}
@@ -405,8 +405,8 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 		if(! PhotonNetwork.isMasterClient){
 			ExitGames.Client.Photon.Hashtable props = PhotonNetwork.masterClient.customProperties;
 			LoadOtherCarModel(props);
-			int winrate = (int)PhotonNetwork.masterClient.customProperties["WR"];
-			int rank = (int)PhotonNetwork.masterClient.customProperties["RK"];
+			int winrate = (int)PhotonNetwork.masterClient.customProperties[RoomPropNames.WinRate];
+			int rank = (int)PhotonNetwork.masterClient.customProperties[RoomPropNames.Rank];
 			SingletonMono<MatchMakeMenu>.Instance.OtherCarJoined(
 				PhotonNetwork.masterClient.name,
 				winrate,
@@ -491,11 +491,11 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 		}
 		_roomCreationTimer = -1;
 		_matchMakeDone = true;
-		if(! newPlayer.isLocal && newPlayer.customProperties.ContainsKey("IC")){
+		if(! newPlayer.isLocal && newPlayer.customProperties.ContainsKey(RoomPropNames.CarIndex)){
 			ExitGames.Client.Photon.Hashtable props = newPlayer.customProperties;
 			LoadOtherCarModel(props);
-			int winrate = (int)newPlayer.customProperties["WR"];
-			int rank = (int)newPlayer.customProperties["RK"];
+			int winrate = (int)newPlayer.customProperties[RoomPropNames.WinRate];
+			int rank = (int)newPlayer.customProperties[RoomPropNames.Rank];
 			SingletonMono<MatchMakeMenu>.Instance.OtherCarJoined(
 				newPlayer.name,
 				winrate,
@@ -512,13 +512,13 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 	public float OtherCarRecordSpeed { get; private set; }
 	public int OtherCarRate { get; private set; }
 	private void LoadOtherCarModel(ExitGames.Client.Photon.Hashtable props){
-		_otherCarIndex = (int)props["IC"];
-		_otherBodyIndex = (int)props["IB"];
-		_otherWheelIndex = (int)props["IW"];
-		_otherSpoilerIndex = (int)props["IS"];
-		_otherMaterialIndex = (int)props["IM"];
-		OtherCarRate = (int)props["C0"];
-		OtherCarRecordSpeed = (float)props["RS"];
+		_otherCarIndex = (int)props[RoomPropNames.CarIndex];
+		_otherBodyIndex = (int)props[RoomPropNames.BodyIndex];
+		_otherWheelIndex = (int)props[RoomPropNames.WheelIndex];
+		_otherSpoilerIndex = (int)props[RoomPropNames.SpoilerIndex];
+		_otherMaterialIndex = (int)props[RoomPropNames.MaterialIndex];
+		OtherCarRate = (int)props[RoomPropNames.Rate];
+		OtherCarRecordSpeed = (float)props[RoomPropNames.RecordSpeed];
 		SingletonMono<GarageMenu>.Instance.LoadNetCarModel(_otherCarIndex, _otherBodyIndex, _otherWheelIndex, _otherSpoilerIndex, _otherMaterialIndex);
 	}
 
