@@ -534,18 +534,18 @@ public class ChunkManager : SingletonMono<ChunkManager>
 
         // A pre-picked prefab (bonus, tutorial, or one taken by PickChunkGroupFront) wins over the
         // group's current element, and is cleared so it is used only once.
-        var prf = _pickdPrefabInfo ?? _currentChunkGroup.Current;
+        var prefabInfo = _pickdPrefabInfo ?? _currentChunkGroup.Current;
         _pickdPrefabInfo = null;
 
         // The chunk is created far behind the origin and is later moved by Place; the number in
         // front of the name, for example "07", gives the spawn order.
-        GameObject gameObject = Instantiate(prf.Prefab, Vector3.back * 1000f, Quaternion.identity) as GameObject;
+        GameObject gameObject = Instantiate(prefabInfo.Prefab, Vector3.back * 1000f, Quaternion.identity) as GameObject;
         gameObject.transform.parent = SingletonMono<Game>.Instance.Transform;
         gameObject.name = (++ChunkNumber).ToString("D2") + gameObject.name;
         Chunk chunk = gameObject.GetComponent<Chunk>();
-        chunk.BounusChunk = prf.BonusChunk;
+        chunk.BounusChunk = prefabInfo.BonusChunk;
 
-        if (prf.Mirror)
+        if (prefabInfo.Mirror)
         {
             MirrorChunk(chunk);
         }
@@ -584,11 +584,11 @@ public class ChunkManager : SingletonMono<ChunkManager>
         var levelSize = chunkSet.Size;
         var levelNumbers = chunkSet.RandomLevel ? GetRandomLevelNumberList(chunkSet) : GetSequentialLevelNumberList(chunkSet);
 
-        foreach (var ln in levelNumbers)
+        foreach (var level in levelNumbers)
         {
             // Mirror is true when both random values lie on the same side of 0.5, which happens
             // about half the time.
-            path.Add(new ChunkSelectionInfo() { Level = ln, Varitaion = UnityEngine.Random.Range(0, _trafficChunkStorage.ChunkVariations[ln].Variations.Length), Mirror = ((UnityEngine.Random.value - .5f) * (UnityEngine.Random.value - .5f)) > 0 });
+            path.Add(new ChunkSelectionInfo() { Level = level, Varitaion = UnityEngine.Random.Range(0, _trafficChunkStorage.ChunkVariations[level].Variations.Length), Mirror = ((UnityEngine.Random.value - .5f) * (UnityEngine.Random.value - .5f)) > 0 });
         }
 
         return new CompetetiveGameInfo() { Path = path, GoalRecord = chunkSet.CompetitiveGoalRecord > 0? chunkSet.CompetitiveGoalRecord : 300 };
@@ -602,9 +602,9 @@ public class ChunkManager : SingletonMono<ChunkManager>
         _bonusChunkSetNumber = chunkSet.BonusChunkType;
         var levelList = chunkSet.RandomLevel ? GetRandomLevelNumberList(chunkSet) : GetSequentialLevelNumberList(chunkSet);
         
-        foreach (int t in levelList)
+        foreach (int level in levelList)
         {
-            var chunkPrefabs = GetTrafficChunkPrefabFromLevel(t, 1);
+            var chunkPrefabs = GetTrafficChunkPrefabFromLevel(level, 1);
             foreach (var chunkPrefab in chunkPrefabs)
             {
                 yield return new ChunkPrefabInfo(chunkPrefab);
@@ -769,12 +769,12 @@ public class ChunkManager : SingletonMono<ChunkManager>
     {
         Chunk result = null;
         // The active chunk with the lowest Z is the one furthest behind.
-        float zMax = float.MaxValue;
+        float minZ = float.MaxValue;
         foreach (Chunk chunk in ActiveChunks)
         {
-            if (chunk.Transform.position.z < zMax)
+            if (chunk.Transform.position.z < minZ)
             {
-                zMax = chunk.Transform.position.z;
+                minZ = chunk.Transform.position.z;
                 result = chunk;
             }
         }
