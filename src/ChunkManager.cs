@@ -487,7 +487,6 @@ public class ChunkManager : SingletonMono<ChunkManager>
 
     void MoveOutLoadedChunks()
     {
-        List<Chunk> chunkList = new List<Chunk>(ActiveChunks);
         List<Chunk> allLoadedChunks = new List<Chunk>(ActiveChunks);
         allLoadedChunks.AddRange(LoadedChunks);
         foreach (Chunk chunk in allLoadedChunks)
@@ -581,7 +580,6 @@ public class ChunkManager : SingletonMono<ChunkManager>
         // A random set from the current design decides the fixed path; the goal record falls back
         // to 300 when the set gives none.
         var chunkSet = _chunkDesign.DesignChunkSets.Shuffle().First();
-        var levelSize = chunkSet.Size;
         var levelNumbers = chunkSet.RandomLevel ? GetRandomLevelNumberList(chunkSet) : GetSequentialLevelNumberList(chunkSet);
 
         foreach (var level in levelNumbers)
