@@ -68,14 +68,14 @@ public class Chunk : MonoBehaviour
     {
         // Iterates over a copy so that disabling obstacles during the loop cannot disturb the live
         // ChunkObjects list.
-        var _chunkObjects = ChunkObjects.ToList();
+        var chunkObjects = ChunkObjects.ToList();
         if (Active)
         {
             // After a crash an active chunk forces its objects to at least speed 30 with constant
             // speeds.
             MinObjectsSpeed = 30;
             UseConstantSpeeds = true;
-            foreach (var co in _chunkObjects)
+            foreach (var co in chunkObjects)
             {
                 var varOb = co as VariableSpeedObstacle;
                 if (varOb != null)
@@ -121,12 +121,12 @@ public class Chunk : MonoBehaviour
                 var tr = ItemSpawnPointsRoot.GetChild(i);
                 _itemSpawnPoints[i] = tr;
             }
-            var _itemSpawnPointColliders = new Collider[_itemSpawnPoints.Length];
+            var itemSpawnPointColliders = new Collider[_itemSpawnPoints.Length];
             for (int i = 0; i < _itemSpawnPoints.Length; i++)
             {
-                _itemSpawnPointColliders[i] = _itemSpawnPoints[i].GetComponent<Collider>();
+                itemSpawnPointColliders[i] = _itemSpawnPoints[i].GetComponent<Collider>();
             }
-            ItemSpawnPointColliders = _itemSpawnPointColliders;
+            ItemSpawnPointColliders = itemSpawnPointColliders;
             // Spawn points start hidden; SpawnSuperItem reveals one when a bonus is placed.
             for (int i = 0; i < _itemSpawnPoints.Length; i++)
             {
@@ -137,19 +137,19 @@ public class Chunk : MonoBehaviour
 
     private Collider LastObjectCollider()
     {
-        // Picks the object farthest along z; with an empty ChunkObjects list coo stays null and
-        // the return line throws.
-        var tempMax = float.MinValue;
-        ChunkObject coo = null;
+        // Picks the object farthest along z; with an empty ChunkObjects list farthest stays null
+        // and the return line throws.
+        var maxZ = float.MinValue;
+        ChunkObject farthest = null;
         foreach (var o in ChunkObjects)
         {
-            if (o.Transform.position.z > tempMax)
+            if (o.Transform.position.z > maxZ)
             {
-                tempMax = o.Transform.position.z;
-                coo = o;
+                maxZ = o.Transform.position.z;
+                farthest = o;
             }
         }
-        return coo.Colliders[0];
+        return farthest.Colliders[0];
     }
 
     public void OnActivate()
@@ -215,11 +215,11 @@ public class Chunk : MonoBehaviour
         tr.gameObject.SetActive(true);
 
 
-        var GO = Instantiate(Game.Settings.SuperItemPrefabTable[item], Vector3.zero, Quaternion.identity) as GameObject;
+        var itemObject = Instantiate(Game.Settings.SuperItemPrefabTable[item], Vector3.zero, Quaternion.identity) as GameObject;
 
-        var T = GO.transform;
-        T.parent = tr;
-        T.localPosition = Vector3.zero;
-        T.localRotation = Quaternion.identity;
+        var itemTransform = itemObject.transform;
+        itemTransform.parent = tr;
+        itemTransform.localPosition = Vector3.zero;
+        itemTransform.localRotation = Quaternion.identity;
     }
 }
