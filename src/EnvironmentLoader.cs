@@ -346,7 +346,6 @@ public class EnvironmentLoader : SingletonMono<EnvironmentLoader>
 
         for (var i = 0; i < divisionCount; i++)
         {
-            var d = prevType;
             var t = currType;
 
             // The last piece of a bonus chunk ends on type 1 and switches to a new scenery set,
@@ -357,7 +356,7 @@ public class EnvironmentLoader : SingletonMono<EnvironmentLoader>
                 SetNextEnvIndex();
                 this.UpdateEnvRepo();
             }
-            var prefab = GetEnvChunk(d, t).DefaultIfEmpty(null).Single();
+            var prefab = GetEnvChunk(prevType, t).DefaultIfEmpty(null).Single();
 
             if (prefab == null)
             {
