@@ -346,17 +346,17 @@ public class EnvironmentLoader : SingletonMono<EnvironmentLoader>
 
         for (var i = 0; i < divisionCount; i++)
         {
-            var t = currType;
+            var secondHalfType = currType;
 
             // The last piece of a bonus chunk ends on type 1 and switches to a new scenery set,
             // which is then used for the lookup.
             if (chunk != null && chunk.BounusChunk && i == divisionCount - 1)
             {
-                t = 1;
+                secondHalfType = 1;
                 SetNextEnvIndex();
                 this.UpdateEnvRepo();
             }
-            var prefab = GetEnvChunk(prevType, t).DefaultIfEmpty(null).Single();
+            var prefab = GetEnvChunk(prevType, secondHalfType).DefaultIfEmpty(null).Single();
 
             if (prefab == null)
             {
@@ -365,24 +365,24 @@ public class EnvironmentLoader : SingletonMono<EnvironmentLoader>
                 return;
             }
 
-            var testChunk = InstantiateChunk(prefab);
-            testChunk.name += "_g" + _genNumber + "n" + (i + 1);
+            var envChunk = InstantiateChunk(prefab);
+            envChunk.name += "_g" + _genNumber + "n" + (i + 1);
 
             if (chunk == null)
             {
-                testChunk.name += "_POLICE";
+                envChunk.name += "_POLICE";
             }
 
-            testChunk.Transform.parent = this.transform;
-            testChunk.Transform.position = (_lastChunkZ + testChunk.Size) * Vector3.forward;
-            testChunk.gameObject.SetActive(true);
+            envChunk.Transform.parent = this.transform;
+            envChunk.Transform.position = (_lastChunkZ + envChunk.Size) * Vector3.forward;
+            envChunk.gameObject.SetActive(true);
 
-            _envChunkInstances.Add(testChunk);
-            _lastEnvChunk = testChunk;
+            _envChunkInstances.Add(envChunk);
+            _lastEnvChunk = envChunk;
             _lastChunkZ = _lastEnvChunk.Transform.position.z;
             _lastChunkSize = _lastEnvChunk.Size;
 
-            prevType = testChunk.SecondHalfType;
+            prevType = envChunk.SecondHalfType;
         }
 
         _genNumber++;
