@@ -36,34 +36,34 @@ public class NetworkGameMap : SingletonMono<NetworkGameMap>
 		}
 		double currTime = MultiplayerManager.CurrentTime;
 
-		float r = 0;
+		float myProgress = 0;
 		if(NetworkPlayerReplica.MyReplica != null){
 			// InverseLerp clamps to 0..1, so a record beyond the goal keeps the marker at MapEnd;
-			// r stays 0 when there is no local replica.
-			r = Mathf.InverseLerp(0, GoalRecod, NetworkPlayerReplica.MyReplica.Record);
-			MyMarker.position = Vector3.Lerp(MapStart.position, MapEnd.position, r);
+			// myProgress stays 0 when there is no local replica.
+			myProgress = Mathf.InverseLerp(0, GoalRecod, NetworkPlayerReplica.MyReplica.Record);
+			MyMarker.position = Vector3.Lerp(MapStart.position, MapEnd.position, myProgress);
 			MyMarker.gameObject.SetActive(true);
 		}else{
 			MyMarker.gameObject.SetActive(false);
 		}
 		
 		if(NetworkPlayerReplica.OtherReplica != null || PhotonNetwork.offlineMode){
-			float p = 0;
+			float otherProgress = 0;
 
 			// Offline there is no remote replica, so the bot's progress is the local fraction
-			// times a modifier; with r = 0.5 and a modifier of 1.1 the bot sits at 0.55.
+			// times a modifier; with myProgress = 0.5 and a modifier of 1.1 the bot sits at 0.55.
 			if(PhotonNetwork.offlineMode){
-				p = SingletonMono<MultiplayerManager>.Instance.BotScoreUpModifier * r;
+				otherProgress = SingletonMono<MultiplayerManager>.Instance.BotScoreUpModifier * myProgress;
 			}else{
-				NetworkPlayerReplica op = NetworkPlayerReplica.OtherReplica;
+				NetworkPlayerReplica other = NetworkPlayerReplica.OtherReplica;
 				// The remote record is extrapolated from its last sync: a record of 1000 sent 0.5
 				// s ago at speed 40 is drawn as 1020.
-				double diff = currTime - op.UpdateTime;	
-				float psum = op.Record + (float) diff * op.Speed;
-				p = Mathf.InverseLerp(0, GoalRecod, psum);
+				double diff = currTime - other.UpdateTime;	
+				float otherRecord = other.Record + (float) diff * other.Speed;
+				otherProgress = Mathf.InverseLerp(0, GoalRecod, otherRecord);
 			}
 
-			OtherMarker.position = Vector3.Lerp(MapStart.position, MapEnd.position, p);
+			OtherMarker.position = Vector3.Lerp(MapStart.position, MapEnd.position, otherProgress);
 			OtherMarker.gameObject.SetActive(true);
 		}else{
 			OtherMarker.gameObject.SetActive(false);
