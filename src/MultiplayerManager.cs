@@ -815,8 +815,8 @@ public class MultiplayerManager : SingletonMono<MultiplayerManager> {
 			var otherCarProduct = SingletonMono<DataHolder>.Instance.CarData.CarProductTable[_otherCarIndex];
 
 			int result = win ? (int)GameResultLogCode.WinByRecord : (int)GameResultLogCode.LooseByRecord;
-			if(crash) result += (int)(GameResultLogCode.WinByCrash - GameResultLogCode.WinByRecord);
-			else if(disconnect) result += (int)(GameResultLogCode.WinByDc - GameResultLogCode.WinByRecord);
+			if(crash) result += GameResultLogCode.WinByCrash - GameResultLogCode.WinByRecord;
+			else if(disconnect) result += GameResultLogCode.WinByDc - GameResultLogCode.WinByRecord;
 
 			CreateOnlineCompetitionCommand log = new CreateOnlineCompetitionCommand{
 				CarIndex1 = Game.StatsData.CarIndex,
