@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The game's design data (GameDesignSettings and the assets it holds) in the plainest set that lets every
-/// job run. Cars and parts are filled by DesignData.Cars.cs, chunks, police and collectibles by
+/// part of the game run. Cars and parts are filled by DesignData.Cars.cs, chunks, police and collectibles by
 /// DesignData.Race.cs.
 /// </summary>
 public static partial class DesignData
