@@ -101,9 +101,9 @@ public class CarSelectionCarosol : MonoBehaviour
 
         if (_downOnBoundary && Input.GetMouseButton(0))
         {
-            var normalizedMousePos = ViewCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, Boundary.center.z));
-            var dx = normalizedMousePos.x - _startPos.x;
-            _startPos = normalizedMousePos;
+            var mouseWorldPos = ViewCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, Boundary.center.z));
+            var dx = mouseWorldPos.x - _startPos.x;
+            _startPos = mouseWorldPos;
             // Each frame moves by the change since last frame, so the strip follows the finger
             // 1:1.
             _targetPos = ButtonRoot.position + dx * Vector3.right;
@@ -186,17 +186,17 @@ public class CarSelectionCarosol : MonoBehaviour
     {
         _state = CaroselState.Moving;
         _staticTimer = 0;
-        float closestDsItanceSqr = float.MaxValue;
+        float closestDistance = float.MaxValue;
 
         Transform closestTransform = null;
         foreach (var buttonTransform in _buttonTransforms)
         {
             // Measured from the target position so a button already on its way to the center still
             // counts.
-            var dS = Mathf.Abs(Boundary.bounds.center.x - (buttonTransform.position.x + _targetPos.x - ButtonRoot.position.x));
-            if (dS < closestDsItanceSqr)
+            var distance = Mathf.Abs(Boundary.bounds.center.x - (buttonTransform.position.x + _targetPos.x - ButtonRoot.position.x));
+            if (distance < closestDistance)
             {
-                closestDsItanceSqr = dS;
+                closestDistance = distance;
                 closestTransform = buttonTransform;
             }
         }

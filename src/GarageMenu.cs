@@ -411,8 +411,8 @@ public class GarageMenu : Menu
 			return;
 		}
 
-		var tragetXrotaion = CameraPivotXTfm.localRotation.eulerAngles.x;
-		var tragetYrotaion = CameraPivotYTfm.localRotation.eulerAngles.y;
+		var currentXRotation = CameraPivotXTfm.localRotation.eulerAngles.x;
+		var currentYRotation = CameraPivotYTfm.localRotation.eulerAngles.y;
 
 		if (Input.GetMouseButtonDown(0))
 		{
@@ -448,10 +448,10 @@ public class GarageMenu : Menu
 		// DoRotation
 		if (Vector3.SqrMagnitude(_moveVector) * StateRotationSpeed > 0.001f)
 		{
-			var newYrotation = tragetYrotaion + _moveVector.x * StateYRotationSpeed;
+			var newYrotation = currentYRotation + _moveVector.x * StateYRotationSpeed;
 			// Vertical drag tilts twice as fast as the base speed. The tilt is clamped to
 			// XRotationRange, for example 15 to 45 degrees. Yaw is unclamped.
-			var newXrotation = tragetXrotaion - _moveVector.y * StateRotationSpeed * 2;
+			var newXrotation = currentXRotation - _moveVector.y * StateRotationSpeed * 2;
 
 			var clampedRotation = Mathf.Clamp(newXrotation, XRotationRange.x, XRotationRange.y);
 			
@@ -1262,14 +1262,14 @@ public class GarageMenu : Menu
 
 		// Example: with 5 cars, garage index 4 plus 1 clamps to 4, which equals the current index,
 		// so the press is ignored.
-		var carIndex = Mathf.Clamp(_garageCarIndex + dir, 0, Singleton<DataHolder>.Instance.CarData.CarProducts.Count - 1);
-		if (carIndex == _garageCarIndex)
+		var garageIndex = Mathf.Clamp(_garageCarIndex + dir, 0, Singleton<DataHolder>.Instance.CarData.CarProducts.Count - 1);
+		if (garageIndex == _garageCarIndex)
 		{
 			return;
 		}
 
 		ClearHistory();
-		var newCarIndex = Singleton<DataHolder>.Instance.CarData.CarProducts[carIndex].Index;
+		var newCarIndex = Singleton<DataHolder>.Instance.CarData.CarProducts[garageIndex].Index;
 
 		OnCarSelected(newCarIndex);
 	}

@@ -16,7 +16,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
 
     public List<UserInfo> CurrentLeaderboardUserInfos;
 
-    UserInfo _userScoreRate;
+    UserInfo _selfUserInfo;
 
     public GameObject SelfInfoGroup;
     public tk2dTextMesh SelfRankText;
@@ -175,7 +175,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         SelfLabelText.gameObject.SetActive(true);
 
         // UserScores uses the same 0/1/2 period indices as the toggle group.
-        _userScoreRate = ServiceManager.Instance.UserScores[0];
+        _selfUserInfo = ServiceManager.Instance.UserScores[0];
         OnLeaderboardInfoFetched(ServiceManager.Instance.WeeklyLeaderboard);
     }
 
@@ -193,7 +193,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         }
         SelfInfoGroup.SetActive(true);
         SelfLabelText.gameObject.SetActive(true);
-        _userScoreRate = ServiceManager.Instance.UserScores[1];
+        _selfUserInfo = ServiceManager.Instance.UserScores[1];
         OnLeaderboardInfoFetched(ServiceManager.Instance.MonthlyLeaderboard);
     }
 
@@ -211,7 +211,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         }
         SelfInfoGroup.SetActive(true);
         SelfLabelText.gameObject.SetActive(true);
-        _userScoreRate = ServiceManager.Instance.UserScores[2];
+        _selfUserInfo = ServiceManager.Instance.UserScores[2];
         OnLeaderboardInfoFetched(ServiceManager.Instance.OverallLeaderboard);
     }
 
@@ -232,7 +232,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         NetSelfLabelText.gameObject.SetActive(true);
 
         // MyNetScores uses the same 0/1/2 period indices as the toggle group.
-        _userScoreRate = ServiceManager.Instance.MyNetScores[0];
+        _selfUserInfo = ServiceManager.Instance.MyNetScores[0];
         OnLeaderboardInfoFetched(ServiceManager.Instance.NetWeeklyLeaderboard);
     }
 
@@ -250,7 +250,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         }
         SelfInfoGroup.SetActive(true);
         NetSelfLabelText.gameObject.SetActive(true);
-        _userScoreRate = ServiceManager.Instance.MyNetScores[1];
+        _selfUserInfo = ServiceManager.Instance.MyNetScores[1];
         OnLeaderboardInfoFetched(ServiceManager.Instance.NetMonthlyLeaderboard);
     }
 
@@ -269,7 +269,7 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         SelfInfoGroup.SetActive(true);
         NetSelfLabelText.gameObject.SetActive(true);
 
-        _userScoreRate = ServiceManager.Instance.MyNetScores[2];
+        _selfUserInfo = ServiceManager.Instance.MyNetScores[2];
         OnLeaderboardInfoFetched(ServiceManager.Instance.NetOverallLeaderboard);
     }
 
@@ -277,11 +277,11 @@ public class LeaderboardManager : SingletonMono<LeaderboardManager>
         CurrentLeaderboardUserInfos = userInfos;
 
         // A rank of 0 or less means the player is unranked, so a dash is shown.
-        Utility.SetText(SelfRankText, _userScoreRate.Rank > 0 ? _userScoreRate.Rank.ToString() : "-", true);
-        Utility.SetText(SelfScoreText, _userScoreRate.Record, true);
+        Utility.SetText(SelfRankText, _selfUserInfo.Rank > 0 ? _selfUserInfo.Rank.ToString() : "-", true);
+        Utility.SetText(SelfScoreText, _selfUserInfo.Record, true);
 
         if (NetLeaderboard) {
-            NetSelfLabelText.SetParametes(_userScoreRate.NetWinCount, _userScoreRate.NetLooseCount);
+            NetSelfLabelText.SetParametes(_selfUserInfo.NetWinCount, _selfUserInfo.NetLooseCount);
         }
         else {
             // Offline, the label shows the name of the player's current car.

@@ -16,7 +16,7 @@ public class ModeSelectionMenu : Menu
         Multiplayer,
     }
 
-    private const int LevelSelectionPageCount = 12;
+    private const int LevelsPerPage = 12;
     private int _levelSelectionPageIndex;
     private int _pageCount;
     private bool _levelSelectionMenuInitialized;
@@ -51,15 +51,15 @@ public class ModeSelectionMenu : Menu
 
     private void InitLevelSelectionMenu()
     {
-        // Copying the loop variable gives each lambda its own index; capturing a would not in
+        // Copying the loop variable gives each lambda its own index; capturing i would not in
         // older C# compilers.
-        for (int a = 0; a < LevelButtons.Count; a++)
+        for (int i = 0; i < LevelButtons.Count; i++)
         {
-            int buttonIndex = a;
-            LevelButtons[a].Button.OnClick += () => OnLevelSelected(buttonIndex);
+            int buttonIndex = i;
+            LevelButtons[i].Button.OnClick += () => OnLevelSelected(buttonIndex);
         }
         // Rounds up so a partial last page counts, e.g. 25 levels over 12 per page gives 3 pages.
-        _pageCount = Mathf.CeilToInt(MainMenu.Instance.DesignSettings.SinglePlayerLevels.Length/(float) LevelSelectionPageCount);
+        _pageCount = Mathf.CeilToInt(MainMenu.Instance.DesignSettings.SinglePlayerLevels.Length/(float) LevelsPerPage);
         _levelSelectionMenuInitialized = true;
     }
 
@@ -78,12 +78,12 @@ public class ModeSelectionMenu : Menu
 
     private void OnLevelPageChanged()
     {
-        for (int a = 0; a < LevelButtons.Count; a++)
+        for (int i = 0; i < LevelButtons.Count; i++)
         {
-            LevelSelectionButton levelButton = LevelButtons[a];
+            LevelSelectionButton levelButton = LevelButtons[i];
             // Buttons past the last level are hidden, e.g. page 2 with 25 levels shows only index
             // 24.
-            int lvlIndex = _levelSelectionPageIndex*LevelSelectionPageCount + a;
+            int lvlIndex = _levelSelectionPageIndex*LevelsPerPage + i;
             LevelState lvlState = GetLevelState(lvlIndex);
             levelButton.State = lvlState;
             levelButton.gameObject.SetActive((lvlIndex < MainMenu.Instance.DesignSettings.SinglePlayerLevels.Length));
@@ -91,9 +91,9 @@ public class ModeSelectionMenu : Menu
             Utility.SetText(levelButton.LevelNumberText, lvlNumber);
         }
         
-        for (int a = 0; a < LevelPageIndicators.Length; a++)
+        for (int i = 0; i < LevelPageIndicators.Length; i++)
         {
-           LevelPageIndicators[a].SetSprite(a == _levelSelectionPageIndex ? "dot_fill" : "dot_empty"); 
+           LevelPageIndicators[i].SetSprite(i == _levelSelectionPageIndex ? "dot_fill" : "dot_empty"); 
         }
     }
 
@@ -120,7 +120,7 @@ public class ModeSelectionMenu : Menu
 
     private void OnLevelSelected(int levelButtonIndex)
     {
-        int lvlIndex = _levelSelectionPageIndex*LevelSelectionPageCount + levelButtonIndex;
+        int lvlIndex = _levelSelectionPageIndex*LevelsPerPage + levelButtonIndex;
         bool levelUnlocked = GetLevelState(lvlIndex) != LevelState.Locked;
 
         if (levelUnlocked)

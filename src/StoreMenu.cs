@@ -87,10 +87,10 @@ public class StoreMenu : SingletonMono<StoreMenu>
 
         _upgradePageInitialized = true;
 
-        foreach (var buttons in ItemUpgradeUis)
+        foreach (var uiGroup in ItemUpgradeUis)
         {
             // Copies to a local so each lambda captures its own group.
-            var group = buttons;
+            var group = uiGroup;
             group.CashBuy.OnClick += () => OnUpgradePressed(group.Product, PurchaseType.Cash);
             group.GoldBuy.OnClick += () => OnUpgradePressed(group.Product, PurchaseType.Gold);
         }
