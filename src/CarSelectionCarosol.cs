@@ -233,7 +233,7 @@ public class CarSelectionCarosol : MonoBehaviour
         _buttonCount = Singleton<DataHolder>.Instance.CarData.CarProducts.Count;
         for (var i = 0; i < Singleton<DataHolder>.Instance.CarData.CarProducts.Count; i++)
         {
-            var button = (CarSelectionButton)Instantiate(CarButtonPrefab, Vector3.zero, Quaternion.identity);
+            var button = Instantiate(CarButtonPrefab, Vector3.zero, Quaternion.identity);
             _carTypeButtonTable.Add(i, button);
             button.Selected = false;
             button.CarSelected += OnCarSelected;

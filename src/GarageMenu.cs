@@ -609,7 +609,7 @@ public class GarageMenu : Menu
 			Destroy(instanceRef);
 		}
 
-		var partInstance = Instantiate(prefab, Vector3.zero, Quaternion.identity) as Transform;
+		var partInstance = Instantiate(prefab, Vector3.zero, Quaternion.identity);
 		partInstance.parent = modelRoot;
 		partInstance.localPosition = Vector3.zero;
 		partInstance.localRotation = Quaternion.identity;
