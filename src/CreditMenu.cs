@@ -62,22 +62,19 @@ public class CreditMenu : MonoBehaviour
             ScrollRoot.position += Vector3.up * ScrollSpeed * Time.deltaTime * (int)_ScrollDirection;
         }
 
-        Vector3 _fromUpPos = _bottomPos;
-        Vector3 _fromBottomPos = _topPos;
-
         // When the content runs past the far end, it wraps back to its starting position. This
         // makes the scroll loop forever.
         if (_ScrollDirection == ScrollDirection.Down)
         {
-            if (ScrollRoot.position.y < _fromUpPos.y)
+            if (ScrollRoot.position.y < _bottomPos.y)
                 ScrollRoot.position = _topPos;
         }
 
         if (_ScrollDirection == ScrollDirection.Up)
         {
             // Scrolling up wraps back to the bottom position.
-            if (ScrollRoot.position.y > _fromBottomPos.y)
-                ScrollRoot.position = _fromUpPos;
+            if (ScrollRoot.position.y > _topPos.y)
+                ScrollRoot.position = _bottomPos;
         }
 
         if (Input.GetMouseButtonDown(0))
@@ -100,7 +97,7 @@ public class CreditMenu : MonoBehaviour
                 Vector3 newPos = ScrollRoot.position + Vector3.up * (mouseWorldPos.y - _mouseStartPos.y);
                 // Dragging is clamped between the bottom and top positions, so manual scrolling
                 // never wraps.
-                newPos.y = Mathf.Clamp(newPos.y, _bottomPos.y, _fromBottomPos.y);
+                newPos.y = Mathf.Clamp(newPos.y, _bottomPos.y, _topPos.y);
                 ScrollRoot.position = newPos;
             }
             _mouseStartPos = mouseWorldPos;
