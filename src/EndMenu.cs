@@ -277,15 +277,15 @@ public class EndMenu : SingletonMono<EndMenu>
         // HOTween sets these public fields by name through reflection. Renaming them breaks the
         // tweens without any compile error.
         HOTween.To(this, MapScreenCountDuration, new TweenParms().Prop("_mapHudXPValue", new PlugFloat(_currentXP))
-                                                          .Delay(0.5f)
+                                                          .Delay(MapScreenCountDelay)
                                                           .OnUpdate(() => { PlayerLevelHud.UpdateUI((int)_mapHudXPValue); }));
 
         HOTween.To(this, MapScreenCountDuration, new TweenParms().Prop("_mapHudCoinValue", new PlugFloat(_currentCoin))
-                                                          .Delay(0.5f)
+                                                          .Delay(MapScreenCountDelay)
                                                           .OnUpdate(() => { MapScreenHudCoinText.SetText(Mathf.RoundToInt(_mapHudCoinValue)); }));
 
         HOTween.To(this, MapScreenCountDuration, new TweenParms().Prop("_mapHudGemValue", new PlugFloat(Game.StatsData.Gem))
-                                                          .Delay(0.5f)
+                                                          .Delay(MapScreenCountDelay)
                                                           .OnUpdate(() => { MapScreenHudGemText.SetText(Mathf.RoundToInt(_mapHudGemValue)); }));
     }
     void OnMapScreenOkButtonPress()

@@ -82,7 +82,7 @@ public class EnergyShopMenu : SingletonMono<EnergyShopMenu>
 
         // Size 9 is the cap even when the price list has further entries; a zero price also counts
         // as nothing left to buy.
-        if (SizeUpgradeButton.Price <= 0 || Game.StatsData.EnergySize >= 9)
+        if (SizeUpgradeButton.Price <= 0 || Game.StatsData.EnergySize >= GameDesignSettings.MaxEnergySize)
         {
             SizeUpgradeButton.Button.enabled = false;
             SizeUpgradeButton.PriceGroup.SetActive(false);

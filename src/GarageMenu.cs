@@ -1080,7 +1080,7 @@ public class GarageMenu : Menu
 	/// </summary>
 	private string GetTuneLevelSpriteName(int level)
 	{
-		return string.Format("Upgrade_Level0{0}", Mathf.Clamp(level + 1, 0, 4));
+		return string.Format("Upgrade_Level0{0}", Mathf.Clamp(level + 1, 0, GameDesignSettings.MaxTuneLevel));
 	}
 
 	private void RefereshPreviewMenu()

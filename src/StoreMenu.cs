@@ -363,7 +363,7 @@ public class StoreMenu : SingletonMono<StoreMenu>
         }
 
         // At an energy size of 9, further size purchases are blocked.
-        if (Game.StatsData.EnergySize >= 9)
+        if (Game.StatsData.EnergySize >= GameDesignSettings.MaxEnergySize)
         {
             FuelSizeButton.Button.enabled = false;
         }
