@@ -87,10 +87,10 @@ public class StoreMenu : SingletonMono<StoreMenu>
 
         _upgradePageInitialized = true;
 
-        foreach (var buttons in ItemUpgradeUis)
+        foreach (var uiGroup in ItemUpgradeUis)
         {
             // Copies to a local so each lambda captures its own group.
-            var group = buttons;
+            var group = uiGroup;
             group.CashBuy.OnClick += () => OnUpgradePressed(group.Product, PurchaseType.Cash);
             group.GoldBuy.OnClick += () => OnUpgradePressed(group.Product, PurchaseType.Gold);
         }
@@ -363,7 +363,7 @@ public class StoreMenu : SingletonMono<StoreMenu>
         }
 
         // At an energy size of 9, further size purchases are blocked.
-        if (Game.StatsData.EnergySize >= 9)
+        if (Game.StatsData.EnergySize >= GameDesignSettings.MaxEnergySize)
         {
             FuelSizeButton.Button.enabled = false;
         }
