@@ -25,7 +25,7 @@ public class ItemUpgradeTile : MonoBehaviour
         UpdateLevelDots();
 
         _upgradePrice = 0;
-        if (_currentLevel+1 >= 6)
+        if (_currentLevel+1 >= ItemUpgradeSetting.LevelCount)
         {
             PurchaseButtonRoot.SetActive(false);
             UpgradeCompleteGraphic.SetActive(true);
