@@ -69,7 +69,7 @@ public class BoosterIconHud : SingletonMono<BoosterIconHud>
 
         for (var i = 0; i < count; i++)
         {
-            var icon = Instantiate(IconSample, Vector3.zero, Quaternion.identity) as tk2dSprite;
+            var icon = Instantiate(IconSample, Vector3.zero, Quaternion.identity);
             icon.SetSprite(names[i]);
             var newTran = icon.transform;
             newTran.parent = tran;

@@ -56,7 +56,7 @@ public class EnergyGUI : MonoBehaviour
         
         // Fills the fraction of the gauge. For example, 3 of 7 gives about 0.43. A size of 0 would
         // divide by zero.
-        float percent = (float) energyCount / (float) _energySize;
+        float percent = (float) energyCount / _energySize;
         RadialProgressBar.Progress = percent;
     }
 

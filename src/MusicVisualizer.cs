@@ -176,7 +176,7 @@ public class MusicVisualizer : SingletonMono<MusicVisualizer>
                 id = (id + (Offset * sampleStepSize)) % _samples.Length; // % id causes circular visualization 
                 avgAmplitude += _samples[id];
             } // j loop
-            avgAmplitude = avgAmplitude / (float)sampleStepSize;
+            avgAmplitude = avgAmplitude / sampleStepSize;
 
             float scalerMax = 1;
 

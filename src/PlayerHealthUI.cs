@@ -34,7 +34,7 @@ public class PlayerHealthUI : MonoBehaviour
         _healthLines = new PlayerHealthLine[numLine];
         for(int i = 0; i < numLine; ++i)
         {
-            PlayerHealthLine line = Instantiate(HealthLinePrefab, HealthUIRoot.position, Quaternion.identity) as PlayerHealthLine;
+            PlayerHealthLine line = Instantiate(HealthLinePrefab, HealthUIRoot.position, Quaternion.identity);
             _healthLines[i] = line;
 
             line.Transform.parent = HealthUIRoot;

@@ -169,7 +169,7 @@ public class ScrollArea : MonoBehaviour
 
             for (int i = 0; i < additionalCount; i++)
             {
-                ScrollItem scrollItem = (ScrollItem)Instantiate(ScrollItemPrefab, Vector3.zero, Quaternion.identity);
+                ScrollItem scrollItem = Instantiate(ScrollItemPrefab, Vector3.zero, Quaternion.identity);
                 // Suffix numbers continue after existing items, e.g. 2 existing and 3 added gives
                 // _3, _4, _5.
                 scrollItem.name += "_" + (i + ItemCount - additionalCount + 1);

@@ -117,7 +117,7 @@ public class SpecialOfferScreen : MonoBehaviour
         ItemPackGroup.SetActive(!_offer.GemPack);
         Utility.SetText(nameText, LocalizationManager.Instance.GetText(_offer.TitleName), false);
         Utility.SetText(priceText, LocalizationManager.Instance.GetText(_offer.PriceName), false);
-        Utility.SetText(OfferPriceText, (object)_offer.Price, true);
-        Utility.SetText(OfferPriceOffText, (object)_offer.PercentOff, true);
+        Utility.SetText(OfferPriceText, _offer.Price, true);
+        Utility.SetText(OfferPriceOffText, _offer.PercentOff, true);
     }
 }
