@@ -94,9 +94,7 @@ public class SpecialOfferScreen : MonoBehaviour
             shuffleBag.AddEntity(offer, offer.Probability);
         }
 
-        SpecialOffer specialOffer = shuffleBag.Next();
-
-        return specialOffer;
+        return shuffleBag.Next();
     }
 
     private void SetupSpecialOfferScreen()
