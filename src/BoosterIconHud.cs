@@ -61,11 +61,11 @@ public class BoosterIconHud : SingletonMono<BoosterIconHud>
             .ToArray();
 
         // Total row width: count icons plus gaps between them; with 2 icons, 2*1.19-0.1 = 2.28.
-        var per = count * (IconOffset + IconWidth) - IconOffset;
+        var rowWidth = count * (IconOffset + IconWidth) - IconOffset;
 
         // Centre of the first icon so the row is centred on this transform; for 2 icons,
         // -1.14+0.545 = -0.595.
-        var x = -per * 0.5f + IconWidth * 0.5f;
+        var x = -rowWidth * 0.5f + IconWidth * 0.5f;
 
         for (var i = 0; i < count; i++)
         {

@@ -44,12 +44,12 @@ public class ScrollArea : MonoBehaviour
     private float _contentSize;
     private float _itemSize;
 
-    private CaroselState State = CaroselState.Static;
+    private CaroselState _state = CaroselState.Static;
 
-    private CaroselState _state
+    private CaroselState State
     {
-        get { return State; }
-        set { State = value; }
+        get { return _state; }
+        set { _state = value; }
     }
 
     private float _staticTimer;
