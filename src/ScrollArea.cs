@@ -55,7 +55,7 @@ public class ScrollArea : MonoBehaviour
     private float _staticTimer;
 
     /// <summary>
-    /// Unused by the shown code; only _staticTimer is reset.
+    /// Unused; only _staticTimer is reset.
     /// </summary>
     private float _staticDuration = 0.3f; //seconds
 
