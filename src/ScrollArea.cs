@@ -44,18 +44,18 @@ public class ScrollArea : MonoBehaviour
     private float _contentSize;
     private float _itemSize;
 
-    private CaroselState State = CaroselState.Static;
+    private CaroselState _state = CaroselState.Static;
 
-    private CaroselState _state
+    private CaroselState State
     {
-        get { return State; }
-        set { State = value; }
+        get { return _state; }
+        set { _state = value; }
     }
 
     private float _staticTimer;
 
     /// <summary>
-    /// Unused by the shown code; only _staticTimer is reset.
+    /// Unused; only _staticTimer is reset.
     /// </summary>
     private float _staticDuration = 0.3f; //seconds
 
@@ -169,7 +169,7 @@ public class ScrollArea : MonoBehaviour
 
             for (int i = 0; i < additionalCount; i++)
             {
-                ScrollItem scrollItem = (ScrollItem)Instantiate(ScrollItemPrefab, Vector3.zero, Quaternion.identity);
+                ScrollItem scrollItem = Instantiate(ScrollItemPrefab, Vector3.zero, Quaternion.identity);
                 // Suffix numbers continue after existing items, e.g. 2 existing and 3 added gives
                 // _3, _4, _5.
                 scrollItem.name += "_" + (i + ItemCount - additionalCount + 1);
