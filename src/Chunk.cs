@@ -215,7 +215,7 @@ public class Chunk : MonoBehaviour
         tr.gameObject.SetActive(true);
 
 
-        var itemObject = Instantiate(Game.Settings.SuperItemPrefabTable[item], Vector3.zero, Quaternion.identity) as GameObject;
+        var itemObject = Instantiate(Game.Settings.SuperItemPrefabTable[item], Vector3.zero, Quaternion.identity);
 
         var itemTransform = itemObject.transform;
         itemTransform.parent = tr;

@@ -538,7 +538,7 @@ public class ChunkManager : SingletonMono<ChunkManager>
 
         // The chunk is created far behind the origin and is later moved by Place; the number in
         // front of the name, for example "07", gives the spawn order.
-        GameObject gameObject = Instantiate(prefabInfo.Prefab, Vector3.back * 1000f, Quaternion.identity) as GameObject;
+        GameObject gameObject = Instantiate(prefabInfo.Prefab, Vector3.back * 1000f, Quaternion.identity);
         gameObject.transform.parent = SingletonMono<Game>.Instance.Transform;
         gameObject.name = (++ChunkNumber).ToString("D2") + gameObject.name;
         Chunk chunk = gameObject.GetComponent<Chunk>();

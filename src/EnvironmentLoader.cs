@@ -89,7 +89,7 @@ public class EnvironmentLoader : SingletonMono<EnvironmentLoader>
             // id.
             for (var i = 0; i < 10; i++)
             {
-                var instance = Instantiate(chunk, Vector3.zero, Quaternion.identity) as EnvironmentChunk;
+                var instance = Instantiate(chunk, Vector3.zero, Quaternion.identity);
                 instance.PrefabId = chunk.GetInstanceID();
                 PoolChunk(instance);
             }
@@ -398,7 +398,7 @@ public class EnvironmentLoader : SingletonMono<EnvironmentLoader>
             return instance;
         }
 
-        var newInstance = Instantiate(prefab, Vector3.zero, Quaternion.identity) as EnvironmentChunk;
+        var newInstance = Instantiate(prefab, Vector3.zero, Quaternion.identity);
         newInstance.PrefabId = prefab.GetInstanceID();
         return newInstance;
     }

@@ -113,7 +113,7 @@ public class GameManager : SingletonMono<GameManager> {
         }
 
 
-        GameObject go = Instantiate(MultiPlayerManagerPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(MultiPlayerManagerPrefab, Vector3.zero, Quaternion.identity);
 
         go.transform.SetParent(transform);
 

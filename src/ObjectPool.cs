@@ -53,7 +53,7 @@ public class ObjectPool : SingletonMono<ObjectPool>
 
     private GameObject CreateModel(GameObject prefab)
     {
-        var model = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        var model = Instantiate(prefab, Vector3.zero, Quaternion.identity);
         model.name = prefab.name;
         return model;
     }
